@@ -29,24 +29,6 @@ public partial class InfiniteModeScene : MonoBehaviour
 
     private IAPurchaser iapPurchaser;
 
-    public enum ActionAfterShowingInterstitial
-    {
-        Undefined,
-        ReplayStage,          // fail 후 replay
-        StartNewStageWin,     // win 후 다음 렙
-        StartNewStageFail,    // fail 후 when limit exceed
-        GotoMenu,             // fail 후 메인메뉴로
-    }
-
-    public enum DIRECTION
-    {
-        Undefined,
-        Up,
-        Down,
-        Left,
-        Right,
-    }
-
     public AdmobDungeonScript myAdmob;
     private ZENRATIAUnityAdsScript unityAdsManager;
     private LocalizedString localString;

@@ -469,7 +469,7 @@ public partial class InfiniteModeScene : MonoBehaviour
 
         bDoFrameAnimation		= true;
         
-        SecuredPlayerPrefs.SetInt("ShowAdsStatus", (int) ZENRATIAUnityAdsScript.VIDEOADS_CALLSTATUS.NONE);
+        SecuredPlayerPrefs.SetInt("ShowAdsStatus", (int) ZENRATIAUnityAdsScript.VIDEOADS_CALLSTATUS.Undefined);
         SecuredPlayerPrefs.SetInt("ShowAdsReward", 0);
         SecuredPlayerPrefs.Save();
     }

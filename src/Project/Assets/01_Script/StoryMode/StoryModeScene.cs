@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Analytics;
-using Prime31;
 
 
 public partial class StoryModeScene : MonoBehaviour {
