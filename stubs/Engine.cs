@@ -616,7 +616,8 @@ namespace UnityEngine
             StringBuilder inner = new StringBuilder();
             bool childShown = false;
             foreach (Transform child in go.transform.children.ToList()) childShown |= Show(child.gameObject, depth + 1, inner);
-            if (what.Count == 0 && !childShown && (go.transform.childCount > 0 || go.components.Count > 1)) return false;
+            bool bare = go.placeholder && go.transform.childCount == 0 && !go.components.Any(c => c is UnityEngine.UI.Graphic);
+            if (what.Count == 0 && !childShown && !bare) return false;
             sb.Append(new string(' ', depth * 2)).Append(go.name);
             if (what.Count > 0) sb.Append(' ').Append(string.Join(" ", what));
             sb.Append('\n').Append(inner);

@@ -31,6 +31,14 @@ public sealed class Play : IDisposable
     }
 
     public string Screen() { return Do("show"); }
+    public T Script<T>() where T : MonoBehaviour { return Engine.Scripts.OfType<T>().Last(); }
+
+    /// <summary>Swipes, one a letter (u, d, l, r), each followed by the given wait.</summary>
+    public string Swipes(string letters, float wait = 3f)
+    {
+        string commands = string.Join("\n", letters.Select(c => "swipe " + (c == 'u' ? "up" : c == 'd' ? "down" : c == 'l' ? "left" : "right") + "\nwait " + wait));
+        return Do(commands);
+    }
     public int Int(string key) { return PlayerPrefs.GetInt(key, 0); }
     public string Text(string key) { return PlayerPrefs.GetString(key, string.Empty); }
 

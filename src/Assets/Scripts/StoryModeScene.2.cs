@@ -63,14 +63,17 @@ public partial class StoryModeScene : MonoBehaviour
 
 	IEnumerator TutorialAnimationCR()
 	{
-		ClearTutorialArrowOnMap();
-		DrawTutorialArrowOnMap(tutorialDir);
+		bool bAlreadyAnimating = bDoTutorialAnimation;
+		bDoTutorialAnimation = true;
 		cgTutorialPanel.gameObject.SetActive(true);
 		cgTutorialPanel.transform.localPosition = Vector3.zero;
 
-		if (bDoTutorialAnimation)
+		// the arrows go on the map once it is drawn
+		yield return new WaitForSeconds(0f);
+		ClearTutorialArrowOnMap();
+		DrawTutorialArrowOnMap(tutorialDir);
+		if (bAlreadyAnimating)
 			yield break;
-		bDoTutorialAnimation = true;
 		tutorialAnimationStep = 0;
 		timePassedForTutorialAnimation = 0f;
 
