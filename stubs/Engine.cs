@@ -299,7 +299,7 @@ namespace UnityEngine
             Component c = (Component)Activator.CreateInstance(type);
             c.gameObject = go;
             go.components.Add(c);
-            if (c is UnityEngine.UI.Image image && go.placeholder) image.sprite = new Sprite { name = go.name };
+            if (c is UnityEngine.UI.Image image && go.placeholder) image.sprite = new Sprite { name = go.name.Replace("(Clone)", string.Empty) };
             if (c is MonoBehaviour mb)
             {
                 behaviours.Add(mb);
@@ -601,7 +601,7 @@ namespace UnityEngine
         {
             if (go.destroyed || !go.activeSelf) return false;
             Vector3 p = go.transform.localPosition;
-            if (Math.Abs(p.x) >= 1280f || Math.Abs(p.y) >= 1280f) return false;
+            if (Math.Abs(p.x) >= Screen.width || Math.Abs(p.y) >= Screen.height) return false;
             CanvasGroup group = (CanvasGroup)go.components.FirstOrDefault(c => c is CanvasGroup);
             if (group != null && group.alpha <= 0f) return false;
             List<string> what = new List<string>();
@@ -616,7 +616,8 @@ namespace UnityEngine
             StringBuilder inner = new StringBuilder();
             bool childShown = false;
             foreach (Transform child in go.transform.children.ToList()) childShown |= Show(child.gameObject, depth + 1, inner);
-            bool bare = go.placeholder && go.transform.childCount == 0 && !go.components.Any(c => c is UnityEngine.UI.Graphic);
+            bool bare = go.placeholder && go.transform.childCount == 0 && !go.components.Any(c => c is UnityEngine.UI.Graphic)
+                && (group != null || !go.components.Any(c => c is MonoBehaviour));
             if (what.Count == 0 && !childShown && !bare) return false;
             sb.Append(new string(' ', depth * 2)).Append(go.name);
             if (what.Count > 0) sb.Append(' ').Append(string.Join(" ", what));

@@ -1,0 +1,148 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class DungeonTests
+{
+    const string StartNew = "wait 3\nclick Main.OnInfiniteModeButtonClicked\nwait 2\nclick Main.OnInfiniteModeStartNewButtonClicked\nwait 4";
+    const string Continue = "wait 3\nclick Main.OnInfiniteModeButtonClicked\nwait 2\nclick Main.OnInfiniteModeContinueButtonClicked\nwait 4";
+
+    static Play Run(string start, params string[] savedPrefs)
+    {
+        Play play = new Play(new[] { "InfiniteModeOpened=1" }.Concat(savedPrefs).ToArray());
+        play.Do(start);
+        return play;
+    }
+
+    static string Room(Play play) { return play.Script<InfiniteModeGameInfo>().roomName; }
+
+    [Fact]
+    public void ARunFromA1ReachesAChestAnExitTheGoblerAndAGemRoom()
+    {
+        using Play play = Run(StartNew, "Gold=150");
+        Assert.Equal("A1", Room(play));
+        Assert.Equal(3, play.Int("InfiniteLifeCount"));
+        Assert.Equal(3, play.Int("InfiniteSwordCount"));
+        Assert.Contains("CurrentRoomNameText \"FLOOR 1F\"", play.Screen());
+
+        play.Swipes("rd", 5);
+        Assert.Contains("Text \"You got a sword!\"", play.Screen());
+        play.Do("click InfiniteModeScene.OnTreasurePanelCloseButtonClicked\nwait 1");
+        Assert.Equal(3, play.Int("InfiniteSwordCount"));
+        play.Swipes("ld", 6);
+        Assert.Equal("A2", Room(play));
+        Assert.Equal("A2", play.Text("InfiniteRoomName"));
+
+        play.Swipes("r", 4);
+        Assert.Contains("GoblinDialogText \"Which pocket will you buy?\"", play.Screen());
+        play.Do("click InfiniteModeScene.GoblinShopLeftButtonClicked\nwait 1");
+        Assert.Equal(50, play.Int("Gold"));
+        Assert.Contains("GoblinDialogText \"Thanks, see you!\"", play.Screen());
+        string screen = play.Do("click InfiniteModeScene.GoblinShopLeftButtonClicked\nwait 1\nshow");
+        Assert.Contains("PopUpMessage \"Not enough gold.\"", screen);
+        Assert.Equal(50, play.Int("Gold"));
+        screen = play.Do("click CommonPopUpScript.OnOKButtonClicked\nwait 1\nclick InfiniteModeScene.GoblinShopCloseButtonClicked false\nwait 1\nshow");
+        Assert.DoesNotContain("Not enough gold", screen);
+        Assert.DoesNotContain("GoblinShopPanel", screen);
+
+        play.Swipes("ldd", 6);
+        Assert.Equal("A4", Room(play));
+        play.Swipes("r", 6);
+        Assert.Contains("Text \"You found a gem!\"", play.Screen());
+        Assert.Equal('1', play.Text("GotTrophy")[0]);
+        Assert.Contains("scene Main", play.Do("click InfiniteModeScene.OnTreasurePanelCloseButtonClicked\nwait 5"));
+        Assert.Equal("A1", play.Text("InfiniteRoomName"));
+    }
+
+    [Fact]
+    public void AMonsterCostsASwordOrElseALifeAndTheLastLifeEndsTheRun()
+    {
+        using Play sword = Run(Continue, "InfiniteRoomName=A2", "InfiniteLifeCount=3", "InfiniteSwordCount=2");
+        sword.Swipes("r", 4);
+        sword.Do("click InfiniteModeScene.GoblinShopCloseButtonClicked true\nwait 1");
+        sword.Swipes("d", 6);
+        Assert.Equal(1, sword.Int("InfiniteSwordCount"));
+        Assert.Equal(3, sword.Int("InfiniteLifeCount"));
+        Assert.Equal("B3", Room(sword));
+
+        using Play life = Run(Continue, "InfiniteRoomName=A2", "InfiniteLifeCount=3", "InfiniteSwordCount=0");
+        life.Swipes("r", 4);
+        life.Do("click InfiniteModeScene.GoblinShopCloseButtonClicked true\nwait 1");
+        life.Swipes("d", 6);
+        Assert.Equal(2, life.Int("InfiniteLifeCount"));
+        Assert.Equal("B3", Room(life));
+
+        using Play last = Run(Continue, "InfiniteRoomName=A2", "InfiniteLifeCount=1", "InfiniteSwordCount=0");
+        last.Swipes("r", 4);
+        last.Do("click InfiniteModeScene.GoblinShopCloseButtonClicked true\nwait 1");
+        last.Swipes("d", 6);
+        Assert.Equal(0, last.Int("InfiniteLifeCount"));
+        Assert.Contains("GameOverPanel", last.Screen());
+    }
+
+    [Fact]
+    public void TheGoblinWalksUpToTheHeroWhoStopped()
+    {
+        using Play play = Run(Continue, "InfiniteRoomName=A3", "InfiniteLifeCount=3", "InfiniteSwordCount=0");
+        InfiniteModeGameInfo info = play.Script<InfiniteModeGameInfo>();
+        Assert.Equal((8, 7), (info.monsterBArrY[0], info.monsterBArrX[0]));
+        play.Swipes("r", 3);
+        Assert.Equal((7, 7), (info.monsterBArrY[0], info.monsterBArrX[0]));
+        play.Swipes("d", 6);
+        Assert.Equal(2, play.Int("InfiniteLifeCount"));
+        Assert.Equal("B4", Room(play));
+    }
+
+    [Fact]
+    public void AChestGivesItsItemOnce()
+    {
+        using Play play = Run(StartNew);
+        play.Swipes("rd", 5);
+        play.Do("click InfiniteModeScene.OnTreasurePanelCloseButtonClicked\nwait 1");
+        Assert.Equal(".", play.Script<InfiniteModeGameInfo>().mapInfo[7, 7]);
+        play.Swipes("ur", 4);
+        play.Swipes("d", 5);
+        Assert.DoesNotContain("TreasurePanel", play.Screen());
+    }
+
+    [Fact]
+    public void AnEpisodeRoomEndsTheRunWithItsDialog()
+    {
+        using Play play = Run(Continue, "InfiniteRoomName=B3", "InfiniteLifeCount=3", "InfiniteSwordCount=3");
+        play.Swipes("d", 6);
+        Assert.Equal("B4", Room(play));
+        play.Swipes("r", 6);
+        Assert.Contains("Text \"You found a new episode!\"", play.Screen());
+        Assert.Equal("1000000000000000", play.Text("GotEpisode"));
+        string screen = play.Do("click InfiniteModeScene.OnTreasurePanelCloseButtonClicked\nwait 3\nshow");
+        Assert.Contains("CharNameText \"SIR STEVE\"", screen);
+        string shown = play.Do("click DialogScript.OnDialogNextClicked\nwait 5\nshow");
+        Assert.Contains("scene Main", shown);
+        Assert.Contains("\"START NEW\"", shown);
+        Assert.Equal("A1", play.Text("InfiniteRoomName"));
+    }
+
+    [Fact]
+    public void TheTreasureVideoGivesARandomItemAfterTheVideo()
+    {
+        using Play play = Run(Continue, "InfiniteRoomName=A3", "InfiniteLifeCount=1", "InfiniteSwordCount=1", "Gold=0");
+        Assert.Contains("TreasureRewardsPanel", play.Do("wait 6\nshow"));
+        play.Do("click InfiniteModeScene.OnTreasureRewardsShowVideoAdsButtonClicked\nwait 1");
+        int gained = play.Int("InfiniteLifeCount") - 1 + play.Int("InfiniteSwordCount") - 1 + play.Int("Gold") / 100;
+        Assert.InRange(gained, 1, 3);
+        Assert.Equal(0, play.Int("ShowAdsStatus"));
+    }
+
+    [Fact]
+    public void ContinueResumesTheSavedRoomAndStartNewBeginsAtA1()
+    {
+        using Play play = new Play("InfiniteModeOpened=1", "InfiniteRoomName=A3", "InfiniteLifeCount=2", "InfiniteSwordCount=1");
+        Assert.Contains("\"CONTINUE\"", play.Do("wait 3\nclick Main.OnInfiniteModeButtonClicked\nwait 2\nshow"));
+        play.Do("click Main.OnInfiniteModeContinueButtonClicked\nwait 4");
+        Assert.Equal("A3", Room(play));
+        Assert.Equal(2, play.Int("InfiniteLifeCount"));
+
+        using Play fresh = new Play("InfiniteModeOpened=1");
+        Assert.DoesNotContain("\"CONTINUE\"", fresh.Do("wait 3\nclick Main.OnInfiniteModeButtonClicked\nwait 2\nshow"));
+    }
+}
