@@ -29,7 +29,7 @@ public class DungeonTests
         Assert.Contains("Text \"You got a sword!\"", play.Screen());
         play.Do("click InfiniteModeScene.OnTreasurePanelCloseButtonClicked\nwait 1");
         Assert.Equal(3, play.Int("InfiniteSwordCount"));
-        play.Swipes("ld", 6);
+        play.Swipes("uld", 6);
         Assert.Equal("A2", Room(play));
         Assert.Equal("A2", play.Text("InfiniteRoomName"));
 

@@ -71,7 +71,7 @@ public class InfiniteModeGameInfo : MonoBehaviour
 			"B B B B B B B",
 			"B S . . . . B",
 			"B . . . . . B",
-			"B . . . . J B",
+			"B . . a . J B",
 			"B . . . . B B",
 			"B RA . . . . B",
 			"B B B B B B B",
