@@ -538,6 +538,7 @@ namespace UnityEngine
                 Transform parent = go.transform.parent;
                 if (parent != null) parent.children.Remove(go.transform);
                 else roots.Remove(go);
+                goneNames.Add(go.name);
                 MarkDestroyed(go);
             }
             else if (obj is Component c)
@@ -551,7 +552,6 @@ namespace UnityEngine
         static void MarkDestroyed(GameObject go)
         {
             go.destroyed = true;
-            goneNames.Add(go.name);
             foreach (Component c in go.components)
             {
                 c.destroyed = true;
