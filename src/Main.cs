@@ -650,6 +650,7 @@ public class Main : MonoBehaviour {
 		efManager.PlayEffect(EF.Effect.GetItem2);
 		SetStopDetectGesture(false);
 		goLateRewardPopUpPanel.SetActive(false);
+		UpdateGoldCurrentHave();
     }
 
 	private IEnumerator CallReviewPopUpCR(float waitTime = 0f) {
