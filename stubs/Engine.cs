@@ -59,9 +59,8 @@ namespace UnityEngine
         public static TextWriter Errors = Console.Error;
         public static readonly List<string> ErrorsSeen = new List<string>();
         public static readonly List<string> Sounds = new List<string>();
-        public static SystemLanguage SystemLanguage = SystemLanguage.English;
         public static bool QuitAsked;
-        public static int Frame { get; private set; }
+        static int Frame { get; set; }
         public static string PrefabFolder = Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", "Prefabs");
 
         /// <summary>Starts a new, empty world: no objects, time zero, fresh stand-ins.</summary>

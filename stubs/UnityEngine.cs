@@ -284,12 +284,12 @@ namespace UnityEngine
     }
 
     public enum RuntimePlatform { Android }
-    public enum SystemLanguage { English, Korean, Japanese }
+    public enum SystemLanguage { English }
 
     public static class Application
     {
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-        public static SystemLanguage systemLanguage { get { return Engine.SystemLanguage; } }
+        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static string version { get { return "1.0.0"; } }
         public static void OpenURL(string url) { Engine.Say("open url " + url); }
         public static void Quit() { Engine.Say("quit"); Engine.QuitAsked = true; }

@@ -51,9 +51,14 @@ public class MenuTests
     }
 
     [Fact]
-    public void TheStorySceneReadsTheSmoothnessWhenTheMenuCloses()
+    public void TheStorySceneReadsTheSmoothnessWhenTheMenuClosesAndItsMusicComesBack()
     {
         using Play play = OpenMenu("wait 3\nclick Main.OnChapterLevelButtonClicked 1\nwait 4\nclick StoryModeScene.OnMenuButtonClicked\nwait 2");
+        AudioSource music = GameObject.Find("BGManager").GetComponent<AudioSource>();
+        play.Do("click MenuScript.OnMusicOnOffButtonClicked");
+        Assert.False(music.isPlaying);
+        play.Do("click MenuScript.OnMusicOnOffButtonClicked");
+        Assert.True(music.isPlaying);
         GameObject.Find("SmoothnessSlider").GetComponent<Slider>().value = 1;
         play.Do("click MenuScript.OnSmoothnessSliderValueChanged\nclick MenuScript.OnCloseButtonClicked\nwait 1");
         FieldInfo smoothness = typeof(StoryModeScene).GetField("smoothnessValue", BindingFlags.Instance | BindingFlags.NonPublic);

@@ -76,7 +76,7 @@ public class BG : MonoBehaviour
 		lastBGM = bgm;
 
 		if (bgm == BGM.Default) {
-			if (currentName.Equals (bgSource.clip.name)) {
+			if (currentName.Equals (bgSource.clip.name) && bgSource.isPlaying) {
 				// Do nothing, let it keep playing
 			} else {
 				bgSource.Play ();	
