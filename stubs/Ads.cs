@@ -38,6 +38,7 @@ namespace UnityEngine.Advertisements
 
 namespace GoogleMobileAds.Api
 {
+#pragma warning disable CS0067 // the scripts subscribe to every event; the stand-in never fails to load nor leaves the app
     public static class AdLog
     {
         public static readonly List<string> Entries = new List<string>();
