@@ -35,3 +35,22 @@ public static class MonsterBStep
 		return next;
 	}
 }
+
+public static class MapRows
+{
+	// lays rows of cells (separated by spaces) at (top, left) of an empty map of "."; keep(y, x, cell)
+	// says what the map keeps of each cell
+	public static string[,] Lay(string[] rows, int top, int left, int maxY, int maxX, System.Func<int, int, string, string> keep)
+	{
+		string[,] map = new string[maxY, maxX];
+		for (int y = 0; y < maxY; y++)
+			for (int x = 0; x < maxX; x++)
+				map[y, x] = ".";
+		for (int y = 0; y < rows.Length; y++) {
+			string[] cells = rows[y].Split(' ');
+			for (int x = 0; x < cells.Length; x++)
+				map[top + y, left + x] = keep(top + y, left + x, cells[x]);
+		}
+		return map;
+	}
+}

@@ -135,39 +135,27 @@ public class InfiniteModeGameInfo : MonoBehaviour
 		mapPieceInfo.mapA = GetTrophyNames()[0];
 		mapPieceInfo.mapB = GetTrophyNames()[GetTrophyNames().Length - 1];
 
-		mapInfo = new string[MAX_Y, MAX_X];
-		stoneInfo = new string[MAX_Y, MAX_X];
-		for (int y = 0; y < MAX_Y; y++)
-			for (int x = 0; x < MAX_X; x++)
-				mapInfo[y, x] = ".";
-
 		goblinCount = 0;
 		goblinPos = exitARoomPos = exitBRoomPos = trophyPos = NoWhere();
 		monsterAArrY.Clear(); monsterAArrX.Clear(); monsterAStatus.Clear();
 		monsterBArrY.Clear(); monsterBArrX.Clear(); monsterBStatus.Clear();
 		monsterCArrY.Clear(); monsterCArrX.Clear(); monsterCStatus.Clear();
 
-		for (int y = 0; y < room.rows.Length; y++) {
-			string[] cells = room.rows[y].Split(' ');
-			for (int x = 0; x < cells.Length; x++) {
-				POSITION pos;
-				pos.Y = room.top + y;
-				pos.X = room.left + x;
-				string cell = cells[x];
-				if (cell.Equals("S")) { startPos = pos; cell = "."; }
-				else if (cell.Equals("G")) { goblinPos = pos; goblinCount = 1; }
-				else if (cell.Equals("RA")) exitARoomPos = pos;
-				else if (cell.Equals("RB")) exitBRoomPos = pos;
-				else if (cell.Equals("T") || cell.Equals("N")) trophyPos = pos;
-				else if (cell.Equals("a")) { AddMonster(monsterAArrY, monsterAArrX, monsterAStatus, pos); cell = "."; }
-				else if (cell.Equals("b")) { AddMonster(monsterBArrY, monsterBArrX, monsterBStatus, pos); cell = "."; }
-				else if (cell.Equals("c")) { AddMonster(monsterCArrY, monsterCArrX, monsterCStatus, pos); cell = "."; }
-				mapInfo[pos.Y, pos.X] = cell;
-			}
-		}
-		for (int y = 0; y < MAX_Y; y++)
-			for (int x = 0; x < MAX_X; x++)
-				stoneInfo[y, x] = mapInfo[y, x];
+		mapInfo = MapRows.Lay(room.rows, room.top, room.left, MAX_Y, MAX_X, (y, x, cell) => {
+			POSITION pos;
+			pos.Y = y;
+			pos.X = x;
+			if (cell.Equals("S")) { startPos = pos; return "."; }
+			if (cell.Equals("G")) { goblinPos = pos; goblinCount = 1; }
+			else if (cell.Equals("RA")) exitARoomPos = pos;
+			else if (cell.Equals("RB")) exitBRoomPos = pos;
+			else if (cell.Equals("T") || cell.Equals("N")) trophyPos = pos;
+			else if (cell.Equals("a")) { AddMonster(monsterAArrY, monsterAArrX, monsterAStatus, pos); return "."; }
+			else if (cell.Equals("b")) { AddMonster(monsterBArrY, monsterBArrX, monsterBStatus, pos); return "."; }
+			else if (cell.Equals("c")) { AddMonster(monsterCArrY, monsterCArrX, monsterCStatus, pos); return "."; }
+			return cell;
+		});
+		stoneInfo = (string[,])mapInfo.Clone();
 
 		monsterACount = monsterAArrY.Count;
 		monsterBCount = monsterBArrY.Count;

@@ -400,29 +400,20 @@ public class StoryModeGameInfo : MonoBehaviour
 		phase = 1;
 		stage = System.Array.Find(stages, s => s.chapter == ch && s.level == lv);
 
-		mapInfo = new string[MAX_Y, MAX_X];
-		for (int y = 0; y < MAX_Y; y++)
-			for (int x = 0; x < MAX_X; x++)
-				mapInfo[y, x] = ".";
-
 		phaseCount.Clear();
 		itemGetCount.Clear();
-		for (int y = 0; y < stage.rows.Length; y++) {
-			string[] cells = stage.rows[y].Split(' ');
-			for (int x = 0; x < cells.Length; x++) {
-				string cell = cells[x];
-				if (cell.Equals("a") || cell.Equals("b") || cell.Equals("c"))
-					cell = ".";
-				else if (cell.Equals("S")) {
-					startPos.Y = stage.top + y;
-					startPos.X = stage.left + x;
-				} else if (cell.Substring(0, 1).Equals("P")) {
-					phaseCount[cell] = (phaseCount.ContainsKey(cell) ? (int)phaseCount[cell] : 0) + 1;
-					itemGetCount[cell] = 0;
-				}
-				mapInfo[stage.top + y, stage.left + x] = cell;
+		mapInfo = MapRows.Lay(stage.rows, stage.top, stage.left, MAX_Y, MAX_X, (y, x, cell) => {
+			if (cell.Equals("a") || cell.Equals("b") || cell.Equals("c"))
+				return ".";
+			if (cell.Equals("S")) {
+				startPos.Y = y;
+				startPos.X = x;
+			} else if (cell.Substring(0, 1).Equals("P")) {
+				phaseCount[cell] = (phaseCount.ContainsKey(cell) ? (int)phaseCount[cell] : 0) + 1;
+				itemGetCount[cell] = 0;
 			}
-		}
+			return cell;
+		});
 		clearLevelPhaseNumber = phaseCount.Count;
 
 		mapTopIdx = stage.top;
@@ -477,16 +468,14 @@ public class StoryModeGameInfo : MonoBehaviour
 		arrY.Clear();
 		arrX.Clear();
 		status.Clear();
-		for (int y = 0; y < stage.rows.Length; y++) {
-			string[] cells = stage.rows[y].Split(' ');
-			for (int x = 0; x < cells.Length; x++) {
-				if (cells[x].Equals(code)) {
-					arrY.Add(stage.top + y);
-					arrX.Add(stage.left + x);
-					status.Add(MONSTERSTATUS.Alive);
-				}
+		MapRows.Lay(stage.rows, stage.top, stage.left, MAX_Y, MAX_X, (y, x, cell) => {
+			if (cell.Equals(code)) {
+				arrY.Add(y);
+				arrX.Add(x);
+				status.Add(MONSTERSTATUS.Alive);
 			}
-		}
+			return cell;
+		});
 	}
 
 	public void SetQuestItemArr()
