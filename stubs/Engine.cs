@@ -355,13 +355,11 @@ namespace UnityEngine
         {
             if (neverMade != null) return neverMade;
             neverMade = new HashSet<string>();
-            if (Directory.Exists(PrefabFolder))
-                foreach (string file in Directory.GetFiles(PrefabFolder, "*.prefab"))
-                {
-                    neverMade.Add(Path.GetFileNameWithoutExtension(file));
-                    foreach (string line in File.ReadAllLines(file))
-                        if (line.Trim().Length > 0) neverMade.Add(line.Trim().Split(' ')[0]);
-                }
+            foreach (KeyValuePair<string, List<string[]>> prefab in PrefabFiles())
+            {
+                neverMade.Add(prefab.Key);
+                foreach (string[] part in prefab.Value) neverMade.Add(part[0]);
+            }
             foreach (Type t in GameScripts())
                 foreach (FieldInfo f in SerializedFields(t))
                 {
@@ -461,14 +459,24 @@ namespace UnityEngine
         {
             if (prefabScripts != null) return prefabScripts;
             prefabScripts = new HashSet<Type>();
+            foreach (List<string[]> parts in PrefabFiles().Values)
+                foreach (string[] part in parts)
+                    if (part.Length > 1 && ScriptType(part[1]) is Type t) prefabScripts.Add(t);
+            return prefabScripts;
+        }
+
+        static Dictionary<string, List<string[]>> prefabFiles;
+
+        /// <summary>Each prefab placeholder file: the objects it holds, each with the script it carries.</summary>
+        static Dictionary<string, List<string[]>> PrefabFiles()
+        {
+            if (prefabFiles != null) return prefabFiles;
+            prefabFiles = new Dictionary<string, List<string[]>>();
             if (Directory.Exists(PrefabFolder))
                 foreach (string file in Directory.GetFiles(PrefabFolder, "*.prefab"))
-                    foreach (string line in File.ReadAllLines(file))
-                    {
-                        string[] parts = line.Trim().Split(' ');
-                        if (parts.Length > 1 && ScriptType(parts[1]) is Type t) prefabScripts.Add(t);
-                    }
-            return prefabScripts;
+                    prefabFiles[Path.GetFileNameWithoutExtension(file)] = File.ReadAllLines(file)
+                        .Where(line => line.Trim().Length > 0).Select(line => line.Trim().Split(' ')).ToList();
+            return prefabFiles;
         }
 
         static Type ScriptType(string name) { return GameScripts().FirstOrDefault(t => t.Name == name); }
@@ -478,15 +486,12 @@ namespace UnityEngine
         internal static GameObject LoadPrefab(string path)
         {
             if (prefabs.TryGetValue(path, out GameObject cached)) return cached;
-            string file = Path.Combine(PrefabFolder, Path.GetFileName(path) + ".prefab");
-            if (!path.StartsWith("Prefabs/", StringComparison.Ordinal) || !File.Exists(file)) return null;
+            if (!path.StartsWith("Prefabs/", StringComparison.Ordinal) || !PrefabFiles().TryGetValue(Path.GetFileName(path), out List<string[]> parts)) return null;
             GameObject asset = new GameObject(Path.GetFileName(path), false) { placeholder = true };
-            foreach (string line in File.ReadAllLines(file))
+            foreach (string[] part in parts)
             {
-                string[] parts = line.Trim().Split(' ');
-                if (parts[0].Length == 0) continue;
-                Transform child = asset.transform.FindChild(parts[0]);
-                if (parts.Length > 1) child.gameObject.assetScripts.Add(ScriptType(parts[1]));
+                Transform child = asset.transform.FindChild(part[0]);
+                if (part.Length > 1) child.gameObject.assetScripts.Add(ScriptType(part[1]));
             }
             prefabs[path] = asset;
             return asset;
