@@ -35,6 +35,7 @@ public sealed class GameHost
     void BuildScene(string name)
     {
         output.WriteLine("scene " + name);
+        Engine.SceneName = name;
         if (!controllers.TryGetValue(name, out Type controller))
         {
             output.WriteLine("no scene named " + name);
@@ -65,24 +66,30 @@ public sealed class GameHost
         }
     }
 
-    void Click(string target, string argument)
+    void Click(string target, string words)
     {
         int dot = target.LastIndexOf('.');
         string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
         MonoBehaviour script = Engine.Scripts.LastOrDefault(s => s.GetType().Name == typeName && s.gameObject.activeInHierarchy)
             ?? Engine.Scripts.LastOrDefault(s => s.GetType().Name == typeName);
         if (script == null) { output.WriteLine("no " + typeName + " to click"); return; }
+        string[] rest = words == null ? new string[0] : words.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         MethodInfo method = script.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
             .Where(m => m.Name == methodName && m.GetParameters().Length <= 1)
-            .OrderBy(m => (argument == null) == (m.GetParameters().Length == 0 || m.GetParameters()[0].IsOptional) ? 0 : 1)
+            .OrderBy(m => (rest.Length == 0) == (m.GetParameters().Length == 0 || m.GetParameters()[0].IsOptional) ? 0 : 1)
             .FirstOrDefault();
         if (method == null) { output.WriteLine("no " + target + " to click"); return; }
         ParameterInfo[] parameters = method.GetParameters();
+        // the argument where the method takes one, then the button pressed, if named
+        string argument = parameters.Length == 1 && rest.Length > 0 ? rest[0] : null;
+        string button = rest.Skip(argument == null ? 0 : 1).FirstOrDefault();
+        string refusal = button == null ? null : Engine.WhyNotPressable(button);
+        if (refusal != null) { output.WriteLine("click refused, nothing happened: " + refusal); return; }
         object[] args = new object[parameters.Length];
         if (parameters.Length == 1)
             args[0] = argument == null ? parameters[0].DefaultValue : Convert.ChangeType(argument, parameters[0].ParameterType, CultureInfo.InvariantCulture);
-        // the clicked button: the script's object, or the object the argument names where the method takes none
-        EventSystem.current.currentSelectedGameObject = parameters.Length == 0 && argument != null ? GameObject.Find(argument) : script.gameObject;
+        // the clicked button: the one named, else the script's object
+        EventSystem.current.currentSelectedGameObject = button != null ? GameObject.Find(button) : script.gameObject;
         Engine.Guarded(() => method.Invoke(script, args));
     }
 

@@ -5,6 +5,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -62,6 +63,9 @@ namespace UnityEngine
         public static bool QuitAsked;
         static int Frame { get; set; }
         public static string PrefabFolder = Path.Combine(AppContext.BaseDirectory, "Assets", "Resources", "Prefabs");
+        public static string SceneFolder = Path.Combine(AppContext.BaseDirectory, "Assets", "Scenes");
+        /// <summary>The scene being built; set by the host.</summary>
+        public static string SceneName;
 
         /// <summary>Starts a new, empty world: no objects, time zero, fresh stand-ins.</summary>
         public static void Reset(int seed = 0)
@@ -75,10 +79,8 @@ namespace UnityEngine
             UnityEngine.EventSystems.EventSystem.current = new UnityEngine.EventSystems.EventSystem();
             PlayerPrefs.Load();
             UnityEngine.Advertisements.Advertisement.Reset();
-            UnityEngine.Analytics.Analytics.Events.Clear();
             UnityEngine.Purchasing.Store.Pays = false;
             GoogleMobileAds.Api.AdLog.Entries.Clear();
-            GSC.GameServiceClass.Instance.Asked.Clear();
         }
 
         /// <summary>Attaches a script the way the host places a scene's controller.</summary>
@@ -331,6 +333,31 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The object of that name, or path of names ("StoryModeLine1/Button05"), the shown
+        /// one first; null where there is none (none is made).</summary>
+        public static GameObject Named(string path)
+        {
+            return All().Where(go => HasPath(go.transform, path)).OrderBy(go => go.activeInHierarchy ? 0 : 1).FirstOrDefault();
+        }
+
+        static bool HasPath(Transform t, string path)
+        {
+            int slash = path.LastIndexOf('/');
+            if (t == null || t.gameObject.name != path.Substring(slash + 1)) return false;
+            return slash < 0 || HasPath(t.parent, path.Substring(0, slash));
+        }
+
+        /// <summary>Why a player cannot press the named button (not shown, or its Button disabled or
+        /// not interactable); null where it can be pressed.</summary>
+        public static string WhyNotPressable(string name)
+        {
+            GameObject go = Named(name);
+            if (go == null || !go.activeInHierarchy) return name + " is not shown";
+            UnityEngine.UI.Button button = (UnityEngine.UI.Button)go.components.FirstOrDefault(c => c is UnityEngine.UI.Button && !c.destroyed);
+            if (button != null && (!button.enabled || !button.interactable)) return name + " is disabled";
+            return null;
+        }
+
         internal static GameObject Find(string name)
         {
             GameObject match = null;
@@ -447,8 +474,15 @@ namespace UnityEngine
             Unroot(go);
             go.transform.parentTransform = holder.transform;
             holder.transform.children.Add(go.transform);
-            if (type == typeof(GameObject)) { go.SetActive(false); return go; }
+            if (type == typeof(GameObject)) { go.SetActive(ShownFromStart(objectName)); return go; }
             return go.GetComponent(type);
+        }
+
+        /// <summary>Whether the scene's placeholder file lists the object as shown from the scene's start.</summary>
+        static bool ShownFromStart(string objectName)
+        {
+            string file = Path.Combine(SceneFolder, SceneName + ".unity");
+            return File.Exists(file) && File.ReadAllLines(file).Any(line => line.Trim() == objectName);
         }
 
         static bool IsEngineObject(Type type) { return typeof(Object).IsAssignableFrom(type) && !type.IsAbstract; }
@@ -467,7 +501,8 @@ namespace UnityEngine
 
         static Dictionary<string, List<string[]>> prefabFiles;
 
-        /// <summary>Each prefab placeholder file: the objects it holds, each with the script it carries.</summary>
+        /// <summary>Each prefab placeholder file: the objects it holds, each with the script it carries
+        /// or the width it has.</summary>
         static Dictionary<string, List<string[]>> PrefabFiles()
         {
             if (prefabFiles != null) return prefabFiles;
@@ -491,7 +526,9 @@ namespace UnityEngine
             foreach (string[] part in parts)
             {
                 Transform child = asset.transform.FindChild(part[0]);
-                if (part.Length > 1) child.gameObject.assetScripts.Add(ScriptType(part[1]));
+                foreach (string word in part.Skip(1))
+                    if (word.StartsWith("width=", StringComparison.Ordinal)) ((RectTransform)child).sizeDelta = new Vector2(float.Parse(word.Substring(6), CultureInfo.InvariantCulture), 0f);
+                    else child.gameObject.assetScripts.Add(ScriptType(word));
             }
             prefabs[path] = asset;
             return asset;

@@ -106,7 +106,7 @@ namespace UnityEngine
             return null;
         }
 
-        public void SendMessage(string methodName)
+        public void SendMessage(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             bool received = false;
             foreach (Component c in components.ToArray())
@@ -117,11 +117,13 @@ namespace UnityEngine
                 received = true;
                 m.Invoke(c, null);
             }
-            if (!received) Engine.Log("warning: SendMessage " + methodName + " has no receiver on " + name);
+            if (!received && options == SendMessageOptions.RequireReceiver) Engine.Log("warning: SendMessage " + methodName + " has no receiver on " + name);
         }
 
         public static GameObject Find(string name) { return Engine.Find(name); }
     }
+
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
     public class Component : Object
     {

@@ -16,7 +16,8 @@ public class MainJobsTests
         Assert.NotEmpty(play.Text("LastTimeGotGoblerReward"));
 
         screen = play.Do("click Main.OnStoryModeButtonClicked\nwait 2\nclick Main.OnMenuBackButtonClicked\nwait 20\nshow");
-        Assert.Contains("RemainSecondsValue \"30 min\"", screen);
+        // the reward time is saved to the whole second, so a second may have passed
+        Assert.Matches("RemainSecondsValue \"(29|30) min\"", screen);
         Assert.Contains("\"Nothing for you now. Come back later!\"", play.Do("click Main.OnGoblerRewardButtonClicked\nwait 1\nshow"));
         play.Do("click Main.OnGoblerRewardPopUpNoClicked\nwait 1");
         Assert.Equal(210, play.Int("Gold"));
@@ -60,15 +61,16 @@ public class MainJobsTests
     public void TheBackKeyClosesWhatIsOpenFirstAndLeavesAModeMenu()
     {
         using Play play = new Play("FreeScrollAndPortal=1");
-        string screen = play.Do("wait 3\nclick Main.OnSettingsButtonClicked\nwait 2\nback\nwait 1\nshow");
+        Assert.Contains("MenuManager", play.Do("wait 3\nclick Main.OnSettingsButtonClicked\nwait 2\nshow"));
+        string screen = play.Do("back\nwait 1\nshow");
         Assert.DoesNotContain("MenuManager", screen);
         Assert.DoesNotContain("Quit the game?", screen);
 
-        play.Do("click Main.OnCallShopButtonClicked\nwait 2");
+        Assert.Contains("ShopPopUpPanel", play.Do("click Main.OnCallShopButtonClicked\nwait 2\nshow"));
         Assert.DoesNotContain("ShopPopUpPanel", play.Do("back\nwait 1\nshow"));
 
         Assert.Contains("\"SELECT A STAGE\"", play.Do("click Main.OnStoryModeButtonClicked\nwait 2\nshow"));
-        Assert.Contains("TitleImage", play.Do("back\nwait 2\nshow"));
+        TitleTests.AssertTitle(play.Do("back\nwait 2\nshow"));
     }
 
     [Fact]

@@ -160,6 +160,16 @@ public class MenuTests
     }
 
     [Fact]
+    public void TheEpisodeAfterStageTenIsTheNextChaptersFirst()
+    {
+        using Play play = OpenMenu("wait 3\nclick Main.OnSettingsButtonClicked\nwait 2\nclick MenuScript.OnEpisodeButtonClicked\nwait 1",
+            "BestMovesC01L09Easy=5", "BestMovesC01L10Easy=5", "BestMovesC02L01Easy=5");
+        play.Do("click MenuScript.OnEpisodeStoryModeStageButtonClicked 0110\nwait 2");
+        Assert.Contains("PopUpMessage \"See the next episode?\"", play.Do("click EpisodeDialogScript.OnDialogNextClicked\nwait 2\nshow"));
+        Assert.Contains("CharDialogText \"The forest's stones rise quest by quest.\"", play.Do("click EpisodeDialogScript.OnNextDialogPopUpContinueButtonClicked\nwait 1\nshow"));
+    }
+
+    [Fact]
     public void TheEpisodeDialogGoesOnToTheNextClearedStageAndCloses()
     {
         using Play play = OpenMenu("wait 3\nclick Main.OnSettingsButtonClicked\nwait 2\nclick MenuScript.OnEpisodeButtonClicked\nwait 1",
@@ -169,7 +179,9 @@ public class MenuTests
         Assert.Contains("Button03 [sprQuestionGrey]", screen);
         Assert.Contains("DungeonModeLine1\n        Button01 [sprNPCKnight0]", screen);
 
-        screen = play.Do("click MenuScript.OnEpisodeStoryModeStageButtonClicked 0101\nwait 2\nshow");
+        Assert.Contains("refused", play.Do("click MenuScript.OnEpisodeStoryModeStageButtonClicked 0103 StoryModeLine1/Button03\nclick MenuScript.OnEpisodeDungeonModeStageButtonClicked 2 DungeonModeLine1/Button02"));
+        Assert.DoesNotContain("EpisodeDialogPanel", play.Screen());
+        screen = play.Do("click MenuScript.OnEpisodeStoryModeStageButtonClicked 0101 StoryModeLine1/Button01\nwait 2\nshow");
         Assert.Contains("CharDialogText \"Welcome, Don. Gather what the village needs.\"", screen);
         Assert.Contains("PopUpMessage \"See the next episode?\"", play.Do("click EpisodeDialogScript.OnDialogNextClicked\nwait 2\nshow"));
         Assert.Contains("CharDialogText \"Well done! Now go further.\"", play.Do("click EpisodeDialogScript.OnNextDialogPopUpContinueButtonClicked\nwait 1\nshow"));

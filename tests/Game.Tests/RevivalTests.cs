@@ -161,14 +161,10 @@ public class RevivalTests
     [Fact]
     public void ADeathInRoomA1StartsANewRunAtOnce()
     {
-        using Play play = new Play("InfiniteModeOpened=1");
-        play.Do("wait 3\nclick Main.OnInfiniteModeButtonClicked\nwait 2\nclick Main.OnInfiniteModeStartNewButtonClicked\nwait 4");
-        play.Swipes("rd", 5);
-        play.Do("click InfiniteModeScene.OnTreasurePanelCloseButtonClicked\nwait 1");
-        // worn down to the last life
-        SecuredPlayerPrefs.SetInt("InfiniteLifeCount", 1);
-        SecuredPlayerPrefs.SetInt("InfiniteSwordCount", 0);
-        play.Swipes("l", 4);
+        // a run saved in A1 on its last life, with no sword
+        using Play play = new Play("InfiniteModeOpened=1", "InfiniteRoomName=A1", "InfiniteLifeCount=1", "InfiniteSwordCount=0");
+        play.Do("wait 3\nclick Main.OnInfiniteModeButtonClicked\nwait 2\nclick Main.OnInfiniteModeContinueButtonClicked\nwait 4");
+        play.Swipes("r", 5);
         Assert.Contains("GameOverPanel", play.Screen());
         string screen = Continue(play);
         Assert.DoesNotContain("RevivalPopUpPanel", screen);

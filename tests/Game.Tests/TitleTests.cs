@@ -7,8 +7,10 @@ public class TitleTests
     public void TheStartReachesTheTitleWithItsTextsAndAFirstRunGift()
     {
         using Play play = new Play();
-        Assert.DoesNotContain("scene Main", play.Do("wait 0.4"));
+        Assert.Contains("Logo [Logo]", play.Do("wait 0.2\nshow"));
+        Assert.DoesNotContain("scene Main", play.Do("wait 0.2"));
         Assert.Contains("scene Main", play.Do("wait 0.2"));
+        Assert.Contains("LogoHolder\n    Logo [Logo]", play.Do("wait 0.2\nshow"));
 
         string screen = play.Do("wait 3\nshow");
         Assert.Contains("TitleImage [sprMainTitleEN]", screen);
@@ -42,9 +44,12 @@ public class TitleTests
         Assert.Contains("Chapter1Level4Button [UnclearedLevelButtonTemplate]\nChapter1Level5Button", screen);
         Assert.Contains("Chapter1Level2Button [ClearedLevelButtonTemplate]\n  StageButtonText \"2\"\n  StarPointPanel\n    Star1 [sprStarCleared]\n    Star2 [sprStarCleared]\n    Star3 [sprStarUncleared]", screen);
         Assert.Contains("BS1Button [sprBonusStageUnavailable]", screen);
+        Assert.Contains("EasyButton [sprDifficultyEasy]", screen);
+        Assert.Contains("HardButton [sprDifficultyUnchosen]", screen);
 
         screen = play.Do("click Main.OnDifficultyHardButtonClicked\nwait 1\nshow");
         Assert.Equal(0, play.Int("StoryDifficultyEasy"));
+        Assert.Contains("HardButton [sprDifficultyHard]", screen);
         Assert.Contains("Chapter1Level2Button [UnclearedLevelButtonTemplate]", screen);
         Assert.Contains("DifficultyText \"<size=30>- HARD</size>\"", screen);
     }
@@ -77,11 +82,18 @@ public class TitleTests
         using Play play = new Play("InfiniteModeOpened=1", "TimeAttackModeOpened=1", "TimeAttackBestScore=12345");
         play.Do("wait 3");
         Assert.Contains("\"SELECT A STAGE\"", play.Do("swipe left\nwait 2\nshow"));
-        Assert.Contains("TitleImage", play.Do("swipe right\nwait 2\nshow"));
+        AssertTitle(play.Do("swipe right\nwait 2\nshow"));
         Assert.Contains("\"START NEW\"", play.Do("swipe right\nwait 2\nshow"));
         play.Do("swipe left\nwait 2");
         Assert.Contains("BestScore \"12,345\"", play.Do("swipe down\nwait 2\nshow"));
-        Assert.Contains("TitleImage", play.Do("swipe up\nwait 2\nshow"));
+        AssertTitle(play.Do("swipe up\nwait 2\nshow"));
+    }
+
+    /// <summary>The title, and no mode menu, is on the screen.</summary>
+    internal static void AssertTitle(string screen)
+    {
+        Assert.Contains("TitlePanel", screen);
+        Assert.DoesNotContain("ModePanel", screen);
     }
 
     [Fact]
@@ -94,7 +106,11 @@ public class TitleTests
         Assert.Equal(1, play.Int("Level"));
 
         using Play bonus = new Play("BestMovesC01L05Easy=7");
-        bonus.Do("wait 3\nclick Main.OnStoryModeButtonClicked\nwait 2\nclick Main.OnBonusStageButtonClicked 1\nwait 2");
+        string refused = bonus.Do("wait 3\nclick Main.OnStoryModeButtonClicked\nwait 2\nclick Main.OnChapterLevelButtonClicked 8 Chapter1Level8Button\nclick Main.OnBonusStageButtonClicked 2 BS2Button\nwait 2");
+        Assert.Contains("click refused, nothing happened: Chapter1Level8Button is disabled", refused);
+        Assert.Contains("click refused, nothing happened: BS2Button is disabled", refused);
+        Assert.DoesNotContain("scene StoryMode", refused);
+        bonus.Do("click Main.OnBonusStageButtonClicked 1 BS1Button\nwait 2");
         Assert.Equal(0, bonus.Int("Chapter"));
         Assert.Equal(1, bonus.Int("Level"));
     }
@@ -103,7 +119,10 @@ public class TitleTests
     public void TheGameServiceIsAskedToSignInAndNeverSignsIn()
     {
         using Play play = new Play();
-        play.Do("wait 3\nclick Main.OnGameServiceLoginButtonClicked\nclick Main.OnGameServiceLeaderboardsButtonClicked");
-        Assert.Equal(new[] { "Authenticate", "Authenticate", "ShowLeaderboardsUI LEADERBOARD_ID_PLACEHOLDER" }, GSC.GameServiceClass.Instance.Asked);
+        Assert.Contains("game service: sign in", play.Do("wait 3"));
+        string screen = play.Screen();
+        Assert.Contains("GameServicePanel\n      NotLoggedInPanel\n        GameServiceButton", screen);
+        Assert.DoesNotContain("LoggedInPanel\n        AchievementButton", screen);
+        Assert.Contains("game service: leaderboard LEADERBOARD_ID_PLACEHOLDER", play.Do("click Main.OnGameServiceLeaderboardsButtonClicked"));
     }
 }

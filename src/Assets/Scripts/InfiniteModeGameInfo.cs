@@ -69,9 +69,9 @@ public class InfiniteModeGameInfo : MonoBehaviour
 	static RoomData[] rooms = new RoomData[] {
 		new RoomData("A1", "A2", "", "", 4, 2, new string[] {
 			"B B B B B B B",
-			"B S . . . . B",
+			"B S . . a . B",
 			"B . . . . . B",
-			"B . . a . J B",
+			"B . . . . J B",
 			"B . . . . B B",
 			"B RA . . . . B",
 			"B B B B B B B",

@@ -180,13 +180,13 @@ public class ShopPopUpScript : MonoBehaviour
 		Destroy(shopPanel.gameObject);
 	}
 
-	// the scene and the popups that are open hear of the shop's results
+	// the scene and the popups that are open hear of the shop's results (a popup, of those it listens for)
 	void SendToGameSceneAndPopUps(string message)
 	{
 		GameObject.Find("GameSceneManager").SendMessage(message);
 		foreach (string manager in new string[] { "RevivalManager", "PortalManager", "MenuManager" }) {
 			if (GameObject.Find(manager) != null)
-				GameObject.Find(manager).SendMessage(message);
+				GameObject.Find(manager).SendMessage(message, SendMessageOptions.DontRequireReceiver);
 		}
 	}
 }

@@ -1,17 +1,13 @@
 using UnityEngine;
 using System.Collections;
-using System.Collections.Generic;
-using UnityEngine.Analytics;
+using UnityEngine.UI;
 
 public class TimeAttackModeScene : MonoBehaviour
 {
-	public enum ActionAfterShowingInterstitial { GoToMainScene = 0, RevivalPopUp, Undefined }
-
-	private static Dictionary<string, object> dict = new Dictionary<string, object>();
+	public enum ActionAfterShowingInterstitial { GoToMainScene = 0, Undefined }
 
 	public AdmobTimeAttackScript myAdmob;
 	public GameOverScript gameOver;
-	public Utility util;
 
 	private IAPurchaser iapPurchaser;
 	private ZENRATIAUnityAdsScript unityAdsManager;
@@ -97,6 +93,7 @@ public class TimeAttackModeScene : MonoBehaviour
 		gameOver.BindGameScene();
 		gameOver.HideGameOverPanel();
 
+		OnLanguageSettingChanged();
 		StartCoroutine(PlayBGM(BG.BGM.Default));
 		loadingPanel.GetComponent<LoadingScript>().StopLoadingPanelImmediate();
 
@@ -126,12 +123,8 @@ public class TimeAttackModeScene : MonoBehaviour
 	{
 		if (GameObject.Find("CommonPopUpPanel") != null) {
 			GameObject.Find("CommonPopUpPanel").transform.FindChild("CommonPopUpManager").GetComponent<CommonPopUpScript>().OnOKButtonClicked();
-		} else if (GameObject.Find("ShopPopUpPanel") != null) {
-			GameObject.Find("ShopPopUpPanel").transform.FindChild("ShopManager").GetComponent<ShopPopUpScript>().OnPopUpCloseButtonClicked();
 		} else if (GameObject.Find("MenuPanel") != null) {
 			GameObject.Find("MenuPanel").transform.FindChild("MenuManager").GetComponent<MenuScript>().OnCloseButtonClicked();
-		} else if (GameObject.Find("RevivalPopUpPanel") != null) {
-			GameObject.Find("RevivalPopUpPanel").transform.FindChild("RevivalManager").GetComponent<RevivalPopUpScript>().OnRetryButtonClicked();
 		} else if (gameOver.IsActiveSelf()) {
 			gameOver.GameOverContinueButtonClicked();
 		} else {
@@ -211,7 +204,7 @@ public class TimeAttackModeScene : MonoBehaviour
 	{
 		efManager.PlayEffect(EF.Effect.Select);
 		bShowInterstitialThisTime = !bHairBandPurchased;
-		actionAfterInterstitial = ActionAfterShowingInterstitial.RevivalPopUp;
+		actionAfterInterstitial = ActionAfterShowingInterstitial.GoToMainScene;
 		if (bShowInterstitialThisTime) {
 			myAdmob.ShowInterstitial();
 		} else {
@@ -229,74 +222,16 @@ public class TimeAttackModeScene : MonoBehaviour
 	{
 		if (actionAfterInterstitial == ActionAfterShowingInterstitial.GoToMainScene) {
 			GoMainScene();
-		} else if (actionAfterInterstitial == ActionAfterShowingInterstitial.RevivalPopUp) {
-			StartCoroutine(CallRevivalPopUp());
 		}
-	}
-
-	IEnumerator CallRevivalPopUp()
-	{
-		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/RevivalPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
-		yield return new WaitForEndOfFrame();
-		go.transform.SetParent(GameObject.Find("Canvas").transform, false);
-		go.name = "RevivalPopUpPanel";
 	}
 	#endregion
 
-	#region revival
-	public void OnRevivalPopUpRetryButtonClicked()
+	#region language
+	public void OnLanguageSettingChanged()
 	{
-		gameOver.HideGameOverPanel();
-		dict.Clear();
-		dict["resurrected_by"] = "no_retry";
-		Analytics.CustomEvent("TimeAttackModeResurrect", dict);
-	}
-
-	public void OnUseScrollButtonClicked()
-	{
-		gameOver.HideGameOverPanel();
-		dict.Clear();
-		dict["resurrected_by"] = "scroll";
-		Analytics.CustomEvent("TimeAttackModeResurrect", dict);
-	}
-
-	public void OnRevivalRewardVideoButtonClicked()
-	{
-		gameOver.HideGameOverPanel();
-		unityAdsManager.RefreshGameSceneObject();
-		unityAdsManager.ShowAdsButtonClicked(ZENRATIAUnityAdsScript.VIDEOADS_CALLSTATUS.REVIVAL, 0);
-	}
-
-	void OnRevivalShowRewardVideoFinished()
-	{
-		SecuredPlayerPrefs.SetInt("ShowAdsStatus", 0);
-		SecuredPlayerPrefs.Save();
-		dict.Clear();
-		dict["resurrected_by"] = "video_ads";
-		Analytics.CustomEvent("TimeAttackModeResurrect", dict);
-	}
-
-	void OnDoubleRewardsVideoFinished()
-	{
-		util.SetGold(util.GetGold() + SecuredPlayerPrefs.GetInt("ShowAdsReward", 0));
-		SecuredPlayerPrefs.SetInt("ShowAdsStatus", 0);
-		SecuredPlayerPrefs.SetInt("ShowAdsReward", 0);
-		SecuredPlayerPrefs.Save();
-	}
-	#endregion
-
-	#region shop
-	public void OnShopPopUpClosed()
-	{
-		if (GameObject.Find("RevivalPopUpPanel") == null && GameObject.Find("MenuPanel") == null) {
-			SetStopDetectGesture(false);
-		}
-	}
-
-	public void OnShopPopUpBuyHairBandSuccess()
-	{
-		bHairBandPurchased = (SecuredPlayerPrefs.GetInt("BetaHairBandPurchased", 0) == 1) ? true : false;
-		myAdmob.HideAndDestroyAll();
+		Text modeText = GameObject.Find("ModeText").GetComponent<Text>();
+		modeText.font = (localString.GetLangCode() == 3) ? Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
+		modeText.text = localString.GetLocalizedStringInMainScene("MAIN_TIMEATTACK_BUTTON");
 	}
 	#endregion
 }

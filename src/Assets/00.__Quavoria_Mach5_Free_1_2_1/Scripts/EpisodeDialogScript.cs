@@ -238,7 +238,7 @@ public class EpisodeDialogScript : MonoBehaviour
             int nextCh = chapter;
 
             if (nextLv > 10)
-                nextCh++;
+                { nextCh++; nextLv = 1; }
 
             bool bMapComplete = (SecuredPlayerPrefs.GetInt("BestMovesC" + nextCh.ToString("D2") + "L" + nextLv.ToString("D2"), -1) == -1
                 && SecuredPlayerPrefs.GetInt("BestMovesC" + nextCh.ToString("D2") + "L" + nextLv.ToString("D2") + "Easy", -1) == -1) ? true : false;
@@ -323,7 +323,7 @@ public class EpisodeDialogScript : MonoBehaviour
         {
             level++;
             if (level > 10)
-                chapter++;
+                { chapter++; level = 1; }
 
             LoadDialogString(chapter, level);
             dialogStep = 0;
