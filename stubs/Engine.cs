@@ -347,12 +347,14 @@ namespace UnityEngine
             return slash < 0 || HasPath(t.parent, path.Substring(0, slash));
         }
 
-        /// <summary>Why a player cannot press the named button (not shown, or its Button disabled or
-        /// not interactable); null where it can be pressed.</summary>
+        /// <summary>Why a player cannot press the named button (not shown: inactive, or under a canvas
+        /// group that takes no touches; or its Button disabled or not interactable); null where it can be pressed.</summary>
         public static string WhyNotPressable(string name)
         {
             GameObject go = Named(name);
             if (go == null || !go.activeInHierarchy) return name + " is not shown";
+            for (Transform t = go.transform; t != null; t = t.parent)
+                if (t.gameObject.components.Any(c => c is CanvasGroup g && !c.destroyed && !g.blocksRaycasts)) return name + " is not shown";
             UnityEngine.UI.Button button = (UnityEngine.UI.Button)go.components.FirstOrDefault(c => c is UnityEngine.UI.Button && !c.destroyed);
             if (button != null && (!button.enabled || !button.interactable)) return name + " is disabled";
             return null;

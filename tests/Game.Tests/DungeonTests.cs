@@ -17,7 +17,7 @@ public class DungeonTests
     static string Room(Play play) { return play.Script<InfiniteModeGameInfo>().roomName; }
 
     [Fact]
-    public void ARunFromA1ReachesAChestAnExitTheGoblerAndAGemRoom()
+    public void ARunFromA1GoesDownFloorsThroughChestDoorsAndTheGoblerToAGemRoom()
     {
         using Play play = Run(StartNew, "Gold=150");
         Assert.Equal("A1", Room(play));
@@ -47,11 +47,48 @@ public class DungeonTests
 
         play.Swipes("ldd", 6);
         Assert.Equal("A4", Room(play));
-        play.Swipes("r", 6);
+        // floor by floor: A4, A5, B6 (its chest on the way), E7, then F8 on the eighth floor holds gem 2
+        play.Swipes("ur" + "ld" + "d", 6);
+        Assert.Equal("B6", Room(play));
+        play.Do("click InfiniteModeScene.OnTreasurePanelCloseButtonClicked\nwait 1");
+        play.Swipes("r" + "uldr", 6);
+        Assert.Equal("F8", Room(play));
+        Assert.Contains("CurrentRoomNameText \"FLOOR 8F\"", play.Screen());
+        play.Swipes("lu", 6);
         Assert.Contains("Text \"You found a gem!\"", play.Screen());
-        Assert.Equal('1', play.Text("GotTrophy")[0]);
+        Assert.Equal("0100000000000000000000000000000", play.Text("GotTrophy"));
         Assert.Contains("scene Main", play.Do("click InfiniteModeScene.OnTreasurePanelCloseButtonClicked\nwait 5"));
         Assert.Equal("A1", play.Text("InfiniteRoomName"));
+
+        // the minimap frames the gem's room as a cleared one
+        screen = play.Do("click Main.OnSettingsButtonClicked\nwait 2\nclick MenuScript.OnMiniMapButtonClicked\nwait 1\nshow");
+        Assert.Contains("ImageF08F [sprMiniMap3]", screen);
+        Assert.Contains("ImageE07F [sprMiniMap0]", screen);
+        Assert.Contains("ProgressText \"8 / 209 (3.8%)\"", screen);
+    }
+
+    [Fact]
+    public void TheGoblersRightPocketGivesItsOwnItemAndARefusalChangesNone()
+    {
+        using Play play = Run(Continue, "InfiniteRoomName=A2", "InfiniteLifeCount=3", "InfiniteSwordCount=2", "Gold=100");
+        InfiniteModeGameInfo info = play.Script<InfiniteModeGameInfo>();
+        play.Swipes("r", 4);
+        Assert.Equal(InfiniteModeGameInfo.GOBLINSHOPITEM.MapPiece, info.leftItem);
+        Assert.Equal(InfiniteModeGameInfo.GOBLINSHOPITEM.Sword, info.rightItem);
+        string screen = play.Do("click InfiniteModeScene.GoblinShopRightButtonClicked RightButton\nwait 1\nshow");
+        Assert.Equal(3, play.Int("InfiniteSwordCount"));
+        Assert.Equal(string.Empty, play.Text("GotTrophy"));
+        Assert.Contains("RightButton", screen);
+        Assert.DoesNotContain("LeftButton", screen);
+        Assert.Contains("ResultText \"+1 SWORD\"", screen);
+        Assert.Contains("refused", play.Do("click InfiniteModeScene.GoblinShopLeftButtonClicked LeftButton"));
+
+        using Play poor = Run(Continue, "InfiniteRoomName=A2", "InfiniteLifeCount=3", "InfiniteSwordCount=2", "Gold=0");
+        info = poor.Script<InfiniteModeGameInfo>();
+        poor.Swipes("r", 4);
+        Assert.Contains("PopUpMessage \"Not enough gold.\"", poor.Do("click InfiniteModeScene.GoblinShopRightButtonClicked RightButton\nwait 1\nshow"));
+        Assert.Equal(InfiniteModeGameInfo.GOBLINSHOPITEM.MapPiece, info.leftItem);
+        Assert.Equal(2, poor.Int("InfiniteSwordCount"));
     }
 
     [Fact]
@@ -94,6 +131,18 @@ public class DungeonTests
     }
 
     [Fact]
+    public void AnEndlessSlideThroughAnOpenEdgeCostsALife()
+    {
+        // C12's third row is open at both edges and holds no stone
+        using Play play = Run(Continue, "InfiniteRoomName=C12", "InfiniteLifeCount=3", "InfiniteSwordCount=3");
+        play.Swipes("lu", 3);
+        Assert.Equal(3, play.Int("InfiniteLifeCount"));
+        play.Swipes("l", 6);
+        Assert.Equal(2, play.Int("InfiniteLifeCount"));
+        Assert.Equal("C12", Room(play));
+    }
+
+    [Fact]
     public void AChestGivesItsItemOnce()
     {
         using Play play = Run(StartNew);
@@ -106,16 +155,28 @@ public class DungeonTests
     }
 
     [Fact]
+    public void AMapPieceFromTheGoblerShowsInTheGemListOpenedInTheDungeon()
+    {
+        using Play play = Run(Continue, "InfiniteRoomName=A2", "InfiniteLifeCount=3", "InfiniteSwordCount=2", "Gold=100");
+        play.Swipes("r", 4);
+        play.Do("click InfiniteModeScene.GoblinShopLeftButtonClicked LeftButton\nwait 1\nclick InfiniteModeScene.GoblinShopCloseButtonClicked false\nwait 1");
+        Assert.Equal("2000000000000000000000000000000", play.Text("GotTrophy"));
+        string screen = play.Do("click InfiniteModeScene.OnMenuButtonClicked\nwait 2\nclick MenuScript.OnTreasureButtonClicked\nwait 1\nshow");
+        Assert.Contains("TrophyImage01 [sprTrophy32]\n          MapAImage [sprMapMark0]", screen);
+    }
+
+    [Fact]
     public void AnEpisodeRoomEndsTheRunWithItsDialog()
     {
-        using Play play = Run(Continue, "InfiniteRoomName=B3", "InfiniteLifeCount=3", "InfiniteSwordCount=3");
-        play.Swipes("d", 6);
-        Assert.Equal("B4", Room(play));
-        play.Swipes("r", 6);
+        // a run saved in A9, one of the two rooms whose doors lead to F10, the second episode's room
+        using Play play = Run(Continue, "InfiniteRoomName=A9", "InfiniteLifeCount=3", "InfiniteSwordCount=3", "GotEpisode=1000000000000000");
+        play.Swipes("ul", 6);
+        Assert.Equal("F10", Room(play));
+        play.Swipes("urd", 6);
         Assert.Contains("Text \"You found a new episode!\"", play.Screen());
-        Assert.Equal("1000000000000000", play.Text("GotEpisode"));
+        Assert.Equal("1100000000000000", play.Text("GotEpisode"));
         string screen = play.Do("click InfiniteModeScene.OnTreasurePanelCloseButtonClicked\nwait 3\nshow");
-        Assert.Contains("CharNameText \"SIR STEVE\"", screen);
+        Assert.Contains("CharDialogText \"Got gold, customer?\"", screen);
         string shown = play.Do("click DialogScript.OnDialogNextClicked\nwait 5\nshow");
         Assert.Contains("scene Main", shown);
         Assert.Contains("\"START NEW\"", shown);

@@ -109,7 +109,7 @@ public class MainJobsTests
     {
         using Play play = new Play("FreeScrollAndPortal=1", "BestMovesC01L04Easy=5");
         play.Do("wait 3\nclick Main.OnChapterLevelButtonClicked 5\nwait 4");
-        play.Swipes("rduld", 4);
+        play.Swipes("rduldrurdlu", 4);
         play.Do("wait 4\nclick StoryModeScene.OnStageClearGoNextStageButtonClicked\nwait 3\nclick DialogScript.OnDialogNextClicked\nwait 2");
         Assert.Contains("ReviewPopUpPanel", play.Screen());
         play.Do("click ReviewPopUpScript.OnNoButtonClicked\nwait 2");

@@ -120,22 +120,24 @@ public class MenuTests
     public void TheMinimapShowsVisitedRoomsAndItsPortalGoesToOne()
     {
         using Play play = OpenMenu("wait 3\nclick Main.OnSettingsButtonClicked\nwait 2\nclick MenuScript.OnMiniMapButtonClicked\nwait 1",
-            "InfiniteModeOpened=1", "PortalCount=1", "MiniMapRoomOpen1=1", "MiniMapRoomOpen2=1", "MiniMapRoomOpen3=10");
+            "InfiniteModeOpened=1", "PortalCount=1", "MiniMapRoomOpen1=1", "MiniMapRoomOpen2=1", "MiniMapRoomOpen3=10", "MiniMapRoomOpen15=000000000010000000");
         string screen = play.Screen();
         Assert.Contains("ImageA02F [sprMiniMap0]", screen);
         Assert.Contains("ImageB03F [sprMiniMap2]", screen);
-        Assert.Contains("ProgressText \"3 / 209 (1.4%)\"", screen);
+        Assert.Contains("ImageK15F [sprMiniMap0]", screen);
+        Assert.Contains("ProgressText \"4 / 209 (1.9%)\"", screen);
         Assert.Contains("PortalCurrentHave \"X 1\"", screen);
 
         Assert.Contains("\"No portal is needed for the first room.\"", play.Do("click MenuScript.OnMapMarkClicked ImageA01F\nwait 1\nshow"));
         play.Do("click CommonPopUpScript.OnOKButtonClicked\nwait 1");
         Assert.Contains("\"You have not visited this room yet.\"", play.Do("click MenuScript.OnMapMarkClicked ImageB03F\nwait 1\nshow"));
         play.Do("click CommonPopUpScript.OnOKButtonClicked\nwait 1");
-        Assert.Contains("\"Use a portal to go to this room?\"", play.Do("click MenuScript.OnMapMarkClicked ImageA02F\nwait 1\nshow"));
+        Assert.Contains("\"Use a portal to go to this room?\"", play.Do("click MenuScript.OnMapMarkClicked ImageK15F\nwait 1\nshow"));
 
         Assert.Contains("scene InfiniteMode", play.Do("click PortalPopUpScript.OnYesButtonClicked\nwait 5"));
         Assert.Equal(0, play.Int("PortalCount"));
-        Assert.Equal("A2", play.Script<InfiniteModeGameInfo>().roomName);
+        Assert.Equal("K15", play.Script<InfiniteModeGameInfo>().roomName);
+        Assert.Contains("CurrentRoomNameText \"FLOOR 15F\"", play.Screen());
     }
 
     [Fact]
@@ -151,10 +153,11 @@ public class MenuTests
     [Fact]
     public void TheGemListShowsTheGemsAndTheMapPiecesHints()
     {
-        using Play play = OpenMenu("wait 3\nclick Main.OnTrophyButtonClicked\nwait 2", "GotTrophy=2100000000000000000000000000000");
+        // gem 2 lies in F8, behind the doors of D7 and E7
+        using Play play = OpenMenu("wait 3\nclick Main.OnTrophyButtonClicked\nwait 2", "GotTrophy=1200000000000000000000000000000");
         string screen = play.Screen();
-        Assert.Contains("TrophyImage01 [sprTrophy32]\n          MapAImage [sprMapMark0]\n          MapBImage [sprMapMark1]", screen);
-        Assert.Contains("TrophyImage02 [sprTrophy2]", screen);
+        Assert.Contains("TrophyImage02 [sprTrophy32]\n          MapAImage [sprMapMark3]\n          MapBImage [sprMapMark4]", screen);
+        Assert.Contains("TrophyImage01 [sprTrophy1]", screen);
         Assert.Contains("TrophyImage31 [sprTrophy0]", screen);
         Assert.Contains("RatioText \" (1/31)\"", screen);
     }

@@ -17,6 +17,20 @@ public class RevivalTests
     static string Continue(Play play) { return play.Do("click GameOverScript.GameOverContinueButtonClicked\nwait 4\nshow"); }
 
     [Fact]
+    public void AfterARevivalTheQuestBoxShowsTheQuestsItemsUnlitAgain()
+    {
+        // stage 1-10: the first quest, one of the second quest's two items, then the flame
+        using Play play = new Play("BestMovesC01L09Easy=5", "FreeScrollAndPortal=1", "ScrollCount=1");
+        play.Do("wait 3\nclick Main.OnStoryModeButtonClicked\nwait 2\nclick Main.OnChapterLevelButtonClicked 10\nwait 4");
+        play.Swipes("lurduld", 4);
+        Assert.Contains("QuestPanelItem1 [sprQuestItem20]\n", play.Screen());
+        play.Swipes("ru", 4);
+        Continue(play);
+        string screen = play.Do("click RevivalPopUpScript.OnUseScrollButtonClicked\nwait 2\nshow");
+        Assert.Contains("QuestPanelItem1 [sprQuestItem20] alpha 0.5\n      QuestPanelItem2 [sprQuestItem20] alpha 0.5", screen);
+    }
+
+    [Fact]
     public void AStoryScrollRevivalResumesTheQuestWithTheHeroUnbeatable()
     {
         using Play play = DieInStageOneSevenQuestTwo("ScrollCount=2");

@@ -107,20 +107,47 @@ public class StoryTests
     }
 
     [Fact]
-    public void AGoblinStepsTowardTheHeroEachTimeHeStopsAndDemonsSlideAndMerge()
+    public void AGoblinComesInWithTheThirdQuestOfStageOneFiveStepsTowardTheHeroAndEndsACarelessGame()
     {
-        using Play goblin = StartStage(5, "BestMovesC01L04Easy=5");
-        StoryModeGameInfo info = goblin.Script<StoryModeGameInfo>();
-        int x = info.monsterBArrX[0];
-        goblin.Swipes("r");
-        Assert.Equal(x - 1, info.monsterBArrX[0]);
+        using Play play = StartStage(5, "BestMovesC01L04Easy=5");
+        StoryModeGameInfo info = play.Script<StoryModeGameInfo>();
+        Assert.DoesNotContain("MonsterBImage00 [sprMonsterB", play.Screen());
+        play.Swipes("rduld");
+        Assert.Equal(3, info.phase);
+        string screen = play.Do("wait 2\nshow");
+        Assert.Contains("TutorialHelp \"A goblin steps closer each time Don stops.\"", screen);
+        Assert.Contains("MonsterBImage00 [sprMonsterB", screen);
+        play.Swipes("u");
+        Assert.Contains("GameOverImage [Animation/gameover_goblin", play.Screen());
 
-        using Play demons = StartStage(8, "BestMovesC01L07Easy=5");
-        info = demons.Script<StoryModeGameInfo>();
+        using Play careful = StartStage(5, "BestMovesC01L04Easy=5");
+        info = careful.Script<StoryModeGameInfo>();
+        careful.Swipes("rduld");
+        (int, int) goblin = (info.monsterBArrY[0], info.monsterBArrX[0]);
+        careful.Swipes("r");
+        Assert.Equal(1, System.Math.Abs(info.monsterBArrY[0] - goblin.Item1) + System.Math.Abs(info.monsterBArrX[0] - goblin.Item2));
+        careful.Swipes("urdlu");
+        careful.Do("wait 4");
+        Assert.Equal(11, careful.Int("BestMovesC01L05Easy"));
+    }
+
+    [Fact]
+    public void DemonsSlideTheWayTheHeroSlidesMergeAndEndACarelessGameOfStageOneEight()
+    {
+        using Play play = StartStage(8, "BestMovesC01L07Easy=5");
+        StoryModeGameInfo info = play.Script<StoryModeGameInfo>();
         Assert.Equal(3, info.monsterCStatus.Count(s => s == StoryModeGameInfo.MONSTERSTATUS.Alive));
-        demons.Swipes("l");
-        Assert.Single(info.monsterCStatus, s => s == StoryModeGameInfo.MONSTERSTATUS.Alive);
-        Assert.Equal(3, info.monsterCArrX.Distinct().Count() + info.monsterCStatus.Count(s => s == StoryModeGameInfo.MONSTERSTATUS.Dead));
+        play.Swipes("l");
+        Assert.Equal(2, info.monsterCStatus.Count(s => s == StoryModeGameInfo.MONSTERSTATUS.Alive));
+
+        using Play careless = StartStage(8, "BestMovesC01L07Easy=5");
+        careless.Swipes("dl");
+        Assert.Contains("GameOverImage [Animation/gameover_demon", careless.Screen());
+
+        using Play careful = StartStage(8, "BestMovesC01L07Easy=5");
+        careful.Swipes("uldludr");
+        careful.Do("wait 4");
+        Assert.Equal(7, careful.Int("BestMovesC01L08Easy"));
     }
 
     [Fact]

@@ -120,9 +120,24 @@ public partial class InfiniteModeScene : MonoBehaviour
 
 	public void GoblinShopRightButtonClicked()
 	{
-		// the right pocket's item is bought the way the left one is
+		// the right pocket's item is bought the way the left one is, then shown where the right pocket is;
+		// the left pocket keeps its own item
+		bool bCanBuy = int.Parse(gameInfo.goblinShopItemPrice) <= util.GetGold();
+		InfiniteModeGameInfo.GOBLINSHOPITEM leftItem = gameInfo.leftItem;
 		gameInfo.leftItem = gameInfo.rightItem;
 		GoblinShopLeftButtonClicked();
+		gameInfo.leftItem = leftItem;
+		if (!bCanBuy)
+			return;
+
+		Transform leftButton = goblinShopPanel.transform.FindChild("LeftButton");
+		Transform rightButton = goblinShopPanel.transform.FindChild("RightButton");
+		afterChooseButtonCG.transform.localPosition = rightButton.localPosition;
+		afterChooseButtonMapPieceCG.transform.localPosition = rightButton.localPosition;
+		rightButton.GetComponent<CanvasGroup>().alpha = 1;
+		rightButton.GetComponent<CanvasGroup>().blocksRaycasts = true;
+		leftButton.GetComponent<CanvasGroup>().alpha = 0;
+		leftButton.GetComponent<CanvasGroup>().blocksRaycasts = false;
 	}
 
 	public void GoblinShopCloseButtonClicked(bool bNothingBought)

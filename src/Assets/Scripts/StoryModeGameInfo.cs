@@ -38,7 +38,8 @@ public class StoryModeGameInfo : MonoBehaviour
 	StageData stage;
 
 	// A stage: cells separated by spaces, placed at (top, left) of the map. S: start, P<n>: quest item of phase n,
-	// B: stone, B<n>: stone from phase n, e: hole, a/b/c: monster A/B/C on the floor.
+	// B: stone, B<n>: stone from phase n, e: hole, a/b/c: monster A/B/C on the floor, a<n>/b<n>/c<n>: one that comes in
+	// at phase n.
 	// areas: the play area of each phase where the stage unmasks it ({ top, bottom, left, right }).
 	class StageData
 	{
@@ -93,15 +94,13 @@ public class StoryModeGameInfo : MonoBehaviour
 			". . . P1 . .",
 			"B . B . B .",
 		}),
-		new StageData(1, 5, 3, 3, 5, null, new string[] {
-			". . . B . .",
+		new StageData(1, 5, 3, 3, 11, null, new string[] {
+			". b3 . B . P3",
 			". B . . . .",
 			". . . . B .",
 			"B . . . . B",
 			". B S . . .",
 			"P1 . P2 . B .",
-			"B B B B B B",
-			"B . . . b B",
 			"B B B B B B",
 		}),
 		new StageData(1, 6, 4, 3, 5, null, new string[] {
@@ -123,15 +122,13 @@ public class StoryModeGameInfo : MonoBehaviour
 			". . . P3 B . .",
 		}),
 		new StageData(1, 8, 3, 2, 7, null, new string[] {
-			". . B B . . B",
-			"B . . . B . P2",
+			"c c B B . . B",
+			"B c . . B . P2",
 			". . B . . . .",
 			". . . . . . .",
 			"B . . . . a .",
 			". . . S B . .",
 			". P1 . . P3 B .",
-			"B B B B B B B",
-			"B c . c . c B",
 			"B B B B B B B",
 		}),
 		new StageData(1, 9, 4, 2, 12, null, new string[] {
@@ -144,15 +141,13 @@ public class StoryModeGameInfo : MonoBehaviour
 			"a . . . B . .",
 		}),
 		new StageData(1, 10, 3, 2, 13, null, new string[] {
-			". . . . B B .",
+			". . b . B B .",
 			". . B . . . .",
 			". . B . . . .",
 			". . . a B . .",
 			". . S . B . P2",
 			". . . . B P2 B",
 			". P1 . . P3 B .",
-			"B B B B B B B",
-			"B . . . . b B",
 			"B B B B B B B",
 		}),
 		new StageData(2, 1, 4, 2, 12, null, new string[] {
@@ -174,15 +169,13 @@ public class StoryModeGameInfo : MonoBehaviour
 			"e . . P2 B2 B .",
 		}),
 		new StageData(2, 3, 3, 2, 10, null, new string[] {
-			". B . B . . P1 .",
+			"c B . B . . P1 .",
 			"B . B . . . . B",
 			". . . . S . . .",
 			". a . B2 . . . B",
 			"B . . . . . . .",
 			"a . B . . . . e",
 			". . B B2 . B e P2",
-			"B B B B B B B B",
-			"B c . . c . c B",
 			"B B B B B B B B",
 		}),
 		new StageData(2, 4, 4, 2, 9, null, new string[] {
@@ -194,16 +187,14 @@ public class StoryModeGameInfo : MonoBehaviour
 			". e . P3 B P2 .",
 			". . . . B2 . B",
 		}),
-		new StageData(2, 5, 3, 2, 14, null, new string[] {
+		new StageData(2, 5, 3, 2, 15, null, new string[] {
 			"P4 B . . B P1 . .",
-			"P3 . . . . . . .",
+			"P3 b . . . . . .",
 			"B a . . . . . B",
 			"a . . B B B4 . .",
 			". B . . P2 . . B",
 			". . S . . e e .",
 			". B B2 B . P1 . .",
-			"B B B B B B B B",
-			"B . . . . . b B",
 			"B B B B B B B B",
 		}),
 		new StageData(2, 6, 4, 2, 8, null, new string[] {
@@ -216,15 +207,13 @@ public class StoryModeGameInfo : MonoBehaviour
 			"P1 . e B2 . B .",
 		}),
 		new StageData(2, 7, 3, 2, 10, null, new string[] {
-			". . . . . . e .",
+			". . c . . . e .",
 			"a . . B . a . B3",
 			"B B . . . B . .",
 			". . P3 . B P1 . .",
 			"S . B . . P2 . .",
 			". . . . . B2 e B",
 			"B P2 . B . . B .",
-			"B B B B B B B B",
-			"B c . . c . c B",
 			"B B B B B B B B",
 		}),
 		new StageData(2, 8, 4, 2, 12, null, new string[] {
@@ -239,13 +228,11 @@ public class StoryModeGameInfo : MonoBehaviour
 		new StageData(2, 9, 3, 2, 6, null, new string[] {
 			". P2 . . P1 B B B",
 			". . e S . B . a",
-			". . B . . B B a",
+			". . B b . B B a",
 			". e . . . . . .",
 			". . B2 . B B . .",
 			". . . . . . B .",
 			". . B2 . . . . .",
-			"B B B B B B B B",
-			"B . . . . . b B",
 			"B B B B B B B B",
 		}),
 		new StageData(2, 10, 4, 2, 13, null, new string[] {
@@ -403,7 +390,7 @@ public class StoryModeGameInfo : MonoBehaviour
 		phaseCount.Clear();
 		itemGetCount.Clear();
 		mapInfo = MapRows.Lay(stage.rows, stage.top, stage.left, MAX_Y, MAX_X, (y, x, cell) => {
-			if (cell.Equals("a") || cell.Equals("b") || cell.Equals("c"))
+			if ("abc".Contains(cell.Substring(0, 1)))
 				return ".";
 			if (cell.Equals("S")) {
 				startPos.Y = y;
@@ -452,7 +439,7 @@ public class StoryModeGameInfo : MonoBehaviour
 
 	public void SetMonsterArr(bool revival)
 	{
-		if (revival || phase > 1)
+		if (revival)
 			return;
 
 		SetMonsters("a", monsterAArrY, monsterAArrX, monsterAStatus);
@@ -463,16 +450,26 @@ public class StoryModeGameInfo : MonoBehaviour
 		monsterCCount = monsterCArrY.Count;
 	}
 
+	// all the monsters at phase 1, those that come in later not there yet; at a later phase, its monsters come in
 	void SetMonsters(string code, List<int> arrY, List<int> arrX, List<MONSTERSTATUS> status)
 	{
-		arrY.Clear();
-		arrX.Clear();
-		status.Clear();
+		if (phase == 1) {
+			arrY.Clear();
+			arrX.Clear();
+			status.Clear();
+		}
+		int i = 0;
 		MapRows.Lay(stage.rows, stage.top, stage.left, MAX_Y, MAX_X, (y, x, cell) => {
-			if (cell.Equals(code)) {
-				arrY.Add(y);
-				arrX.Add(x);
-				status.Add(MONSTERSTATUS.Alive);
+			if (cell.StartsWith(code)) {
+				int from = (cell.Length > 1) ? int.Parse(cell.Substring(1)) : 1;
+				if (phase == 1) {
+					arrY.Add(y);
+					arrX.Add(x);
+					status.Add(from > 1 ? MONSTERSTATUS.Dead : MONSTERSTATUS.Alive);
+				} else if (from == phase) {
+					status[i] = MONSTERSTATUS.Alive;
+				}
+				i++;
 			}
 			return cell;
 		});

@@ -448,6 +448,8 @@ public partial class StoryModeScene : MonoBehaviour
 
 
         gameInfo.itemGetCount["P" + gameInfo.phase] = 0;
+        for (int i = 1; i <= (int)gameInfo.phaseCount["P" + gameInfo.phase]; i++)
+            questListPanel[gameInfo.phase - 1].transform.FindChild("QuestPanelItem" + i).GetComponent<Image>().color = new Color(0.7f, 0.8f, 0.9f, 0.5f);
 
         swordAvaiable = (bHairBandPurchased) ? true : false;
         goScrollSwordBox.transform.FindChild("SwordImage").GetComponent<Image>().sprite = (swordAvaiable) ? objSprites.sprSword : objSprites.sprSword00;
