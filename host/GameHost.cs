@@ -89,7 +89,7 @@ public sealed class GameHost
         if (parameters.Length == 1)
             args[0] = argument == null ? parameters[0].DefaultValue : Convert.ChangeType(argument, parameters[0].ParameterType, CultureInfo.InvariantCulture);
         // the clicked button: the one named, else the script's object
-        EventSystem.current.currentSelectedGameObject = button != null ? GameObject.Find(button) : script.gameObject;
+        EventSystem.current.currentSelectedGameObject = button != null ? Engine.Named(button) : script.gameObject;
         Engine.Guarded(() => method.Invoke(script, args));
     }
 
