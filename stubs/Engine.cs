@@ -480,11 +480,19 @@ namespace UnityEngine
             return go.GetComponent(type);
         }
 
-        /// <summary>Whether the scene's placeholder file lists the object as shown from the scene's start.</summary>
+        static readonly Dictionary<string, HashSet<string>> sceneFiles = new Dictionary<string, HashSet<string>>();
+
+        /// <summary>Whether the scene's placeholder file lists the object as shown from the scene's start
+        /// (each file read once, as the prefab files are).</summary>
         static bool ShownFromStart(string objectName)
         {
-            string file = Path.Combine(SceneFolder, SceneName + ".unity");
-            return File.Exists(file) && File.ReadAllLines(file).Any(line => line.Trim() == objectName);
+            if (!sceneFiles.TryGetValue(SceneName, out HashSet<string> shown))
+            {
+                string file = Path.Combine(SceneFolder, SceneName + ".unity");
+                shown = File.Exists(file) ? new HashSet<string>(File.ReadAllLines(file).Select(line => line.Trim())) : new HashSet<string>();
+                sceneFiles[SceneName] = shown;
+            }
+            return shown.Contains(objectName);
         }
 
         static bool IsEngineObject(Type type) { return typeof(Object).IsAssignableFrom(type) && !type.IsAbstract; }
