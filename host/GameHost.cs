@@ -80,14 +80,21 @@ public sealed class GameHost
             .FirstOrDefault();
         if (method == null) { output.WriteLine("no " + target + " to click"); return; }
         ParameterInfo[] parameters = method.GetParameters();
-        // the argument where the method takes one, then the button pressed, if named
-        string argument = parameters.Length == 1 && rest.Length > 0 ? rest[0] : null;
-        string button = rest.Skip(argument == null ? 0 : 1).FirstOrDefault();
+        // the argument where the method takes one, then the button pressed, if named;
+        // a lone word that is no argument for an optional parameter is the button
+        object[] args = parameters.Select(p => p.DefaultValue).ToArray();
+        int used = 0;
+        if (parameters.Length == 1 && rest.Length > 0)
+        {
+            try { args[0] = Convert.ChangeType(rest[0], parameters[0].ParameterType, CultureInfo.InvariantCulture); used = 1; }
+            catch (Exception e) when (e is FormatException || e is OverflowException)
+            {
+                if (!parameters[0].IsOptional || rest.Length > 1) { output.WriteLine("click not understood: " + rest[0] + " is no argument for " + target); return; }
+            }
+        }
+        string button = rest.Skip(used).FirstOrDefault();
         string refusal = button == null ? null : Engine.WhyNotPressable(button);
         if (refusal != null) { output.WriteLine("click refused, nothing happened: " + refusal); return; }
-        object[] args = new object[parameters.Length];
-        if (parameters.Length == 1)
-            args[0] = argument == null ? parameters[0].DefaultValue : Convert.ChangeType(argument, parameters[0].ParameterType, CultureInfo.InvariantCulture);
         // the clicked button: the one named, else the script's object
         EventSystem.current.currentSelectedGameObject = button != null ? Engine.Named(button) : script.gameObject;
         Engine.Guarded(() => method.Invoke(script, args));

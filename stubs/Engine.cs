@@ -354,7 +354,7 @@ namespace UnityEngine
             GameObject go = Named(name);
             if (go == null || !go.activeInHierarchy) return name + " is not shown";
             for (Transform t = go.transform; t != null; t = t.parent)
-                if (t.gameObject.components.Any(c => c is CanvasGroup g && !c.destroyed && !g.blocksRaycasts)) return name + " is not shown";
+                if (OffScreen(t.gameObject) || t.gameObject.components.Any(c => c is CanvasGroup g && !c.destroyed && !g.blocksRaycasts)) return name + " is not shown";
             UnityEngine.UI.Button button = (UnityEngine.UI.Button)go.components.FirstOrDefault(c => c is UnityEngine.UI.Button && !c.destroyed);
             if (button != null && (!button.enabled || !button.interactable)) return name + " is disabled";
             return null;
@@ -648,11 +648,17 @@ namespace UnityEngine
             return sb.ToString();
         }
 
+        /// <summary>Moved off the screen, as the scripts hide a panel by its position.</summary>
+        static bool OffScreen(GameObject go)
+        {
+            Vector3 p = go.transform.localPosition;
+            return Math.Abs(p.x) >= Screen.width || Math.Abs(p.y) >= Screen.height;
+        }
+
         static bool Show(GameObject go, int depth, StringBuilder sb)
         {
             if (go.destroyed || !go.activeSelf) return false;
-            Vector3 p = go.transform.localPosition;
-            if (Math.Abs(p.x) >= Screen.width || Math.Abs(p.y) >= Screen.height) return false;
+            if (OffScreen(go)) return false;
             CanvasGroup group = (CanvasGroup)go.components.FirstOrDefault(c => c is CanvasGroup);
             if (group != null && group.alpha <= 0f) return false;
             List<string> what = new List<string>();

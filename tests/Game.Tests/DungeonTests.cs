@@ -82,6 +82,11 @@ public class DungeonTests
         Assert.DoesNotContain("LeftButton", screen);
         Assert.Contains("ResultText \"+1 SWORD\"", screen);
         Assert.Contains("refused", play.Do("click InfiniteModeScene.GoblinShopLeftButtonClicked LeftButton"));
+        // the next gobler, met in B4 without the scene loading again, greets afresh
+        play.Do("click InfiniteModeScene.GoblinShopCloseButtonClicked false\nwait 1");
+        play.Swipes("ld" + "rd" + "uru", 6);
+        Assert.Equal("B4", Room(play));
+        Assert.Contains("GoblinDialogText \"Which pocket will you buy?\"", play.Screen());
 
         using Play poor = Run(Continue, "InfiniteRoomName=A2", "InfiniteLifeCount=3", "InfiniteSwordCount=2", "Gold=0");
         info = poor.Script<InfiniteModeGameInfo>();

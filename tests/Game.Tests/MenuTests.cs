@@ -105,7 +105,7 @@ public class MenuTests
     {
         using Play story = OpenMenu("wait 3\nclick Main.OnChapterLevelButtonClicked 1\nwait 4\nclick StoryModeScene.OnMenuButtonClicked\nwait 2");
         Assert.Contains("GiveUpButton\n            Text \"GIVE UP\"", story.Screen());
-        string shown = story.Do("click MenuScript.OnGiveUpButtonClicked\nwait 4\nshow");
+        string shown = story.Do("click MenuScript.OnGiveUpButtonClicked GiveUpButton\nwait 4\nshow");
         Assert.Contains("scene Main", shown);
         Assert.Contains("\"SELECT A STAGE\"", shown);
 
@@ -187,7 +187,8 @@ public class MenuTests
         screen = play.Do("click MenuScript.OnEpisodeStoryModeStageButtonClicked 0101 StoryModeLine1/Button01\nwait 2\nshow");
         Assert.Contains("CharDialogText \"Welcome, Don. Gather what the village needs.\"", screen);
         Assert.Contains("PopUpMessage \"See the next episode?\"", play.Do("click EpisodeDialogScript.OnDialogNextClicked\nwait 2\nshow"));
-        Assert.Contains("CharDialogText \"Well done! Now go further.\"", play.Do("click EpisodeDialogScript.OnNextDialogPopUpContinueButtonClicked\nwait 1\nshow"));
+        Assert.Contains("CharDialogText \"Well done! Now go further.\"", play.Do("click EpisodeDialogScript.OnNextDialogPopUpContinueButtonClicked ContinueButton\nwait 1\nshow"));
+        Assert.Contains("refused", play.Do("click EpisodeDialogScript.OnNextDialogPopUpContinueButtonClicked ContinueButton"));
         Assert.Contains("\"That is every episode you have found so far.\"", play.Do("click EpisodeDialogScript.OnDialogNextClicked\nwait 2\nshow"));
         Assert.DoesNotContain("EpisodeDialogPanel", play.Do("click EpisodeDialogScript.OnNextDialogPopUpCloseButtonClicked\nwait 1\nshow"));
         Assert.False(play.Script<MenuScript>().IsEpisodeDialogShowing);

@@ -7,7 +7,7 @@ public class CommonDialog : MonoBehaviour
 	static string[] PRIEST = { "주교 램지", "CARDINAL RAMSEY", "司教ラムジー" };
 	static string[] APPLE = { "사과", "APPLE", "リンゴ" };
 	static string[] GIRL = { "소녀", "GIRL", "少女" };
-	static string[] KNIGHT = { "기사 스티브", "SIR STEVE", "記事スティーブ" };
+	static string[] KNIGHT = { "기사 스티브", "SIR STEVE", "騎士スティーブ" };
 	static string[] GIRLDEAD = { "소녀의 시신", "GIRL CORPSE", "少女の遺体" };
 	static string[] MASTER = { "마스터 마이클", "MASTER MICHAEL", "マスターマイケル" };
 	static string[] GOBLIN = { "고블린", "GOBLIN", "ゴブリン" };

@@ -238,7 +238,10 @@ public class EpisodeDialogScript : MonoBehaviour
             int nextCh = chapter;
 
             if (nextLv > 10)
-                { nextCh++; nextLv = 1; }
+            {
+                nextCh++;
+                nextLv = 1;
+            }
 
             bool bMapComplete = (SecuredPlayerPrefs.GetInt("BestMovesC" + nextCh.ToString("D2") + "L" + nextLv.ToString("D2"), -1) == -1
                 && SecuredPlayerPrefs.GetInt("BestMovesC" + nextCh.ToString("D2") + "L" + nextLv.ToString("D2") + "Easy", -1) == -1) ? true : false;
@@ -323,7 +326,10 @@ public class EpisodeDialogScript : MonoBehaviour
         {
             level++;
             if (level > 10)
-                { chapter++; level = 1; }
+            {
+                chapter++;
+                level = 1;
+            }
 
             LoadDialogString(chapter, level);
             dialogStep = 0;

@@ -228,6 +228,7 @@ public partial class InfiniteModeScene : MonoBehaviour {
 			goblinShopPanel.transform.FindChild("LeftButton").FindChild("PriceText").GetComponent<Text>().text = gameInfo.goblinShopItemPrice;
 			goblinShopPanel.transform.FindChild("RightButton").FindChild("PriceText").GetComponent<Text>().text = gameInfo.goblinShopItemPrice;
 
+			goblinShopPanel.transform.FindChild("UpperDialogPanel").FindChild("GoblinDialogText").GetComponent<Text>().text = localString.GetLocalizedStringInDungeonMode("DUNGEON_GOBLER_MSG");
 			ShowGoblinShopPanel();
 		}
 		else
