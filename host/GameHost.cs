@@ -69,6 +69,7 @@ public sealed class GameHost
     void Click(string target, string words)
     {
         int dot = target.LastIndexOf('.');
+        if (dot < 0) { output.WriteLine("click not understood: " + target + " names no method"); return; }
         string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
         MonoBehaviour script = Engine.Scripts.LastOrDefault(s => s.GetType().Name == typeName && s.gameObject.activeInHierarchy)
             ?? Engine.Scripts.LastOrDefault(s => s.GetType().Name == typeName);

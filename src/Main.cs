@@ -435,7 +435,7 @@ public class Main : MonoBehaviour {
 
         chapterLevelButton = new Button[30];
 
-		if (SecuredPlayerPrefs.GetInt ("BestMovesC01L01", 0) == 0 || SecuredPlayerPrefs.GetInt ("BestMovesC01L01Easy", 0) == 0) {
+		if (SecuredPlayerPrefs.GetInt ("BestMovesC01L01", 0) == 0 && SecuredPlayerPrefs.GetInt ("BestMovesC01L01Easy", 0) == 0) {
 			SecuredPlayerPrefs.SetInt ("StoryDifficultyEasy", 1);
 			SecuredPlayerPrefs.Save ();
 		}
@@ -636,7 +636,7 @@ public class Main : MonoBehaviour {
                 goLateRewardPopUpPanel.transform.FindChild("RewardGoldValue").GetComponent<Text>().text = (SecuredPlayerPrefs.GetInt("ShowAdsReward", 0)).ToString();
             }
 			goLateRewardPopUpPanel.SetActive(true);
-			util.SetGold(util.GetGold() + SecuredPlayerPrefs.GetInt("ShowAdsReward", 0));
+			util.SetGold(util.GetGold() + SecuredPlayerPrefs.GetInt("ShowAdsReward", 0) * (SecuredPlayerPrefs.GetInt("ShowAdsStatus", 0) == 4 ? 2 : 1));
 			SecuredPlayerPrefs.SetInt("ShowAdsStatus", 0);
 			SecuredPlayerPrefs.SetInt("ShowAdsReward", 0);
 			SecuredPlayerPrefs.Save();
@@ -2114,6 +2114,9 @@ public class Main : MonoBehaviour {
 				break;
 			case DIRECTION.Down:
 				MoveDown();
+				break;
+			case DIRECTION.Up:
+				MoveUp();
 				break;
 			default:
 				break;

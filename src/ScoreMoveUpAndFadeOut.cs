@@ -69,6 +69,9 @@ public class ScoreMoveUpAndFadeOut : MonoBehaviour {
 	public void RunFadeInScript () {
 		alphaValue = 0.0f;
 		timePassed = 0.0f;
+		timePassedAtAlpha1 = 0.0f;
+		isGoingFadeIn = true;
+		txt.transform.localPosition = new Vector3 (oriPosX, oriPosY);
 
 		GetComponent <Text> ().color = new Color (GetComponent <Text> ().color.r, GetComponent <Text> ().color.g, GetComponent <Text> ().color.b, 
 			alphaValue);

@@ -88,8 +88,7 @@ public partial class InfiniteModeScene : MonoBehaviour {
       base.StartCoroutine(IEHelpButtonAnimation);
     } else {
       goHelpButton.SetActive(false);
-      IEHelpButtonAnimation = DoHelpButtonAnimationCR();
-      base.StopCoroutine(IEHelpButtonAnimation);
+      if (IEHelpButtonAnimation != null) base.StopCoroutine(IEHelpButtonAnimation);
     }
   }
 

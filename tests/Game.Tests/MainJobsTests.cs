@@ -42,6 +42,10 @@ public class MainJobsTests
         screen = play.Do("click Main.OnLateRewardPopUpClosed\nclick Main.OnStoryModeButtonClicked\nwait 2\nshow");
         Assert.DoesNotContain("LateRewardPopUpPanel", screen);
         Assert.Contains("GoldCurrentHave \"205\"", screen);
+
+        using Play doubled = new Play("FreeScrollAndPortal=1", "ShowAdsStatus=4", "ShowAdsReward=100", "Gold=5");
+        Assert.Contains("RewardGoldValue \"200\"", doubled.Do("wait 3\nshow"));
+        Assert.Equal(205, doubled.Int("Gold"));
     }
 
     [Fact]

@@ -37,7 +37,7 @@ public class TitleTests
     [Fact]
     public void TheStoryMenuOpensStagesUpToTheOneAfterTheHighestCleared()
     {
-        using Play play = new Play("BestMovesC01L01Easy=7", "BestMovesC01L02Easy=9", "Stage2BonusGotEasy=2");
+        using Play play = new Play("StoryDifficultyEasy=1", "BestMovesC01L01Easy=7", "BestMovesC01L02Easy=9", "Stage2BonusGotEasy=2");
         string screen = play.Do("wait 3\nclick Main.OnStoryModeButtonClicked\nwait 2\nshow");
         Assert.Contains("SelectTitleText \"SELECT A STAGE\"", screen);
         Assert.Contains("Chapter1Level3Button [ClearedLevelButtonTemplate]\n  StageButtonText \"3\"", screen);

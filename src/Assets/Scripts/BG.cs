@@ -26,6 +26,7 @@ public class BG : MonoBehaviour
 
 	public void SetVolume(float vol)
 	{
+		volume = vol;
 		bgSource.volume = vol;
 	}
 

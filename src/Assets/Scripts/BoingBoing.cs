@@ -53,7 +53,7 @@ public class BoingBoing : MonoBehaviour {
 						if(currentScale <= minScale) {
 							bScaleIncreasing = true;
 						} else if (currentScale <= startScale) {
-							if(bStopOnDefaultScale)
+							if(bStopOnDefaultScale && reachMaxCount >= boingCount)
 							{
 								currentScale = startScale;
 								bRun = false;

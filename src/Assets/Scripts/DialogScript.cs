@@ -206,6 +206,7 @@ public class DialogScript : MonoBehaviour {
 		
 		earthquakeAnimationStep = 0;
 		earthquakeVibrateCount = 0;
+		timePassedForEarthquakeAnimation = 0;
 		bDoEarthquakeAnimation = true;
 		StartCoroutine(EarthquakeAnimationCR());
 		yield return new WaitForSeconds(3);

@@ -32,11 +32,11 @@ public partial class InfiniteModeScene : MonoBehaviour
 			break;
 		case DIRECTION.Left:
 			--curPosX;
-			characterImage.transform.localEulerAngles = new Vector3(0f, 0f, 0f);
+			monsterCImages[monIdx].transform.localEulerAngles = new Vector3(0f, 0f, 0f);
 			break;
 		case DIRECTION.Right:
 			++curPosX;
-			characterImage.transform.localEulerAngles = new Vector3(0f, 180f, 0f);
+			monsterCImages[monIdx].transform.localEulerAngles = new Vector3(0f, 180f, 0f);
 			break;
 		}
 		//↑ : -y →, → : +x →

@@ -79,7 +79,8 @@ public class KillMonsterScript : MonoBehaviour {
 
     IEnumerator DoKillMonsterAnimationCR(KILLMONSTERTYPE kmt)
     {
-        while (killMonsterQueue.Count > 1)
+        object queued = killMonsterQueue[killMonsterQueue.Count - 1];
+        while (killMonsterQueue.Count > 0 && killMonsterQueue[0] != queued)
         {
             yield return new WaitForSeconds(0);
         }
@@ -95,6 +96,9 @@ public class KillMonsterScript : MonoBehaviour {
                 break;
             case KILLMONSTERTYPE.MonsterC:
                 SetMonsterSpriteC();
+                break;
+            default:
+                for (int i = 0; i < sprKillMonster.Length; i++) sprKillMonster[i] = Resources.Load<Sprite>("Animation/gameover" + (i + 1));
                 break;
         }
         killMonsterAnimationIdx = 0;

@@ -256,6 +256,7 @@ public partial class StoryModeScene : MonoBehaviour
                 && (int)gameInfo.monsterCArrY[i] == gameInfo.charPos.Y
                 && (int)gameInfo.monsterCArrX[i] == gameInfo.charPos.X && isMonsterCMoving[i] == false)
             {
+                bMonsterHitsHero = true;
                 ProcessMonsterHitsHero(dir, GameOverScript.CAUSEOFDEATH.MonsterC);
             }
         }

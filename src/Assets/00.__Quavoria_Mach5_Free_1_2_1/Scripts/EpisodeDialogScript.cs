@@ -350,6 +350,7 @@ public class EpisodeDialogScript : MonoBehaviour
         dialogPanel.transform.FindChild("Button").gameObject.SetActive(false);
         earthquakeAnimationStep = 0;
         earthquakeVibrateCount = 0;
+        timePassedForEarthquakeAnimation = 0f;
         bDoEarthquakeAnimation = true;
         StartCoroutine(EarthquakeAnimationCR());
         yield return new WaitForSeconds(3.0f);

@@ -235,7 +235,7 @@ public partial class InfiniteModeScene : MonoBehaviour
         }
         SecuredPlayerPrefs.Save();
 
-        if (SecuredPlayerPrefs.GetInt("FSBShow", 1) == 1)
+        if (SecuredPlayerPrefs.GetInt("FSBShow", 1) == 0)
         {
             for (int i = gameInfo.mapTopIdx; i <= gameInfo.mapBottomIdx; i++)
             {

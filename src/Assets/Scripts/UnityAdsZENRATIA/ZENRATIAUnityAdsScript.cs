@@ -192,8 +192,9 @@ public class ZENRATIAUnityAdsScript : MonoBehaviour
         if(Advertisement.IsReady(zoneID)) 
         {
             var options = new ShowOptions { resultCallback = HandleShowResult };
-            Advertisement.Show("rewardedVideo", options);
+            Advertisement.Show(zoneID, options);
         }
+        else HandleShowResult(ShowResult.Failed);
 			
     }
 
@@ -203,8 +204,6 @@ public class ZENRATIAUnityAdsScript : MonoBehaviour
         switch (result)
         {
             case ShowResult.Finished:
-                GameObject.Find("EFManager").GetComponent<EF>().PlayEffect(EF.Effect.GetItem2);
-
                 if (!object.ReferenceEquals(_handleFinished, null))
                     _handleFinished.Invoke();
                 

@@ -437,8 +437,9 @@ public partial class StoryModeScene : MonoBehaviour
     void ShowTutorialHelpText(TUTORIALTEXT eTT)
     {
         eTutorialStatus = eTT;
-        IETutorialHelpPanel = ShowTutorialHelpTextCR();
-        StartCoroutine(IETutorialHelpPanel);
+        IEnumerator tutorialHelpPanel = ShowTutorialHelpTextCR();
+        if (!isTutorialHelpTextShowing) IETutorialHelpPanel = tutorialHelpPanel;
+        StartCoroutine(tutorialHelpPanel);
     }
 
     void HideTutorialHelpText()

@@ -642,6 +642,8 @@ public class MenuScript : MonoBehaviour
                 } else {
                     episodeListPanel.transform.FindChild("StoryModeLine" + (i + 1).ToString()).FindChild("Button" + j.ToString("D2")).
                         GetComponent<Image>().sprite = charSprites.GetNPCSpriteByNPCIdx(GetEpisodePanelStoryModeSpriteIdx(stageNum));
+                    episodeListPanel.transform.FindChild("StoryModeLine" + (i + 1).ToString()).FindChild("Button" + j.ToString("D2")).
+                        GetComponent<Button>().enabled = true;
                 }
                 episodeListPanel.transform.FindChild("StoryModeLine" + (i + 1).ToString()).FindChild("Button" + j.ToString("D2")).
                     FindChild("Text").GetComponent<Text>().text = stageNum.ToString();
@@ -667,6 +669,8 @@ public class MenuScript : MonoBehaviour
                 } else {
                     episodeListPanel.transform.FindChild("DungeonModeLine" + (i + 1).ToString()).FindChild("Button" + j.ToString("D2")).
                         GetComponent<Image>().sprite = charSprites.GetNPCSpriteByNPCIdx(GetEpisodePanelDungeonModeSpriteIdx(episodeCurrent));
+                    episodeListPanel.transform.FindChild("DungeonModeLine" + (i + 1).ToString()).FindChild("Button" + j.ToString("D2")).
+                        GetComponent<Button>().enabled = true;
                 }
                 episodeListPanel.transform.FindChild("DungeonModeLine" + (i + 1).ToString()).FindChild("Button" + j.ToString("D2")).
                     FindChild("Text").GetComponent<Text>().text = episodeCurrent.ToString();

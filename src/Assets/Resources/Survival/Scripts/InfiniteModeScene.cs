@@ -354,8 +354,7 @@ public partial class InfiniteModeScene : MonoBehaviour {
 			else
 			{
 				goMPHelpButton.SetActive(false);
-				IEMPHelpButtonAnimation = DoMPHelpButtonAnimationCR();
-				StopCoroutine(IEMPHelpButtonAnimation);
+				if (IEMPHelpButtonAnimation != null) StopCoroutine(IEMPHelpButtonAnimation);
 			}
 
 			DrawLifeSwordGold();

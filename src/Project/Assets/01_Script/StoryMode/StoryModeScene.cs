@@ -69,8 +69,6 @@ public partial class StoryModeScene : MonoBehaviour {
 			goBonusStageRewardPopUpPanel.transform.FindChild ("GoldImage").gameObject.SetActive (false);
 			goBonusStageRewardPopUpPanel.transform.FindChild ("RewardGoldValue").gameObject.SetActive (false);
 
-			util.SetGold (util.GetGold () + 300);
-
 			print ("ShowBonusStageClearPopUp5");
 		}
 
