@@ -1,882 +1,527 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using UnityEngine.UI;
 using System;
-
-public partial class StoryModeScene : MonoBehaviour
-{
-    #region Hero stop animation
-    IEnumerator HeroStopAnimationCR(DIRECTION dir)
-    {
-        while (bDoHeroStopAnimation)
-        {
-            yield return new WaitForSeconds(0f);
-            timePassedForHeroStopAnimation += Time.deltaTime;
-            if (timePassedForHeroStopAnimation >= 0.02f)
-            {
-                if (heroStopAnimationStep == 0)
-                {
-                    // move to backward direction
-                    float x = characterImage.transform.localPosition.x;
-                    float y = characterImage.transform.localPosition.y;
-
-                    if (lastMove == DIRECTION.Up)
-                        y += 6f;
-                    else if (lastMove == DIRECTION.Down)
-                        y -= 6f;
-                    else if (lastMove == DIRECTION.Left)
-                        x -= 6f;
-                    else if (lastMove == DIRECTION.Right)
-                        x += 6f;
-
-                    characterImage.transform.localPosition = new Vector3(x, y);
-                    heroStopAnimationStep++;
-                    timePassedForHeroStopAnimation = 0f;
-                }
-                else if (heroStopAnimationStep == 1)
-                {
-                    // wait for 0.1s
-                    if (timePassedForHeroStopAnimation >= 0.1f)
-                    {
-                        heroStopAnimationStep++;
-                        timePassedForHeroStopAnimation = 0f;
-                    }
-                }
-                else if (heroStopAnimationStep == 2)
-                {
-                    // move to forward direction
-                    float x = characterImage.transform.localPosition.x;
-                    float y = characterImage.transform.localPosition.y;
-
-                    for (int i = 0; i < (3 - heroStopOverMoveCount); i++)
-                    {
-                        if (lastMove == DIRECTION.Up)
-                            y -= 1;
-                        else if (lastMove == DIRECTION.Down)
-                            y += 1;
-                        else if (lastMove == DIRECTION.Left)
-                            x += 1;
-                        else if (lastMove == DIRECTION.Right)
-                            x -= 1;
-                    }
-
-                    characterImage.transform.localPosition = new Vector3(x, y);
-
-                    heroStopOverMoveCount++;
-
-                    if (heroStopOverMoveCount > 2)
-                    {
-                        heroStopAnimationStep++;
-                        heroStopOverMoveCount = 0;
-                        timePassedForHeroStopAnimation = 0f;
-                    }
-                }
-                else if (heroStopAnimationStep == 3)
-                {
-                    // move to correct position
-                    characterImage.transform.localPosition = GetPositionByGameMapIndex(gameInfo.charPos.Y, gameInfo.charPos.X);
-                    bDoHeroStopAnimation = false;
-                }
-
-            }
-        }
-        StartCoroutine(DoActionAtNewPosition(dir));
-    }
-
-    IEnumerator UnbeatableAnimationCR()
-    {
-        while (bJustRevivedBefore == true)
-        {
-            yield return new WaitForSeconds(0f);
-            characterImage.color = new Color(1f, 1f, 1f, Mathf.PingPong(Time.time, 1));
-        }
-        characterImage.color = new Color(1f, 1f, 1f, 1f);
-    }
-    #endregion
-
-    IEnumerator ShowExclamationMark()
-    {
-        characterInfiniteImage.sprite = objSprites.sprInfinite;
-        if (gameInfo.chapter == 1 && gameInfo.level >= 3 && gameInfo.level <= 7)
-            ShowTutorialHelpText(TUTORIALTEXT.StopOnly);
-        yield return new WaitForSeconds(0.4f);
-        characterInfiniteImage.sprite = objSprites.sprAlpha;
-    }
-
-    private void SetPlayTimeSlow()
-    {
-    }
-
-    private void ResetPlayTime()
-    {
-        Invoke("SetTutorialHelpText", 5f);
-    }
-
-    #region Hero Animation related
-    IEnumerator MoveToNewPosition(int originPosX, int originPosY, int targetPosX, int targetPosY, DIRECTION dir, bool isInfiniteMove = false)
-    {
-        // for movers
-        while (IsAllMonsterBMovingFinished() == false)
-        {
-            yield return new WaitForSeconds(0f);
-        }
-
-        isMoving = true;
-
-        float delay = smoothnessValue > 1 ? (0.1f / (float)(smoothnessValue - 1)) / (float)smoothnessValue : (0.1f / (float)smoothnessValue);
-        yield return new WaitForSeconds(delay);
-
-        if (isInfiniteMove == false)
-        {
-            if (gameInfo.charPos.Y == targetPosY && gameInfo.charPos.X == targetPosX)
-            {
-                StartCoroutine(DoHeroStopAnimation(dir));
-                yield break;
-            }
-        }
-
-        if (heroStepCount == 1) efManager.PlayEffect(EF.Effect.Move1);
-        else if (heroStepCount == 3) efManager.PlayEffect(EF.Effect.Move2);
-        heroStepCount = heroStepCount == 4 ? 1 : heroStepCount + 1;
-
-        Vector3 currentPosV3 = GetPositionByGameMapIndex(gameInfo.charPos.Y, gameInfo.charPos.X);
-
-        if (dir == DIRECTION.Up) gameInfo.charPos.Y -= 1;
-        else if (dir == DIRECTION.Down) gameInfo.charPos.Y += 1;
-        else if (dir == DIRECTION.Left)
-        {
-            gameInfo.charPos.X -= 1;
-            characterImage.transform.localEulerAngles = new Vector3(0, 0, 0);
-        }
-        else if (dir == DIRECTION.Right)
-        {
-            gameInfo.charPos.X += 1;
-            characterImage.transform.localEulerAngles = new Vector3(0, 180f, 0);
-        }
-
-        // tunnel
-        gameInfo.charPos.Y = (gameInfo.charPos.Y < gameInfo.mapTopIdx) ? gameInfo.mapBottomIdx : gameInfo.charPos.Y;
-        gameInfo.charPos.Y = (gameInfo.charPos.Y > gameInfo.mapBottomIdx) ? gameInfo.mapTopIdx : gameInfo.charPos.Y;
-
-        gameInfo.charPos.X = (gameInfo.charPos.X < gameInfo.mapLeftIdx) ? gameInfo.mapRightIdx : gameInfo.charPos.X;
-        gameInfo.charPos.X = (gameInfo.charPos.X > gameInfo.mapRightIdx) ? gameInfo.mapLeftIdx : gameInfo.charPos.X;
-
-        if (gameInfo.charPos.Y != targetPosY || gameInfo.charPos.X != targetPosX)
-            if (gameInfo.mapInfo[gameInfo.charPos.Y, gameInfo.charPos.X].Equals("P" + gameInfo.phase))
-            {
-                for (int i = 0; i < gameInfo.questItemArrY.Count; i++)
-                {
-                    if (gameInfo.questItemCollectedStatus[i] == StoryModeGameInfo.QUESTITEMSTATUS.COLLECTED) continue;
-                    if ((int)gameInfo.questItemArrY[i] == (int)gameInfo.charPos.Y && (int)gameInfo.questItemArrX[i] == (int)gameInfo.charPos.X)
-                        StartCoroutine(ShowExclamationMark());
-                }
-            }
-
-
-        if (!isMovingOnEmpty)
-        {
-            if (!bCharMoveUp)
-                characterImage.sprite = bHairBandPurchased ? objSprites.sprHeroHB[charAnimationIdx] : objSprites.sprHero[charAnimationIdx];
-            else
-                characterImage.sprite = bHairBandPurchased ? objSprites.sprHeroBackHB[charAnimationIdx] : objSprites.sprHeroBack[charAnimationIdx];
-        }
-        Vector3 targetPosV3 = GetPositionByGameMapIndex(gameInfo.charPos.Y, gameInfo.charPos.X);
-
-        int charSmoothMovingIdx = 0;
-        while (charSmoothMovingIdx < smoothnessValue - 1)
-        {
-            charSmoothMovingIdx++;
-            if (dir == DIRECTION.Up) targetPosV3.y = currentPosV3.y + (54f / smoothnessValue) * charSmoothMovingIdx;
-            else if (dir == DIRECTION.Down) targetPosV3.y = currentPosV3.y - (54f / smoothnessValue) * charSmoothMovingIdx;
-            else if (dir == DIRECTION.Left) targetPosV3.x = currentPosV3.x - (54f / smoothnessValue) * charSmoothMovingIdx;
-            else if (dir == DIRECTION.Right) targetPosV3.x = currentPosV3.x + (54f / smoothnessValue) * charSmoothMovingIdx;
-
-            characterImage.transform.localPosition = targetPosV3;
-            characterInfiniteImage.transform.localPosition = new Vector3(targetPosV3.x, targetPosV3.y + 45f);
-            yield return new WaitForSeconds((0.1f / (float)smoothnessValue));
-        }
-
-        characterImage.transform.localPosition = GetPositionByGameMapIndex(gameInfo.charPos.Y, gameInfo.charPos.X);
-        characterInfiniteImage.transform.localPosition = new Vector3(characterImage.transform.localPosition.x, characterImage.transform.localPosition.y + 45f);
-
-        // if there is a stone below the hero position, show the lower mask
-        if (gameInfo.charPos.Y < gameInfo.mapBottomIdx && objImages[gameInfo.charPos.Y + 1, gameInfo.charPos.X].sprite == sprStone)
-        {
-            characterLowerMaskImageParent.sprite = objSprites.sprWhiteMask;
-            characterLowerMaskImage.sprite = sprStone;
-        }
-        else
-        {
-            characterLowerMaskImageParent.sprite = objSprites.sprAlpha;
-            characterLowerMaskImage.sprite = objSprites.sprAlpha;
-        }
-
-        characterLowerMaskImageParent.transform.localPosition = GetPositionByGameMapIndex(gameInfo.charPos.Y + 1, gameInfo.charPos.X);
-        characterLowerMaskImageParent.transform.localPosition += new Vector3(0, 26f, 0f);
-
-        if (gameInfo.mapInfo[gameInfo.charPos.Y, gameInfo.charPos.X].Equals("e"))
-        {
-            isMovingOnEmpty = true;
-            characterImage.sprite = objSprites.sprAlpha;
-        }
-        else
-        {
-            isMovingOnEmpty = false;
-            if (!bCharMoveUp)
-                characterImage.sprite = bHairBandPurchased ? objSprites.sprHeroHB[charAnimationIdx] : objSprites.sprHero[charAnimationIdx];
-            else
-                characterImage.sprite = bHairBandPurchased ? objSprites.sprHeroBackHB[charAnimationIdx] : objSprites.sprHeroBack[charAnimationIdx];
-        }
-
-        bool bMonsterHitsHero = false;
-        for (int i = 0; i < gameInfo.monsterAArrY.Count; i++)
-            if (gameInfo.monsterAStatus[i] == StoryModeGameInfo.MONSTERSTATUS.LIVE
-                && (int)gameInfo.monsterAArrY[i] == gameInfo.charPos.Y
-                && (int)gameInfo.monsterAArrX[i] == gameInfo.charPos.X)
-            {
-                bMonsterHitsHero = true;
-                ProcessMonsterHitsHero(dir, GameOverScript.CAUSEOFDEATH.MonsterA);
-            }
-
-        for (int i = 0; i < gameInfo.monsterBArrY.Count; i++)
-        {
-            if (gameInfo.monsterBStatus[i] == StoryModeGameInfo.MONSTERSTATUS.LIVE
-                && (int)gameInfo.monsterBArrY[i] == gameInfo.charPos.Y
-                && (int)gameInfo.monsterBArrX[i] == gameInfo.charPos.X && isMonsterBMoving[i] == false)
-            {
-                bMonsterHitsHero = true;
-                ProcessMonsterHitsHero(dir, GameOverScript.CAUSEOFDEATH.MonsterB);
-            }
-        }
-
-        for (int i = 0; i < gameInfo.monsterCArrY.Count; i++)
-        {
-            if (gameInfo.monsterCStatus[i] == StoryModeGameInfo.MONSTERSTATUS.LIVE
-                && (int)gameInfo.monsterCArrY[i] == gameInfo.charPos.Y
-                && (int)gameInfo.monsterCArrX[i] == gameInfo.charPos.X && isMonsterCMoving[i] == false)
-            {
-                bMonsterHitsHero = true;
-                ProcessMonsterHitsHero(dir, GameOverScript.CAUSEOFDEATH.MonsterC);
-            }
-        }
-
-        if (bMonsterHitsHero == false)
-            StartCoroutine(MoveToNewPosition(originPosX, originPosY, targetPosX, targetPosY, dir, isInfiniteMove));
-
-        if (isInfiniteMove == true && (gameInfo.charPos.X == originPosX && gameInfo.charPos.Y == originPosY))
-        {
-            infiniteLoopCount += 1;
-            characterInfiniteImage.sprite = objSprites.sprInfinite;
-            if (infiniteLoopCount == 1)
-            {
-                if (gameInfo.chapter == 1 && gameInfo.level <= 7)
-                    ShowTutorialHelpText(TUTORIALTEXT.InfiniteMove);
-            }
-            else if (infiniteLoopCount == 2)
-            {
-                bJustRevivedBefore = false;
-                DoGameOverAnimation(GameOverScript.CAUSEOFDEATH.InfiniteMove);
-            }
-        }
-    }
-
-    #region hero move command
-    void MoveUp(bool isContinuousMove = false)
-    {
-        if (isMoving)
-        {
-            nextMove = DIRECTION.Up;
-            return;
-        }
-
-        if (!isContinuousMove && lastMove == DIRECTION.Up)
-        {
-            efManager.PlayEffect(EF.Effect.WrongMove);
-            return;
-        }
-
-        isMoving = true;
-        bool bNotInfiniteMove = false;
-        int nextIdx = -1;
-        for (int i = gameInfo.charPos.Y; i >= gameInfo.mapTopIdx; i--)
-        {
-            if (CanHeroMoveTo(i, gameInfo.charPos.X) == false)
-            {
-                nextIdx = i;
-                bNotInfiniteMove = true;
-                break;
-            }
-        }
-        if (bNotInfiniteMove == false)
-        {
-            for (int i = gameInfo.mapBottomIdx; i > gameInfo.charPos.Y; i--)
-            {
-                if (CanHeroMoveTo(i, gameInfo.charPos.X) == false)
-                {
-                    nextIdx = i;
-                    bNotInfiniteMove = true;
-                    break;
-                }
-            }
-        }
-
-        if (bNotInfiniteMove == true && IsStoneOnPosYX(nextIdx, gameInfo.charPos.X))
-            nextIdx = (nextIdx == gameInfo.mapBottomIdx) ? gameInfo.mapTopIdx : nextIdx + 1;
-            
-        while (bNotInfiniteMove == true && gameInfo.mapInfo[nextIdx, gameInfo.charPos.X].Equals("e"))
-        {
-            nextIdx = (nextIdx == gameInfo.mapBottomIdx) ? gameInfo.mapTopIdx : nextIdx + 1;
-        }
-
-        if (bNotInfiniteMove == true && gameInfo.charPos.Y == nextIdx && !isContinuousMove)
-        {
-            efManager.PlayEffect(EF.Effect.WrongMove);
-            isMoving = false;
-            return;
-        }
-
-		if (!isContinuousMove)
-			SetCurrentQuestMoves(GetCurrentQuestMoves() + 1);
-
-        MoveMonsterUp();
-        lastMove = DIRECTION.Up;
-        bCharMoveUp = true;
-        StartCoroutine(MoveToNewPosition(gameInfo.charPos.X, gameInfo.charPos.Y, gameInfo.charPos.X, nextIdx, DIRECTION.Up, !bNotInfiniteMove)); // target pos의 돌 여부에 따라
-    }
-
-    void MoveDown(bool isContinuousMove = false)
-    {
-        if (isMoving)
-        {
-            nextMove = DIRECTION.Down;
-            return;
-        }
-
-        if (!isContinuousMove && lastMove == DIRECTION.Down)
-        {
-            efManager.PlayEffect(EF.Effect.WrongMove);
-            return;
-        }
-
-        isMoving = true;
-        bool bNotInfiniteMove = false;
-        int nextIdx = -1;
-        for (int i = gameInfo.charPos.Y; i <= gameInfo.mapBottomIdx; i++)
-        {
-            if (CanHeroMoveTo(i, gameInfo.charPos.X) == false)
-            {
-                nextIdx = i;
-                bNotInfiniteMove = true;
-                break;
-            }
-        }
-        if (bNotInfiniteMove == false)
-        {
-            for (int i = gameInfo.mapTopIdx; i < gameInfo.charPos.Y; i++)
-            {
-                if (CanHeroMoveTo(i, gameInfo.charPos.X) == false)
-                {
-                    nextIdx = i;
-                    bNotInfiniteMove = true;
-                    break;
-                }
-            }
-        }
-
-        if (bNotInfiniteMove == true && IsStoneOnPosYX(nextIdx, gameInfo.charPos.X))
-            nextIdx = (nextIdx == gameInfo.mapTopIdx) ? gameInfo.mapBottomIdx : nextIdx - 1;
-
-        while (bNotInfiniteMove == true && gameInfo.mapInfo[nextIdx, gameInfo.charPos.X].Equals("e"))
-        {
-            nextIdx = (nextIdx == gameInfo.mapTopIdx) ? gameInfo.mapBottomIdx : nextIdx - 1;
-        }
-
-        if (bNotInfiniteMove == true && gameInfo.charPos.Y == nextIdx && !isContinuousMove)
-        {
-            efManager.PlayEffect(EF.Effect.WrongMove);
-            isMoving = false;
-            return;
-        }
-
-		if (!isContinuousMove)
-			SetCurrentQuestMoves(GetCurrentQuestMoves() + 1);
-
-        MoveMonsterDown();
-        lastMove = DIRECTION.Down;
-        bCharMoveUp = false;
-        StartCoroutine(MoveToNewPosition(gameInfo.charPos.X, gameInfo.charPos.Y, gameInfo.charPos.X, nextIdx, DIRECTION.Down, !bNotInfiniteMove));
-    }
-
-    void MoveLeft(bool isContinuousMove = false)
-    {
-        if (isMoving)
-        {
-            nextMove = DIRECTION.Left;
-            return;
-        }
-
-        if (!isContinuousMove && lastMove == DIRECTION.Left)
-        {
-            efManager.PlayEffect(EF.Effect.WrongMove);
-            return;
-        }
-
-        isMoving = true;
-        bool bNotInfiniteMove = false;
-        int nextIdx = -1;
-        for (int i = gameInfo.charPos.X; i >= gameInfo.mapLeftIdx; i--)
-        {
-            if (CanHeroMoveTo(gameInfo.charPos.Y, i) == false)
-            {
-                nextIdx = i;
-                bNotInfiniteMove = true;
-                break;
-            }
-        }
-        if (bNotInfiniteMove == false)
-        {
-            for (int i = gameInfo.mapRightIdx; i > gameInfo.charPos.X; i--)
-            {
-                if (CanHeroMoveTo(gameInfo.charPos.Y, i) == false)
-                {
-                    nextIdx = i;
-                    bNotInfiniteMove = true;
-                    break;
-                }
-            }
-        }
-
-        if (bNotInfiniteMove == true && IsStoneOnPosYX(gameInfo.charPos.Y, nextIdx))
-            nextIdx = (nextIdx == gameInfo.mapRightIdx) ? gameInfo.mapLeftIdx : nextIdx + 1;
-
-        while (bNotInfiniteMove == true && gameInfo.mapInfo[gameInfo.charPos.Y, nextIdx].Equals("e"))
-        {
-            nextIdx = (nextIdx == gameInfo.mapRightIdx) ? gameInfo.mapLeftIdx : nextIdx + 1;
-        }
-
-        if (bNotInfiniteMove == true && gameInfo.charPos.X == nextIdx && !isContinuousMove)
-        {
-            efManager.PlayEffect(EF.Effect.WrongMove);
-            isMoving = false;
-            return;
-        }
-
-		if (!isContinuousMove)
-			SetCurrentQuestMoves(GetCurrentQuestMoves() + 1);
-
-        MoveMonsterLeft();
-        lastMove = DIRECTION.Left;
-        bCharMoveUp = false;
-        StartCoroutine(MoveToNewPosition(gameInfo.charPos.X, gameInfo.charPos.Y, nextIdx, gameInfo.charPos.Y, DIRECTION.Left, !bNotInfiniteMove));
-    }
-
-    void MoveRight(bool isContinuousMove = false)
-    {
-        if (isMoving)
-        {
-            nextMove = DIRECTION.Right;
-            return;
-        }
-
-        if (!isContinuousMove && lastMove == DIRECTION.Right)
-        {
-            efManager.PlayEffect(EF.Effect.WrongMove);
-            return;
-        }
-
-        isMoving = true;
-        bool bNotInfiniteMove = false;
-        int nextIdx = -1;
-        for (int i = gameInfo.charPos.X; i <= gameInfo.mapRightIdx; i++)
-        {
-            if (CanHeroMoveTo(gameInfo.charPos.Y, i) == false)
-            {
-                nextIdx = i;
-                bNotInfiniteMove = true;
-                break;
-            }
-        }
-        if (bNotInfiniteMove == false)
-        {
-            for (int i = gameInfo.mapLeftIdx; i < gameInfo.charPos.X; i++)
-            {
-                if (CanHeroMoveTo(gameInfo.charPos.Y, i) == false)
-                {
-                    nextIdx = i;
-                    bNotInfiniteMove = true;
-                    break;
-                }
-            }
-        }
-
-        if (bNotInfiniteMove == true && IsStoneOnPosYX(gameInfo.charPos.Y, nextIdx))
-            nextIdx = (nextIdx == gameInfo.mapLeftIdx) ? gameInfo.mapRightIdx : nextIdx - 1;
-
-        while (bNotInfiniteMove == true && gameInfo.mapInfo[gameInfo.charPos.Y, nextIdx].Equals("e"))
-        {
-            nextIdx = (nextIdx == gameInfo.mapLeftIdx) ? gameInfo.mapRightIdx : nextIdx - 1;
-        }
-
-        if (bNotInfiniteMove == true && gameInfo.charPos.X == nextIdx && !isContinuousMove)
-        {
-            efManager.PlayEffect(EF.Effect.WrongMove);
-            isMoving = false;
-            return;
-        }
-
-		if (!isContinuousMove)
-			SetCurrentQuestMoves(GetCurrentQuestMoves() + 1);
-
-        MoveMonsterRight();
-        lastMove = DIRECTION.Right;
-        bCharMoveUp = false;
-        StartCoroutine(MoveToNewPosition(gameInfo.charPos.X, gameInfo.charPos.Y, nextIdx, gameInfo.charPos.Y, DIRECTION.Right, !bNotInfiniteMove));
-    }
-    #endregion
-    #endregion
-
-    #region Monster Animation related
-    void MoveMonsterUp()
-    {
-        for (int i = 0; i < gameInfo.monsterCCount; i++)
-        {
-            monsterCInfiniteLoopCount[i] = 0;
-            isMonsterCMoving[i] = false;
-        }
-
-        int charCurrPosX = 0;
-        int charCurrPosY = 0;
-        int nextIdx = 0;
-        int idx = -1;
-
-        for (int i = 0; i < gameInfo.monsterCArrY.Count; i++)
-        {
-            if (gameInfo.monsterCStatus[i] != StoryModeGameInfo.MONSTERSTATUS.LIVE) continue;
-
-            charCurrPosX = (int)gameInfo.monsterCArrX[i];
-            charCurrPosY = (int)gameInfo.monsterCArrY[i];
-            idx = i;
-
-            bool bNotInfiniteMove = false;
-
-            for (int j = charCurrPosY; j >= gameInfo.mapTopIdx; j--)
-            {
-                if (CanMonsterCMoveTo(j, charCurrPosX) == false)
-                {
-                    nextIdx = j;
-                    bNotInfiniteMove = true;
-                    break;
-                }
-            }
-            if (bNotInfiniteMove == false)
-            {
-                for (int j = gameInfo.mapBottomIdx; j > charCurrPosY; j--)
-                {
-                    if (CanMonsterCMoveTo(j, charCurrPosX) == false)
-                    {
-                        nextIdx = j;
-                        bNotInfiniteMove = true;
-                        break;
-                    }
-                }
-            }
-
-            if (bNotInfiniteMove && IsStoneOnPosYX(nextIdx, charCurrPosX))  
-                nextIdx = (nextIdx == gameInfo.mapBottomIdx) ? gameInfo.mapTopIdx : nextIdx + 1;
-
-            while (bNotInfiniteMove && gameInfo.mapInfo[nextIdx, charCurrPosX].Equals("e"))
-            {
-                nextIdx = (nextIdx == gameInfo.mapBottomIdx) ? gameInfo.mapTopIdx : nextIdx + 1;
-            }
-
-            // else : infinite move
-            StartCoroutine(MoveMonsterToNewPosition(idx, charCurrPosX, charCurrPosY, charCurrPosX, charCurrPosY, charCurrPosX, nextIdx, DIRECTION.Up, !bNotInfiniteMove));
-        }
-    }
-
-    void MoveMonsterDown()
-    {
-        for (int i = 0; i < gameInfo.monsterCCount; i++)
-        {
-            monsterCInfiniteLoopCount[i] = 0;
-            isMonsterCMoving[i] = false;
-        }
-
-        int charCurrPosX = 0;
-        int charCurrPosY = 0;
-        int nextIdx = 0;
-        int idx = -1;
-
-        for (int i = 0; i < gameInfo.monsterCArrY.Count; i++)
-        {
-            if (gameInfo.monsterCStatus[i] != StoryModeGameInfo.MONSTERSTATUS.LIVE) continue;
-
-            charCurrPosX = (int)gameInfo.monsterCArrX[i];
-            charCurrPosY = (int)gameInfo.monsterCArrY[i];
-            idx = i;
-
-            bool bNotInfiniteMove = false;
-
-            for (int j = charCurrPosY; j <= gameInfo.mapBottomIdx; j++)
-            {
-                if (CanMonsterCMoveTo(j, charCurrPosX) == false)
-                {
-                    nextIdx = j;
-                    bNotInfiniteMove = true;
-                    break;
-                }
-            }
-            if (bNotInfiniteMove == false)
-            {
-                for (int j = gameInfo.mapTopIdx; j < charCurrPosY; j++)
-                {
-                    if (CanMonsterCMoveTo(j, charCurrPosX) == false)
-                    {
-                        nextIdx = j;
-                        bNotInfiniteMove = true;
-                        break;
-                    }
-                }
-            }
-
-            if (bNotInfiniteMove && IsStoneOnPosYX(nextIdx, charCurrPosX))
-                nextIdx = (nextIdx == gameInfo.mapTopIdx) ? gameInfo.mapBottomIdx : nextIdx - 1;
-
-            while (bNotInfiniteMove && gameInfo.mapInfo[nextIdx, charCurrPosX].Equals("e"))
-            {
-                nextIdx = (nextIdx == gameInfo.mapTopIdx) ? gameInfo.mapBottomIdx : nextIdx - 1;
-            }
-
-            // else : infinite move
-            StartCoroutine(MoveMonsterToNewPosition(idx, charCurrPosX, charCurrPosY, charCurrPosX, charCurrPosY, charCurrPosX, nextIdx, DIRECTION.Down, !bNotInfiniteMove));
-        }
-    }
-
-    void MoveMonsterLeft()
-    {
-        for (int i = 0; i < gameInfo.monsterCCount; i++)
-        {
-            monsterCInfiniteLoopCount[i] = 0;
-            isMonsterCMoving[i] = false;
-        }
-
-        int charCurrPosX = 0;
-        int charCurrPosY = 0;
-        int nextIdx = 0;
-        int idx = -1;
-
-        for (int i = 0; i < gameInfo.monsterCArrY.Count; i++)
-        {
-            if (gameInfo.monsterCStatus[i] != StoryModeGameInfo.MONSTERSTATUS.LIVE) continue;
-
-            charCurrPosX = (int)gameInfo.monsterCArrX[i];
-            charCurrPosY = (int)gameInfo.monsterCArrY[i];
-            idx = i;
-
-            bool bNotInfiniteMove = false;
-
-            for (int j = charCurrPosX; j >= gameInfo.mapLeftIdx; j--)
-            {
-                if (CanMonsterCMoveTo(charCurrPosY, j) == false)
-                {
-                    nextIdx = j;
-                    bNotInfiniteMove = true;
-                    break;
-                }
-            }
-            if (bNotInfiniteMove == false)
-            {
-                for (int j = gameInfo.mapRightIdx; j > charCurrPosX; j--)
-                {
-                    if (CanMonsterCMoveTo(charCurrPosY, j) == false)
-                    {
-                        nextIdx = j;
-                        bNotInfiniteMove = true;
-                        break;
-                    }
-                }
-            }
-
-            if (bNotInfiniteMove && IsStoneOnPosYX(charCurrPosY, nextIdx))
-                nextIdx = (nextIdx == gameInfo.mapRightIdx) ? gameInfo.mapLeftIdx : nextIdx + 1;
-
-            while (bNotInfiniteMove && gameInfo.mapInfo[charCurrPosY, nextIdx].Equals("e"))
-            {
-                nextIdx = (nextIdx == gameInfo.mapRightIdx) ? gameInfo.mapLeftIdx : nextIdx + 1;
-            }
-
-            // else : infinite move
-            StartCoroutine(MoveMonsterToNewPosition(idx, charCurrPosX, charCurrPosY, charCurrPosX, charCurrPosY, nextIdx, charCurrPosY, DIRECTION.Left, !bNotInfiniteMove));
-        }
-    }
-
-    void MoveMonsterRight()
-    {
-        for (int i = 0; i < gameInfo.monsterCCount; i++)
-        {
-            monsterCInfiniteLoopCount[i] = 0;
-            isMonsterCMoving[i] = false;
-        }
-
-        int charCurrPosX = 0;
-        int charCurrPosY = 0;
-        int nextIdx = 0;
-        int idx = -1;
-
-        for (int i = 0; i < gameInfo.monsterCArrY.Count; i++)
-        {
-            if (gameInfo.monsterCStatus[i] != StoryModeGameInfo.MONSTERSTATUS.LIVE) continue;
-
-            charCurrPosX = (int)gameInfo.monsterCArrX[i];
-            charCurrPosY = (int)gameInfo.monsterCArrY[i];
-            idx = i;
-
-            bool bNotInfiniteMove = false;
-
-            for (int j = charCurrPosX; j <= gameInfo.mapRightIdx; j++)
-            {
-                if (CanMonsterCMoveTo(charCurrPosY, j) == false)
-                {
-                    nextIdx = j;
-                    bNotInfiniteMove = true;
-                    break;
-                }
-            }
-            if (bNotInfiniteMove == false)
-            {
-                for (int j = gameInfo.mapLeftIdx; j < charCurrPosX; j++)
-                {
-                    if (CanMonsterCMoveTo(charCurrPosY, j) == false)
-                    {
-                        nextIdx = j;
-                        bNotInfiniteMove = true;
-                        break;
-                    }
-                }
-            }
-
-            if (bNotInfiniteMove && IsStoneOnPosYX(charCurrPosY, nextIdx))
-                nextIdx = (nextIdx == gameInfo.mapLeftIdx) ? gameInfo.mapRightIdx : nextIdx - 1;
-
-            while (bNotInfiniteMove && gameInfo.mapInfo[charCurrPosY, nextIdx].Equals("e"))
-            {
-                nextIdx = (nextIdx == gameInfo.mapLeftIdx) ? gameInfo.mapRightIdx : nextIdx - 1;
-            }
-
-            // else : infinite move
-            StartCoroutine(MoveMonsterToNewPosition(idx, charCurrPosX, charCurrPosY, charCurrPosX, charCurrPosY, nextIdx, charCurrPosY, DIRECTION.Right, !bNotInfiniteMove));
-        }
-    }
-    #endregion
-
-    public void RefreshSmoothnessValue()
-    {
-        smoothnessValue = SecuredPlayerPrefs.GetInt("SmoothnessValue", 3);
-    }
-
-    #region menu
-    public void SetStopDetectGesture(bool bStop)
-    {
-        stopDetectGesture = bStop;
-        if (bStop == false) bDoFrameAnimation = true;
-    }
-
-    public void OnMenuButtonClicked()
-    {
-        if (isMenuPanelShowing)
-            return;
-
-        if (isMoving)
-            return;
-        
-        isMenuPanelShowing = true;
-
-        efManager.PlayEffect(EF.Effect.Select);
-
-        loadingPanel.GetComponent<LoadingScript>().ShowLoadingPanelImmediate();
-        this.StartCoroutine(CallMenuPanel("SETTINGS"));
-    }
-
-    IEnumerator CallMenuPanel(string defaultPanelName = "SETTINGS")
-    {
-        GameObject obj;
-        obj = Instantiate(Resources.Load<GameObject>("Prefabs/MenuPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
-
-        yield return new WaitForEndOfFrame();
-
-        obj.transform.SetParent(GameObject.Find("Canvas").transform, false);
-        obj.name = "MenuPanel";
-
-        MenuScript ms = obj.transform.FindChild("MenuManager").GetComponent<MenuScript>();
-        while (ms.Initialized == false)
-        {
-            yield return new WaitForSeconds(0);
-        }
-        ms.BindGameScene();
-        ms.ShowMenuPanel(defaultPanelName);
-
-        loadingPanel.GetComponent<LoadingScript>().StopLoadingPanelImmediate();
-    }
-
-    public void OnMenuClosed()
-    {
-        GameObject menuPanel = GameObject.Find("MenuPanel");
-        Destroy(menuPanel);
-
-        isMenuPanelShowing = false;
-
-        // in order to apply IAP things
-        UpdateQuestInfoPanel();
-    }
-    #endregion
-
-    #region UI/UX related
-    private void ShowQuestClearBGPanel()
-    {
-        questCompleteBGPanel.gameObject.SetActive(true);
-        questCompleteBGPanel.alpha = 1;
-        questCompleteBGPanel.transform.localPosition = Vector3.zero;
-        questCompleteBGPanel.blocksRaycasts = true;
-
-        questClearPopUpImage.transform.localPosition = new Vector3(1280f, 152f, 0f);
-
-        questCompleteBGPanel.transform.FindChild("StageClearStarPanel").GetComponent<CanvasGroup>().alpha = 0;
-        questCompleteBGPanel.transform.FindChild("StageClearStarPanel").GetComponent<CanvasGroup>().blocksRaycasts = false;
-    }
-
-    private void HideQuestClearBGPanel()
-    {
-        questCompleteBGPanel.alpha = 0;
-        questCompleteBGPanel.transform.localPosition = new Vector3(0, -1280f, 0);
-        questCompleteBGPanel.blocksRaycasts = false;
-        questCompleteBGPanel.gameObject.SetActive(false);
-    }
-
-    private void ShowLowerInfoPanel()
-    {
-        GameObject.Find("LowerInfoPanel").GetComponent<CanvasGroup>().alpha = 1f;
-        questListPanel[0].transform.parent.FindChild("ModeText").GetComponent<Text>().text = localString.GetLocalizedStringInStoryMode("STORY_TITLE");
-    }
-
-    private void HideLowerInfoPanel()
-    {
-        GameObject.Find("LowerInfoPanel").GetComponent<CanvasGroup>().alpha = 0f;
-    }
-
-    private void ShowUpperMenuPanel()
-    {
-        GameObject.Find("UpperMenuPanel").GetComponent<CanvasGroup>().alpha = 1f;
-    }
-
-    private void HideUpperMenuPanel()
-    {
-        GameObject.Find("UpperMenuPanel").GetComponent<CanvasGroup>().alpha = 0f;
-    }
-    public void GoMainScene()
-    {
-        loadingPanel.GetComponent<LoadingScript>().ShowLoadingPanelImmediate();
-        this.StartCoroutine(LoadScene("Main", 1f));
-    }
-    #endregion
+using UnityEngine.UI;
+
+public partial class StoryModeScene : MonoBehaviour {
+	private static Dictionary<string, object> dict = new Dictionary<string, object>();
+
+	public static int MAX_X = 12;
+	public static int MAX_Y = 16;
+	public static int MAX_CHAR_SPRITE = 4;
+	public static int MAX_MONSTER_SPRITE = 3;
+	public static int MAX_QUESTITEM_SPRITE = 4;
+	public static int MAX_SAVEPOINT_SPRITE = 3;
+	public static int MAX_MONSTERC_COUNT = 10;
+
+	private IAPurchaser iapPurchaser;
+	public AdmobStoryScript myAdmob;
+	private ZENRATIAUnityAdsScript unityAdsManager;
+
+	private ActionAfterShowingInterstitial actionAfterInterstitial = ActionAfterShowingInterstitial.Undefined;
+
+	private LocalizedString localString;
+	private int langCode;
+	private CanvasGroup loadingPanel;
+
+	private bool bShowInterstitialThisTime;
+
+	private bool bHairBandPurchased;
+	private bool bModesUnlockedJustBefore;
+
+	private bool bKilledMyMonsterAtThisStage;
+	private bool bHairBandPRAnimationPlayedAtThisStage;
+
+	private bool bDoHairBandPRAnimation;
+	private int hairBandAnimationStep;
+
+	private bool bInitialized = false;
+
+	private int smoothnessValue;
+
+	private Image[,] mapTileImages;
+	private Image[,] objImages;
+	private Image[] monsterAImages;
+	private Image[] monsterALowerMaskImageParent;
+	private Image[] monsterALowerMaskImage;
+	private Image[] monsterALowerMaskBGImage;
+	private Image[] monsterBImages;
+	private Image[] monsterBLowerMaskImageParent;
+	private Image[] monsterBLowerMaskImage;
+	private Image[] monsterBLowerMaskBGImage;
+	private Image[] monsterCImages;
+	private Image[] monsterCLowerMaskImageParent;
+	private Image[] monsterCLowerMaskImage;
+	private Image[] monsterCLowerMaskBGImage;
+	private Image characterImage;
+	private Image characterLowerMaskImageParent;
+	private Image characterLowerMaskImage;
+	private Image characterLowerMaskBGImage;
+	private Image characterInfiniteImage;
+	private Image[] monsterCInfiniteImage;
+	private Image savePointImage;
+	private Image questClearImage;
+	private Image questClearPopUpImage;
+	private Image imageTemplate;
+
+	private Sprite sprGroundOff;
+	private Sprite sprStone;
+
+	private Sprite[] sprQuestItem;
+	private Sprite sprQuestComplete;
+
+	private float timePassedForQuestCompleteAnimation = 0f;
+	private int questCompleteAnimationStep = 0;
+	private int questCompleteMoveCount = 0;
+
+	private CanvasGroup questCompleteBGPanel;
+	private CanvasGroup questCompleteStarBGImagePanel;
+
+	public StoryModeGameInfo gameInfo;
+	public GameOverScript gameOver;
+	public KillMonsterScript killMonster;
+	public Utility util;
+	public ObjectSprites objSprites;
+	public StoryModeSprites storySprites;
+	public CharacterSprites charSprites;
+
+	public Image imgCanvasBGPanelBG;
+
+	private bool isProcessingMonsterC = false;
+
+	private bool bDoFrameAnimation;
+	private bool bDoQuestClearAnimation;
+	private bool isMovingOnEmpty;
+	private float timePassedForCharRestAnimation;
+	private float timePassedForCharAnimation;
+	private float timePassedForQeustClearAnimation;
+	private int savePointAnimationIdx;
+	private int charAnimationIdx;
+	private bool bCharMoveUp;
+	private int monsterAnimationIdx = 0;
+	private int monsterCAnimationIdx = 0;
+	private int questItemAnimationIdx = 0;
+	private int questClearAnimationIdx = 0;
+	private Vector2 startPos;
+	private Vector2 curPos;
+	private bool bTouchBegan;
+	private float minSwipeDistY = 30.0f;
+	private float minSwipeDistX = 30.0f;
+	private DIRECTION nextMove = DIRECTION.Undefined;
+	private DIRECTION lastMove = DIRECTION.Undefined;
+	private int heroStepCount = 1;
+
+	private string stageMoves;
+	private string currentQuestMoves;
+	private string stageBestMoves;
+
+	private Text currentStageMovesValue;
+
+	private bool isMoving = false;
+
+	private CanvasGroup infiniteMoveContinueButtonCG;
+	private CanvasGroup upperMenuPanel;
+	private CanvasGroup[] questListPanel;
+
+	private bool stopDetectGesture = false;
+	private int infiniteLoopCount;
+	private int[] monsterCInfiniteLoopCount;
+	private bool[] isMonsterCMoving;
+	private bool[] isMonsterCMovingOnEmpty;
+	private bool[] isMonsterBMoving;
+
+	private bool bDoHeroStopAnimation;
+	private float timePassedForHeroStopAnimation;
+	private int heroStopAnimationStep;
+	private int heroStopOverMoveCount;
+
+	private bool[] bDoMonsterCStopAnimation;
+	private float[] timePassedForMonsterCStopAnimation;
+	private int[] MonsterCStopAnimationStep;
+	private int[] MonsterCStopOverMoveCount;
+
+	private bool isMenuPanelShowing = false;
+
+	private BG bgManager;
+	private EF efManager;
+
+	private CanvasGroup cgTutorialPanel;
+	private Image imgSwipe;
+	private Image imgFinger;
+	private bool bDoTutorialAnimation;
+	private float timePassedForTutorialAnimation;
+	private int tutorialAnimationStep;
+
+	private DIRECTION tutorialDir = DIRECTION.Undefined;
+	private TUTORIALTEXT eTutorialStatus = TUTORIALTEXT.Undefined;
+
+	private GameObject goScrollSwordBox;
+	private bool swordAvaiable = false;
+
+	private Text txtGoldBoxCurrentHave;
+	private bool bJustRevivedBefore;
+
+	private GameObject maskImageTemplate;
+
+	public GameObject goHairBandPRPanel;
+	public GameObject goBonusStageRewardPopUpPanel;
+
+	private bool isDifficultyEasy;
+
+	private float tutorialHelpTextPlayTime = 5f;
+
+	IEnumerator IETutorialHelpPanel;
+	public GameObject goTutorialHelpPanel;
+	public Text txtTutorialHelp;
+
+	bool isTutorialHelpTextShowing = false;
+	public Image imgQuestQuestionMark;
+
+	public void OnAndroidBackButtonClicked() {
+		if (GameObject.Find ("CommonPopUpPanel") != null) {
+			GameObject.Find ("CommonPopUpPanel").transform.FindChild ("CommonPopUpManager").GetComponent<CommonPopUpScript> ().OnOKButtonClicked ();
+		} else if (GameObject.Find ("ShopPopUpPanel") != null) {
+			GameObject.Find ("ShopPopUpPanel").transform.FindChild ("ShopManager").GetComponent<ShopPopUpScript> ().OnPopUpCloseButtonClicked ();
+		} else if (GameObject.Find ("ReviewPopUpPanel") != null) {
+			GameObject.Find ("ReviewPopUpPanel").transform.FindChild ("ReviewManager").GetComponent<ReviewPopUpScript> ().OnLaterButtonClicked ();
+		} else if (GameObject.Find ("PortalPopUpPanel") != null) {
+			GameObject.Find ("PortalPopUpPanel").transform.FindChild ("PortalManager").GetComponent<PortalPopUpScript> ().OnNoButtonClicked ();
+		} else if (GameObject.Find ("ResetPopUpPanel") != null) {
+			GameObject.Find ("MenuPanel").transform.FindChild ("MenuManager").GetComponent<MenuScript> ().OnResetPopUpNoButtonClicked ();
+		} else if (GameObject.Find ("EpisodeDialogPanel") != null) {
+			GameObject.Find ("EpisodeDialogPanel").transform.FindChild ("EpisodeDialogManager").GetComponent<EpisodeDialogScript> ().OnNextDialogPopUpCloseButtonClicked ();
+		} else if (GameObject.Find ("MenuPanel") != null) {
+			GameObject.Find ("MenuPanel").transform.FindChild ("MenuManager").GetComponent<MenuScript> ().OnCloseButtonClicked ();
+		} else if (GameObject.Find ("DialogPanel") != null) {
+			GameObject.Find ("DialogPanel").transform.FindChild ("DialogManager").GetComponent<DialogScript> ().OnDialogNextClicked ();
+		} else if (GameObject.Find ("RevivalPopUpPanel") != null) {
+			if (GameObject.Find ("RevivalPopUpPanel").transform.FindChild ("RevivalManager").GetComponent<RevivalPopUpScript> ().ByRetryButton) {
+				GameObject.Find ("RevivalPopUpPanel").transform.FindChild ("RevivalManager").GetComponent<RevivalPopUpScript> ().OnPopUpCloseButtonClicked ();
+			} else {
+				GameObject.Find ("RevivalPopUpPanel").transform.FindChild ("RevivalManager").GetComponent<RevivalPopUpScript> ().OnRetryButtonClicked ();
+			}
+		} else if (killMonster.IsActiveSelf ()) {
+			//Do nothing
+		} else if (gameOver.IsActiveSelf ()) {
+			gameOver.GameOverContinueButtonClicked ();
+		} else if (questCompleteBGPanel.gameObject.activeSelf && questCompleteBGPanel.transform.FindChild ("StageClearStarPanel").GetComponent<CanvasGroup> ().alpha == 1.0f) {
+			OnStageClearGoMainButtonClicked ();
+		} else if (GameObject.Find ("MenuPanel") == null) {
+			OnMenuButtonClicked ();
+		}
+	}
+
+	void Update() {
+		if (!bInitialized) {
+			return;
+		}
+
+		if (Application.platform == RuntimePlatform.Android) {
+			if (Input.GetKeyUp (KeyCode.Escape)) {
+				OnAndroidBackButtonClicked ();
+			}
+		}
+
+		if (stopDetectGesture) {
+			return;
+		}
+
+		if (!isMoving) {
+			switch (nextMove) {
+			case DIRECTION.Up:
+				MoveUp (false);
+				break;
+			case DIRECTION.Down:
+				MoveDown (false);
+				break;
+			case DIRECTION.Left:
+				MoveLeft (false);
+				break;
+			case DIRECTION.Right:
+				MoveRight (false);
+				break;
+			default:
+				break;
+			}
+			nextMove = DIRECTION.Undefined;
+		}
+
+		if (Input.touchCount > 0) {
+			Touch touch = Input.touches [0];
+			switch (touch.phase) {
+			case TouchPhase.Began:
+				startPos = touch.position;
+				this.bTouchBegan = true;
+				break;
+			case TouchPhase.Moved:
+			case TouchPhase.Stationary:
+				if (this.bTouchBegan) {
+					curPos = touch.position;
+					CheckValidGestureAndMove ();
+				}
+				break;
+			case TouchPhase.Ended:
+				this.bTouchBegan = false;
+				break;
+			default:
+				break;
+			}
+		}
+	}
+
+	private void CheckValidGestureAndMove() {
+		float topAreaYPos = startPos.y * 720f / Screen.height;
+
+		Vector3 posY_1 = new Vector3(0, curPos.y, 0);
+		Vector3 posY_2 = new Vector3(0, startPos.y, 0);
+		Vector3 posX_1 = new Vector3(curPos.x, 0, 0);
+		Vector3 posX_2 = new Vector3(startPos.x, 0, 0);
+		float distTraveledY = (posY_1 - posY_2).magnitude;
+		float distTraveledX = (posX_1 - posX_2).magnitude;
+
+		if (distTraveledY > distTraveledX) {
+			if (distTraveledY > this.minSwipeDistY) {
+				timePassedForCharRestAnimation = 0.0f;
+
+				float direction = Mathf.Sign (curPos.y - startPos.y);
+				if (direction > 0) {
+					if (topAreaYPos >= 50.0f) {
+						efManager.PlayEffect (EF.Effect.Gesture);
+						MoveUp (false);
+						bTouchBegan = false;
+					}
+				} else if (direction < 0) {
+					if (topAreaYPos <= 670.0f) {
+						efManager.PlayEffect (EF.Effect.Gesture);
+						MoveDown (false);
+						bTouchBegan = false;
+					}
+				}
+			}
+		} else if (distTraveledX > this.minSwipeDistX) {
+			timePassedForCharRestAnimation = 0.0f;
+
+			efManager.PlayEffect (EF.Effect.Gesture);
+			float direction = Mathf.Sign(curPos.x - startPos.x);
+			if (direction > 0) {
+				MoveRight (false);
+				bTouchBegan = false;
+			} else if (direction < 0) {
+				MoveLeft (false);
+				bTouchBegan = false;
+			}
+		}
+	}
+
+	void Awake() {
+		Time.fixedDeltaTime = 0.2f;
+		QualitySettings.vSyncCount = 0;
+	}
+
+	void Start() {
+		IETutorialHelpPanel = ShowTutorialHelpTextCR ();
+		goTutorialHelpPanel.SetActive (false);
+
+		if (!bInitialized) {
+			StartCoroutine(Initialize());
+		}
+	}
+
+	IEnumerator Initialize() {
+		HideLowerInfoPanel ();
+		HideUpperMenuPanel ();
+
+		loadingPanel = GameObject.Find ("LoadingPanel").GetComponent<CanvasGroup> ();
+		loadingPanel.GetComponent<LoadingScript> ().ShowLoadingPanelImmediate ();
+
+		if (GameObject.Find ("BGManager") != null) {
+			bgManager = GameObject.Find ("BGManager").GetComponent<BG> ();
+			DontDestroyOnLoad (bgManager);
+		} else {
+			GameObject bgObj = new GameObject ("BGManager");
+			bgManager = bgObj.AddComponent<BG> ();
+			DontDestroyOnLoad (bgManager);
+		}
+
+		if (GameObject.Find ("EFManager") != null) {
+			efManager = GameObject.Find ("EFManager").GetComponent<EF> ();
+			DontDestroyOnLoad (efManager);
+		} else {
+			GameObject efObj = new GameObject ("EFManager");
+			efManager = efObj.AddComponent<EF> ();
+			DontDestroyOnLoad (efManager);
+		}
+
+
+		if (GameObject.Find ("LocalizedStringManager") != null) {
+			localString = GameObject.Find ("LocalizedStringManager").GetComponent<LocalizedString> ();
+			DontDestroyOnLoad (localString);
+		} else {
+			GameObject obj = new GameObject ("LocalizedStringManager");
+			localString = obj.AddComponent<LocalizedString> ();
+			DontDestroyOnLoad (localString);
+		}
+
+		if (GameObject.Find ("UnityAdsManager") != null) {
+			unityAdsManager = GameObject.Find ("UnityAdsManager").GetComponent<ZENRATIAUnityAdsScript> ();
+		} else {
+			GameObject usObj = new GameObject ("UnityAdsManager");
+			unityAdsManager = usObj.AddComponent<ZENRATIAUnityAdsScript> ();
+			DontDestroyOnLoad (unityAdsManager);
+		}
+
+		if (GameObject.Find ("IAPManager") != null) {
+			iapPurchaser = GameObject.Find ("IAPManager").GetComponent<IAPurchaser> ();
+			DontDestroyOnLoad (iapPurchaser);
+		} else {
+			GameObject iapObj = new GameObject ("IAPManager");
+			iapPurchaser = iapObj.AddComponent<IAPurchaser> ();
+			DontDestroyOnLoad (iapPurchaser);
+		}
+
+
+		bHairBandPurchased = (SecuredPlayerPrefs.GetInt ("BetaHairBandPurchased", 0) == 1) ? true : false;
+
+		while (!gameInfo.Initialized) {
+			print ("gameInfo is not initialized yet.");
+			yield return new WaitForSeconds (0f);
+		}
+
+		while (!gameOver.Initialized) {
+			print ("gameOver is not initialized yet.");
+			yield return new WaitForSeconds (0f);
+		}
+
+		while (!killMonster.Initialized) {
+			print ("killMonster is not initialized yet.");
+			yield return new WaitForSeconds (0f);
+		}
+
+		while (!objSprites.Initialized) {
+			print ("objSprites is not initialized yet.");
+			yield return new WaitForSeconds (0f);
+		}
+
+		while (!storySprites.Initialized) {
+			print ("storySprites is not initialized yet.");
+			yield return new WaitForSeconds (0f);
+		}
+
+		while (!charSprites.Initialized) {
+			print ("charSprites is not initialized yet.");
+			yield return new WaitForSeconds (0f);
+		}
+
+		gameOver.BindGameScene ();
+		gameOver.HideGameOverPanel ();
+
+		killMonster.BindGameScene ();
+		killMonster.HideKillMonsterPanel ();
+
+		sprQuestItem = new Sprite[StoryModeScene.MAX_QUESTITEM_SPRITE];
+
+		infiniteMoveContinueButtonCG = GameObject.Find ("InfiniteMoveContinueButton").GetComponent<CanvasGroup> ();
+
+		currentStageMovesValue = GameObject.Find ("CurrentStageMovesValue").GetComponent<Text> ();
+		currentStageMovesValue.text = string.Empty;
+
+		imageTemplate = GameObject.Find ("GameSprites").transform.FindChild ("Alpha").GetComponent<Image> ();
+
+		mapTileImages = new Image[StoryModeScene.MAX_Y, StoryModeScene.MAX_X];
+		objImages = new Image[StoryModeScene.MAX_Y, StoryModeScene.MAX_X];
+		Transform mapTilesPanelTransform = GameObject.Find ("MapTiles").transform;
+		Transform objsPanelTransform = GameObject.Find ("Objs").transform;
+		for (int y = 0; y < StoryModeScene.MAX_Y; y++) {
+			for (int x = 0; x < StoryModeScene.MAX_X; x++) {
+				mapTileImages [y, x] = ((GameObject)Instantiate (imageTemplate.gameObject, new Vector3 (-405.0f + 54.0f * x - 0.5f, 308.0f - 54.0f * y - 0.5f, 0.0f), Quaternion.identity)).GetComponent<Image> ();
+				mapTileImages [y, x].name = "Map" + y.ToString ("D2") + x.ToString ("D2");
+				mapTileImages [y, x].transform.SetParent (mapTilesPanelTransform, false);
+
+				objImages [y, x] = ((GameObject)Instantiate (imageTemplate.gameObject, new Vector3 (-405.0f + 54.0f * x - 0.5f, 308.0f - 54.0f * y - 0.5f, 0.0f), Quaternion.identity)).GetComponent<Image> ();
+				objImages [y, x].name = "Obj" + y.ToString ("D2") + x.ToString ("D2");
+				objImages [y, x].transform.SetParent (objsPanelTransform, false);
+			}
+		}
+
+		savePointImage = ((GameObject)Instantiate (imageTemplate.gameObject, new Vector3 (-732.5f, 307.5f, 0.0f), Quaternion.identity)).GetComponent<Image> ();
+		savePointImage.name = "SavePointImage";
+		savePointImage.transform.SetParent (GameObject.Find ("GameSprites").transform.FindChild ("SavePoint").transform, false);
+
+		characterImage = ((GameObject)Instantiate (imageTemplate.gameObject, new Vector3 (-732.5f, 307.5f, 0.0f), Quaternion.identity)).GetComponent<Image> ();
+		characterImage.name = "CharacterImage";
+		characterImage.transform.SetParent (GameObject.Find ("Character").transform, false);
+
+		maskImageTemplate = GameObject.Find ("MaskImageTemplate").gameObject;
+		maskImageTemplate.SetActive (true);
+
+		characterLowerMaskImageParent = ((GameObject)Instantiate (maskImageTemplate, new Vector3 (-732.5f, 307.5f, 0.0f), Quaternion.identity)).GetComponent<Image> ();
+		characterLowerMaskImageParent.name = "CharacterLowerMaskImage";
+		characterLowerMaskImageParent.transform.SetParent (GameObject.Find ("Character").transform, false);
+		characterLowerMaskImage = characterLowerMaskImageParent.transform.FindChild ("MaskImage").GetComponent<Image> ();
+		characterLowerMaskBGImage = characterLowerMaskImageParent.transform.FindChild ("MaskBGImage").GetComponent<Image> ();
+
+		maskImageTemplate.SetActive (false);
+
+		characterInfiniteImage = ((GameObject)Instantiate (imageTemplate.gameObject, new Vector3 (-732.5f, 352.5f, 0.0f), Quaternion.identity)).GetComponent<Image> ();
+		characterInfiniteImage.name = "CharacterInfiniteImage";
+		characterInfiniteImage.transform.SetParent (GameObject.Find ("CharacterInfinite").transform, false);
+		characterInfiniteImage.sprite = objSprites.sprAlpha;
+
+		questClearImage = GameObject.Find ("GameSprites").transform.FindChild ("PhaseClearEffect").GetComponent<Image> ();
+		questClearPopUpImage = GameObject.Find ("PhaseClearPopUpImage").GetComponent<Image> ();
+
+		questListPanel = new CanvasGroup[6];
+		Transform questListParent = GameObject.Find ("LowerInfoPanel").transform.FindChild ("QuestListPanel");
+		questListPanel [0] = questListParent.FindChild ("Q1Panel").GetComponent<CanvasGroup> ();
+		for (int i = 1; i < 6; i++) {
+			int idxForPosition = (i + 2) % 3;
+			questListPanel [i] = ((GameObject)Instantiate (questListPanel [0].gameObject, new Vector3 (0.0f + 186.0f * (idxForPosition == 0 ? 0.0f : idxForPosition == 2 ? -1.0f : 1.0f), i < 3 ? 26.0f : -43.0f, 0.0f), Quaternion.identity)).GetComponent<CanvasGroup> ();
+			questListPanel [i].name = "Q" + (i + 1) + "Panel";
+			questListPanel [i].transform.SetParent (questListParent, false);
+			questListPanel [i].alpha = 0.0f;
+		}
+
+		cgTutorialPanel = GameObject.Find ("TutorialPanel").GetComponent<CanvasGroup> ();
+		imgSwipe = cgTutorialPanel.transform.FindChild ("SwipeImage").GetComponent<Image> ();
+		imgFinger = cgTutorialPanel.transform.FindChild ("FingerImage").GetComponent<Image> ();
+
+		goScrollSwordBox = questListParent.FindChild ("SwordScrollBox").gameObject;
+		goScrollSwordBox.transform.FindChild ("ScrollCountValue").GetComponent<Text> ().text = SecuredPlayerPrefs.GetInt ("ScrollCount", 0).ToString ();
+		swordAvaiable = (bHairBandPurchased) ? true : false;
+		goScrollSwordBox.transform.FindChild ("SwordImage").GetComponent<Image> ().sprite = (swordAvaiable) ? objSprites.sprSword : objSprites.sprSword00;
+
+		txtGoldBoxCurrentHave = questListParent.FindChild ("GoldCurrentHaveBox").transform.FindChild ("CurrentGoldText").GetComponent<Text> ();
+		txtGoldBoxCurrentHave.text = util.GetGold ().ToString ();
+
+		loadingPanel.GetComponent<LoadingScript> ().StopLoadingPanelImmediate ();
+
+		questCompleteBGPanel = GameObject.Find ("PhaseClearBGPanel").GetComponent<CanvasGroup> ();
+		questCompleteStarBGImagePanel = questCompleteBGPanel.transform.FindChild ("StageClearStarPanel").FindChild ("StarBGImage").GetComponent<CanvasGroup> ();
+
+		HideQuestClearBGPanel ();
+
+		smoothnessValue = SecuredPlayerPrefs.GetInt ("SmoothnessValue", 3);
+
+		if (bHairBandPurchased) {
+			ReArrangeForHairBandUser ();
+		}
+
+		langCode = (SecuredPlayerPrefs.GetString ("Language", "EN").Equals ("KO")) ? 1 : ((SecuredPlayerPrefs.GetString ("Language", "EN").Equals ("JP")) ? 3 : 2);
+		UpdateLocalizedString ();
+		isDifficultyEasy = (SecuredPlayerPrefs.GetInt ("StoryDifficultyEasy", 0) == 1) ? true : false;
+
+		bInitialized = true;
+
+		StartNewGame ();
+		bDoFrameAnimation = true;
+
+		yield return null;
+	}
+
+	public void OnLanguageSettingChanged() {
+		langCode = (SecuredPlayerPrefs.GetString ("Language", "EN").Equals ("KO")) ? 1 : ((SecuredPlayerPrefs.GetString ("Language", "EN").Equals ("JP")) ? 3 : 2);
+		UpdateLocalizedString ();
+		UpdateQuestInfoPanel ();
+	}
 }
