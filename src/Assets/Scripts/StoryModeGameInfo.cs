@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 public class StoryModeGameInfo : MonoBehaviour
 {
-	public enum MONSTERSTATUS { LIVE = 0, Alive = 0, ATerror = 0, Dead = 1, WillBeDead = 2 }
+	public enum MONSTERSTATUS { Alive = 0, Dead = 1, WillBeDead = 2 }
 	public enum QUESTITEMSTATUS { NOTCOLLECTED = 0, COLLECTED = 1 }
 
 	public int MAX_X = 12;

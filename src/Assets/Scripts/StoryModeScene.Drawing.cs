@@ -23,13 +23,13 @@ public partial class StoryModeScene : MonoBehaviour
                 int idx = -1;
                 for (int t = 0; t < gameInfo.questItemArrY.Count; t++)
                 {
-                    if ((int)gameInfo.questItemArrY[t] == i && (int)gameInfo.questItemArrX[t] == j)
+                    if (gameInfo.questItemArrY[t] == i && gameInfo.questItemArrX[t] == j)
                     {
                         idx = t;
                         break;
                     }
                 }
-                if (idx != -1 && (int)gameInfo.questItemCollectedStatus[idx] == 0)
+                if (idx != -1 && gameInfo.questItemCollectedStatus[idx] == StoryModeGameInfo.QUESTITEMSTATUS.NOTCOLLECTED)
                 {
                     if( bDoFadeInAnimation )
                         objImages[i, j].GetComponent<FadeIn>().RunFadeInScript();
@@ -109,13 +109,13 @@ public partial class StoryModeScene : MonoBehaviour
                     int idx = -1;
                     for (int t = 0; t < gameInfo.questItemArrY.Count; t++)
                     {
-                        if ((int)gameInfo.questItemArrY[t] == i && (int)gameInfo.questItemArrX[t] == j)
+                        if (gameInfo.questItemArrY[t] == i && gameInfo.questItemArrX[t] == j)
                         {
                             idx = t;
                             break;
                         }
                     }
-                    if (idx != -1 && (int)gameInfo.questItemCollectedStatus[idx] == 0)
+                    if (idx != -1 && gameInfo.questItemCollectedStatus[idx] == StoryModeGameInfo.QUESTITEMSTATUS.NOTCOLLECTED)
                     {
                         if( bDoFadeInAnimation )
                             objImages[i, j].GetComponent<FadeIn>().RunFadeInScript();
@@ -259,16 +259,16 @@ public partial class StoryModeScene : MonoBehaviour
     private void DrawMonsters(string checkPos, int i, int j, bool bDoFadeInAnimation = true) {
         for (int t = 0; t < gameInfo.monsterAArrY.Count; t++)
         {
-            if (i == (int)gameInfo.monsterAArrY[t] && j == (int)gameInfo.monsterAArrX[t])
+            if (i == gameInfo.monsterAArrY[t] && j == gameInfo.monsterAArrX[t])
             {
-                if ((int)gameInfo.monsterAStatus[t] == 0)        // 몬스터가 살아서 이동중인 상태
+                if (gameInfo.monsterAStatus[t] == StoryModeGameInfo.MONSTERSTATUS.Alive)        // 몬스터가 살아서 이동중인 상태
                 {
                     monsterAImages[t].sprite = objSprites.sprMonsterA[monsterAnimationIdx];         // 애니메이션 처리
-                    monsterAImages[t].transform.localPosition = GetPositionByGameMapIndex((int)gameInfo.monsterAArrY[t], (int)gameInfo.monsterAArrX[t]);
+                    monsterAImages[t].transform.localPosition = GetPositionByGameMapIndex(gameInfo.monsterAArrY[t], gameInfo.monsterAArrX[t]);
 
                     monsterALowerMaskBGImage[t].sprite = sprGroundOff;
 
-                    if ((int)gameInfo.monsterAArrY[t] < gameInfo.mapBottomIdx && objImages[(int)gameInfo.monsterAArrY[t] + 1, (int)gameInfo.monsterAArrX[t]].sprite == sprStone) {
+                    if (gameInfo.monsterAArrY[t] < gameInfo.mapBottomIdx && objImages[gameInfo.monsterAArrY[t] + 1, gameInfo.monsterAArrX[t]].sprite == sprStone) {
                         monsterALowerMaskImageParent[t].sprite = objSprites.sprWhiteMask;
                         monsterALowerMaskImage[t].sprite = sprStone;
                     }
@@ -276,7 +276,7 @@ public partial class StoryModeScene : MonoBehaviour
                         monsterALowerMaskImageParent[t].sprite = objSprites.sprAlpha;
                         monsterALowerMaskImage[t].sprite = objSprites.sprAlpha;
                     }
-                    monsterALowerMaskImageParent[t].transform.localPosition = GetPositionByGameMapIndex((int)gameInfo.monsterAArrY[t] + 1, (int)gameInfo.monsterAArrX[t]);        // 몬스터 무릎 아래 가림막을 붙임
+                    monsterALowerMaskImageParent[t].transform.localPosition = GetPositionByGameMapIndex(gameInfo.monsterAArrY[t] + 1, gameInfo.monsterAArrX[t]);        // 몬스터 무릎 아래 가림막을 붙임
                     monsterALowerMaskImageParent[t].transform.localPosition += new Vector3(0, 26, 0);     // 35 - 9
 
                     if( bDoFadeInAnimation )
@@ -295,16 +295,16 @@ public partial class StoryModeScene : MonoBehaviour
 
         for (int t = 0; t < gameInfo.monsterBArrY.Count; t++)
         {
-            if (i == (int)gameInfo.monsterBArrY[t] && j == (int)gameInfo.monsterBArrX[t])
+            if (i == gameInfo.monsterBArrY[t] && j == gameInfo.monsterBArrX[t])
             {
-                if ((int)gameInfo.monsterBStatus[t] == 0)        // 몬스터가 살아서 이동중인 상태
+                if (gameInfo.monsterBStatus[t] == StoryModeGameInfo.MONSTERSTATUS.Alive)        // 몬스터가 살아서 이동중인 상태
                 {
                     monsterBImages[t].sprite = objSprites.sprMonsterB[monsterAnimationIdx];         // 애니메이션 처리
-                    monsterBImages[t].transform.localPosition = GetPositionByGameMapIndex((int)gameInfo.monsterBArrY[t], (int)gameInfo.monsterBArrX[t]);
+                    monsterBImages[t].transform.localPosition = GetPositionByGameMapIndex(gameInfo.monsterBArrY[t], gameInfo.monsterBArrX[t]);
 
                     monsterBLowerMaskBGImage[t].sprite = sprGroundOff;
 
-                    if ((int)gameInfo.monsterBArrY[t] < gameInfo.mapBottomIdx && objImages[(int)gameInfo.monsterBArrY[t] + 1, (int)gameInfo.monsterBArrX[t]].sprite == sprStone) {
+                    if (gameInfo.monsterBArrY[t] < gameInfo.mapBottomIdx && objImages[gameInfo.monsterBArrY[t] + 1, gameInfo.monsterBArrX[t]].sprite == sprStone) {
                         monsterBLowerMaskImageParent[t].sprite = objSprites.sprWhiteMask;
                         monsterBLowerMaskImage[t].sprite = sprStone;
                     }
@@ -312,7 +312,7 @@ public partial class StoryModeScene : MonoBehaviour
                         monsterBLowerMaskImageParent[t].sprite = objSprites.sprAlpha;
                         monsterBLowerMaskImage[t].sprite = objSprites.sprAlpha;
                     }
-                    monsterBLowerMaskImageParent[t].transform.localPosition = GetPositionByGameMapIndex((int)gameInfo.monsterBArrY[t] + 1, (int)gameInfo.monsterBArrX[t]);        // 몬스터 무릎 아래 가림막을 붙임
+                    monsterBLowerMaskImageParent[t].transform.localPosition = GetPositionByGameMapIndex(gameInfo.monsterBArrY[t] + 1, gameInfo.monsterBArrX[t]);        // 몬스터 무릎 아래 가림막을 붙임
                     monsterBLowerMaskImageParent[t].transform.localPosition += new Vector3(0, 26, 0);     // 35 - 9
 
                     if( bDoFadeInAnimation )
@@ -331,16 +331,16 @@ public partial class StoryModeScene : MonoBehaviour
 
         for (int t = 0; t < gameInfo.monsterCArrY.Count; t++)
         {
-            if (i == (int)gameInfo.monsterCArrY[t] && j == (int)gameInfo.monsterCArrX[t])
+            if (i == gameInfo.monsterCArrY[t] && j == gameInfo.monsterCArrX[t])
             {
-                if ((int)gameInfo.monsterCStatus[t] == 0)        // 몬스터가 살아서 이동중인 상태
+                if (gameInfo.monsterCStatus[t] == StoryModeGameInfo.MONSTERSTATUS.Alive)        // 몬스터가 살아서 이동중인 상태
                 {
                     monsterCImages[t].sprite = objSprites.sprMonsterC[monsterCAnimationIdx];         // 애니메이션 처리
-                    monsterCImages[t].transform.localPosition = GetPositionByGameMapIndex((int)gameInfo.monsterCArrY[t], (int)gameInfo.monsterCArrX[t]);
+                    monsterCImages[t].transform.localPosition = GetPositionByGameMapIndex(gameInfo.monsterCArrY[t], gameInfo.monsterCArrX[t]);
 
                     monsterCLowerMaskBGImage[t].sprite = sprGroundOff;
 
-                    if ((int)gameInfo.monsterCArrY[t] < gameInfo.mapBottomIdx && objImages[(int)gameInfo.monsterCArrY[t] + 1, (int)gameInfo.monsterCArrX[t]].sprite == sprStone) {
+                    if (gameInfo.monsterCArrY[t] < gameInfo.mapBottomIdx && objImages[gameInfo.monsterCArrY[t] + 1, gameInfo.monsterCArrX[t]].sprite == sprStone) {
                         monsterCLowerMaskImageParent[t].sprite = objSprites.sprWhiteMask;
                         monsterCLowerMaskImage[t].sprite = sprStone;
                     }
@@ -348,7 +348,7 @@ public partial class StoryModeScene : MonoBehaviour
                         monsterCLowerMaskImageParent[t].sprite = objSprites.sprAlpha;
                         monsterCLowerMaskImage[t].sprite = objSprites.sprAlpha;
                     }
-                    monsterCLowerMaskImageParent[t].transform.localPosition = GetPositionByGameMapIndex((int)gameInfo.monsterCArrY[t] + 1, (int)gameInfo.monsterCArrX[t]);        // 몬스터 무릎 아래 가림막을 붙임
+                    monsterCLowerMaskImageParent[t].transform.localPosition = GetPositionByGameMapIndex(gameInfo.monsterCArrY[t] + 1, gameInfo.monsterCArrX[t]);        // 몬스터 무릎 아래 가림막을 붙임
                     monsterCLowerMaskImageParent[t].transform.localPosition += new Vector3(0, 26, 0);     // 35 - 9
 
                     if( bDoFadeInAnimation )

@@ -112,9 +112,9 @@ public partial class StoryModeScene : MonoBehaviour
         float GameSpriteScale = GameObject.Find("GameSprites").transform.localScale.x;
 
         bool bSameYPosition = (Mathf.Round(255 + 110f * (GameSpriteScale - 1f)) ==
-            Mathf.Round(GameObject.Find("GameSprites").transform.localPosition.y)) ? true : false;
+            Mathf.Round(GameObject.Find("GameSprites").transform.localPosition.y));
         bool bYLargerThanPosition = (Mathf.Round(255 + 110f * (GameSpriteScale - 1f)) >
-            Mathf.Round(GameObject.Find("GameSprites").transform.localPosition.y)) ? true : false;
+            Mathf.Round(GameObject.Find("GameSprites").transform.localPosition.y));
 
         GameObject.Find("GameSprites").transform.localPosition =
             new Vector3(GameObject.Find("GameSprites").transform.localPosition.x, ((bHairBandPurchased) ? 200f : 255f) + 110f * (GameSpriteScale - 1f) + 27f * GameSpriteScale * ((bSameYPosition) ? 0 : 1)
@@ -165,18 +165,18 @@ public partial class StoryModeScene : MonoBehaviour
         float widthScale = 1;
         float heightScale = 1;
 
-        bool isBlankWidthSame = (gameInfo.mapLeftIdx == gameInfo.MAX_X - 1 - gameInfo.mapRightIdx) ? true : false;
-        bool isBlankHeightSame = (gameInfo.mapTopIdx == gameInfo.MAX_Y - 1 - gameInfo.mapBottomIdx) ? true : false;
+        bool isBlankWidthSame = (gameInfo.mapLeftIdx == gameInfo.MAX_X - 1 - gameInfo.mapRightIdx);
+        bool isBlankHeightSame = (gameInfo.mapTopIdx == gameInfo.MAX_Y - 1 - gameInfo.mapBottomIdx);
 
-        bool isXSmallToNormalSide = (gameInfo.mapLeftIdx < gameInfo.MAX_X - 1 - gameInfo.mapRightIdx) ? true : false;
-        bool isYSmallToNormalSide = (gameInfo.mapTopIdx < gameInfo.MAX_Y - 1 - gameInfo.mapBottomIdx) ? true : false;
+        bool isXSmallToNormalSide = (gameInfo.mapLeftIdx < gameInfo.MAX_X - 1 - gameInfo.mapRightIdx);
+        bool isYSmallToNormalSide = (gameInfo.mapTopIdx < gameInfo.MAX_Y - 1 - gameInfo.mapBottomIdx);
 
         widthScale = gameInfo.MAX_X / (gameInfo.MAX_X
             - ((isXSmallToNormalSide) ? gameInfo.mapLeftIdx : gameInfo.MAX_X - 1 - gameInfo.mapRightIdx) * 2f);
         heightScale = gameInfo.MAX_Y / (gameInfo.MAX_Y
             - ((isYSmallToNormalSide) ? gameInfo.mapTopIdx : gameInfo.MAX_Y - 1 - gameInfo.mapBottomIdx) * 2f);
 
-        bool xIsBigger = (widthScale < heightScale) ? true : false;
+        bool xIsBigger = (widthScale < heightScale);
         float targetScale = (xIsBigger) ? widthScale : heightScale;
 
         if (targetScale > 1.8f)
@@ -540,8 +540,7 @@ public partial class StoryModeScene : MonoBehaviour
 
     Vector3 GetPositionByGameMapIndex(int y, int x)
     {
-        Vector3 originVector = new Vector3(-405 + 54 * x - 0.5f, 308 - 54 * y - 0.5f, 0);
-        return originVector;
+        return new Vector3(-405 + 54 * x - 0.5f, 308 - 54 * y - 0.5f, 0);
     }
 
     Sprite GetBlockAndStoneSprite(int ch, int lv, bool isStone = false)

@@ -292,27 +292,27 @@ public partial class StoryModeScene : MonoBehaviour
 
 
 			foreach (var k in gameInfo.phaseCount.Keys) {
-				int phaseCountKeyIndex = int.Parse (k.ToString ().Substring (1, 1)) - 1;
-				int phaseCountValueIndex = (int)gameInfo.phaseCount [k];
-				questListPanel [phaseCountKeyIndex].alpha = 1f;
-				questListPanel [phaseCountKeyIndex].GetComponent<Image>().sprite = objSprites.sprQuestBoxIncomplete;
+				int phaseIdx = int.Parse (k.ToString ().Substring (1, 1)) - 1;
+				int phaseItemCount = (int)gameInfo.phaseCount [k];
+				questListPanel [phaseIdx].alpha = 1f;
+				questListPanel [phaseIdx].GetComponent<Image>().sprite = objSprites.sprQuestBoxIncomplete;
 				
 
-				for (int i = 0; i < phaseCountValueIndex; i++) {
-					Image img = questListPanel [phaseCountKeyIndex].transform.FindChild ("QuestPanelItem" + (i + 1)).GetComponent<Image> ();
-					if(phaseCountKeyIndex + 1 == gameInfo.phaseCount.Count && i == phaseCountValueIndex-1 && !GetLastQuestItemSpriteName(gameInfo.chapter,gameInfo.level).Equals(string.Empty))
+				for (int i = 0; i < phaseItemCount; i++) {
+					Image img = questListPanel [phaseIdx].transform.FindChild ("QuestPanelItem" + (i + 1)).GetComponent<Image> ();
+					if(phaseIdx + 1 == gameInfo.phaseCount.Count && i == phaseItemCount-1 && !GetLastQuestItemSpriteName(gameInfo.chapter,gameInfo.level).Equals(string.Empty))
 					{
 						img.sprite = storySprites.sprQuestionMark;
 					}
 					else
 					{
-						img.sprite = storySprites.GetQuestItemSprite(phaseCountKeyIndex+1,0);
+						img.sprite = storySprites.GetQuestItemSprite(phaseIdx+1,0);
 					}
 					img.color = new Color (0.7f, 0.8f, 0.9f, 0.5f);
 				}
 
-				for (int i = phaseCountValueIndex; i < 5; i++) {
-					Image img = questListPanel [phaseCountKeyIndex].transform.FindChild ("QuestPanelItem" + (i + 1)).GetComponent<Image> ();
+				for (int i = phaseItemCount; i < 5; i++) {
+					Image img = questListPanel [phaseIdx].transform.FindChild ("QuestPanelItem" + (i + 1)).GetComponent<Image> ();
 					img.sprite = objSprites.sprAlpha;
 				}
 			}

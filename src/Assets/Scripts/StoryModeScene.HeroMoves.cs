@@ -124,7 +124,7 @@ public partial class StoryModeScene : MonoBehaviour
 
         isMoving = true;
 
-        float delay = smoothnessValue > 1 ? (0.1f / (float)(smoothnessValue - 1)) / (float)smoothnessValue : (0.1f / (float)smoothnessValue);
+        float delay = smoothnessValue > 1 ? (0.1f / (smoothnessValue - 1)) / smoothnessValue : (0.1f / smoothnessValue);
         yield return new WaitForSeconds(delay);
 
         if (isInfiniteMove == false)
@@ -168,7 +168,7 @@ public partial class StoryModeScene : MonoBehaviour
                 for (int i = 0; i < gameInfo.questItemArrY.Count; i++)
                 {
                     if (gameInfo.questItemCollectedStatus[i] == StoryModeGameInfo.QUESTITEMSTATUS.COLLECTED) continue;
-                    if ((int)gameInfo.questItemArrY[i] == (int)gameInfo.charPos.Y && (int)gameInfo.questItemArrX[i] == (int)gameInfo.charPos.X)
+                    if (gameInfo.questItemArrY[i] == gameInfo.charPos.Y && gameInfo.questItemArrX[i] == gameInfo.charPos.X)
                         StartCoroutine(ShowExclamationMark());
                 }
             }
@@ -194,7 +194,7 @@ public partial class StoryModeScene : MonoBehaviour
 
             characterImage.transform.localPosition = targetPosV3;
             characterInfiniteImage.transform.localPosition = new Vector3(targetPosV3.x, targetPosV3.y + 45f);
-            yield return new WaitForSeconds((0.1f / (float)smoothnessValue));
+            yield return new WaitForSeconds((0.1f / smoothnessValue));
         }
 
         characterImage.transform.localPosition = GetPositionByGameMapIndex(gameInfo.charPos.Y, gameInfo.charPos.X);
@@ -231,9 +231,9 @@ public partial class StoryModeScene : MonoBehaviour
 
         bool bMonsterHitsHero = false;
         for (int i = 0; i < gameInfo.monsterAArrY.Count; i++)
-            if (gameInfo.monsterAStatus[i] == StoryModeGameInfo.MONSTERSTATUS.LIVE
-                && (int)gameInfo.monsterAArrY[i] == gameInfo.charPos.Y
-                && (int)gameInfo.monsterAArrX[i] == gameInfo.charPos.X)
+            if (gameInfo.monsterAStatus[i] == StoryModeGameInfo.MONSTERSTATUS.Alive
+                && gameInfo.monsterAArrY[i] == gameInfo.charPos.Y
+                && gameInfo.monsterAArrX[i] == gameInfo.charPos.X)
             {
                 bMonsterHitsHero = true;
                 ProcessMonsterHitsHero(dir, GameOverScript.CAUSEOFDEATH.MonsterA);
@@ -241,9 +241,9 @@ public partial class StoryModeScene : MonoBehaviour
 
         for (int i = 0; i < gameInfo.monsterBArrY.Count; i++)
         {
-            if (gameInfo.monsterBStatus[i] == StoryModeGameInfo.MONSTERSTATUS.LIVE
-                && (int)gameInfo.monsterBArrY[i] == gameInfo.charPos.Y
-                && (int)gameInfo.monsterBArrX[i] == gameInfo.charPos.X && isMonsterBMoving[i] == false)
+            if (gameInfo.monsterBStatus[i] == StoryModeGameInfo.MONSTERSTATUS.Alive
+                && gameInfo.monsterBArrY[i] == gameInfo.charPos.Y
+                && gameInfo.monsterBArrX[i] == gameInfo.charPos.X && isMonsterBMoving[i] == false)
             {
                 bMonsterHitsHero = true;
                 ProcessMonsterHitsHero(dir, GameOverScript.CAUSEOFDEATH.MonsterB);
@@ -252,9 +252,9 @@ public partial class StoryModeScene : MonoBehaviour
 
         for (int i = 0; i < gameInfo.monsterCArrY.Count; i++)
         {
-            if (gameInfo.monsterCStatus[i] == StoryModeGameInfo.MONSTERSTATUS.LIVE
-                && (int)gameInfo.monsterCArrY[i] == gameInfo.charPos.Y
-                && (int)gameInfo.monsterCArrX[i] == gameInfo.charPos.X && isMonsterCMoving[i] == false)
+            if (gameInfo.monsterCStatus[i] == StoryModeGameInfo.MONSTERSTATUS.Alive
+                && gameInfo.monsterCArrY[i] == gameInfo.charPos.Y
+                && gameInfo.monsterCArrX[i] == gameInfo.charPos.X && isMonsterCMoving[i] == false)
             {
                 bMonsterHitsHero = true;
                 ProcessMonsterHitsHero(dir, GameOverScript.CAUSEOFDEATH.MonsterC);
@@ -545,24 +545,24 @@ public partial class StoryModeScene : MonoBehaviour
             isMonsterCMoving[i] = false;
         }
 
-        int charCurrPosX = 0;
-        int charCurrPosY = 0;
+        int monsterPosX = 0;
+        int monsterPosY = 0;
         int nextIdx = 0;
         int idx = -1;
 
         for (int i = 0; i < gameInfo.monsterCArrY.Count; i++)
         {
-            if (gameInfo.monsterCStatus[i] != StoryModeGameInfo.MONSTERSTATUS.LIVE) continue;
+            if (gameInfo.monsterCStatus[i] != StoryModeGameInfo.MONSTERSTATUS.Alive) continue;
 
-            charCurrPosX = (int)gameInfo.monsterCArrX[i];
-            charCurrPosY = (int)gameInfo.monsterCArrY[i];
+            monsterPosX = gameInfo.monsterCArrX[i];
+            monsterPosY = gameInfo.monsterCArrY[i];
             idx = i;
 
             bool bNotInfiniteMove = false;
 
-            for (int j = charCurrPosY; j >= gameInfo.mapTopIdx; j--)
+            for (int j = monsterPosY; j >= gameInfo.mapTopIdx; j--)
             {
-                if (CanMonsterCMoveTo(j, charCurrPosX) == false)
+                if (CanMonsterCMoveTo(j, monsterPosX) == false)
                 {
                     nextIdx = j;
                     bNotInfiniteMove = true;
@@ -571,9 +571,9 @@ public partial class StoryModeScene : MonoBehaviour
             }
             if (bNotInfiniteMove == false)
             {
-                for (int j = gameInfo.mapBottomIdx; j > charCurrPosY; j--)
+                for (int j = gameInfo.mapBottomIdx; j > monsterPosY; j--)
                 {
-                    if (CanMonsterCMoveTo(j, charCurrPosX) == false)
+                    if (CanMonsterCMoveTo(j, monsterPosX) == false)
                     {
                         nextIdx = j;
                         bNotInfiniteMove = true;
@@ -582,16 +582,16 @@ public partial class StoryModeScene : MonoBehaviour
                 }
             }
 
-            if (bNotInfiniteMove && IsStoneOnPosYX(nextIdx, charCurrPosX))  
+            if (bNotInfiniteMove && IsStoneOnPosYX(nextIdx, monsterPosX))  
                 nextIdx = (nextIdx == gameInfo.mapBottomIdx) ? gameInfo.mapTopIdx : nextIdx + 1;
 
-            while (bNotInfiniteMove && gameInfo.mapInfo[nextIdx, charCurrPosX].Equals("e"))
+            while (bNotInfiniteMove && gameInfo.mapInfo[nextIdx, monsterPosX].Equals("e"))
             {
                 nextIdx = (nextIdx == gameInfo.mapBottomIdx) ? gameInfo.mapTopIdx : nextIdx + 1;
             }
 
             // else : infinite move
-            StartCoroutine(MoveMonsterToNewPosition(idx, charCurrPosX, charCurrPosY, charCurrPosX, charCurrPosY, charCurrPosX, nextIdx, DIRECTION.Up, !bNotInfiniteMove));
+            StartCoroutine(MoveMonsterToNewPosition(idx, monsterPosX, monsterPosY, monsterPosX, monsterPosY, monsterPosX, nextIdx, DIRECTION.Up, !bNotInfiniteMove));
         }
     }
 
@@ -603,24 +603,24 @@ public partial class StoryModeScene : MonoBehaviour
             isMonsterCMoving[i] = false;
         }
 
-        int charCurrPosX = 0;
-        int charCurrPosY = 0;
+        int monsterPosX = 0;
+        int monsterPosY = 0;
         int nextIdx = 0;
         int idx = -1;
 
         for (int i = 0; i < gameInfo.monsterCArrY.Count; i++)
         {
-            if (gameInfo.monsterCStatus[i] != StoryModeGameInfo.MONSTERSTATUS.LIVE) continue;
+            if (gameInfo.monsterCStatus[i] != StoryModeGameInfo.MONSTERSTATUS.Alive) continue;
 
-            charCurrPosX = (int)gameInfo.monsterCArrX[i];
-            charCurrPosY = (int)gameInfo.monsterCArrY[i];
+            monsterPosX = gameInfo.monsterCArrX[i];
+            monsterPosY = gameInfo.monsterCArrY[i];
             idx = i;
 
             bool bNotInfiniteMove = false;
 
-            for (int j = charCurrPosY; j <= gameInfo.mapBottomIdx; j++)
+            for (int j = monsterPosY; j <= gameInfo.mapBottomIdx; j++)
             {
-                if (CanMonsterCMoveTo(j, charCurrPosX) == false)
+                if (CanMonsterCMoveTo(j, monsterPosX) == false)
                 {
                     nextIdx = j;
                     bNotInfiniteMove = true;
@@ -629,9 +629,9 @@ public partial class StoryModeScene : MonoBehaviour
             }
             if (bNotInfiniteMove == false)
             {
-                for (int j = gameInfo.mapTopIdx; j < charCurrPosY; j++)
+                for (int j = gameInfo.mapTopIdx; j < monsterPosY; j++)
                 {
-                    if (CanMonsterCMoveTo(j, charCurrPosX) == false)
+                    if (CanMonsterCMoveTo(j, monsterPosX) == false)
                     {
                         nextIdx = j;
                         bNotInfiniteMove = true;
@@ -640,16 +640,16 @@ public partial class StoryModeScene : MonoBehaviour
                 }
             }
 
-            if (bNotInfiniteMove && IsStoneOnPosYX(nextIdx, charCurrPosX))
+            if (bNotInfiniteMove && IsStoneOnPosYX(nextIdx, monsterPosX))
                 nextIdx = (nextIdx == gameInfo.mapTopIdx) ? gameInfo.mapBottomIdx : nextIdx - 1;
 
-            while (bNotInfiniteMove && gameInfo.mapInfo[nextIdx, charCurrPosX].Equals("e"))
+            while (bNotInfiniteMove && gameInfo.mapInfo[nextIdx, monsterPosX].Equals("e"))
             {
                 nextIdx = (nextIdx == gameInfo.mapTopIdx) ? gameInfo.mapBottomIdx : nextIdx - 1;
             }
 
             // else : infinite move
-            StartCoroutine(MoveMonsterToNewPosition(idx, charCurrPosX, charCurrPosY, charCurrPosX, charCurrPosY, charCurrPosX, nextIdx, DIRECTION.Down, !bNotInfiniteMove));
+            StartCoroutine(MoveMonsterToNewPosition(idx, monsterPosX, monsterPosY, monsterPosX, monsterPosY, monsterPosX, nextIdx, DIRECTION.Down, !bNotInfiniteMove));
         }
     }
 
@@ -661,24 +661,24 @@ public partial class StoryModeScene : MonoBehaviour
             isMonsterCMoving[i] = false;
         }
 
-        int charCurrPosX = 0;
-        int charCurrPosY = 0;
+        int monsterPosX = 0;
+        int monsterPosY = 0;
         int nextIdx = 0;
         int idx = -1;
 
         for (int i = 0; i < gameInfo.monsterCArrY.Count; i++)
         {
-            if (gameInfo.monsterCStatus[i] != StoryModeGameInfo.MONSTERSTATUS.LIVE) continue;
+            if (gameInfo.monsterCStatus[i] != StoryModeGameInfo.MONSTERSTATUS.Alive) continue;
 
-            charCurrPosX = (int)gameInfo.monsterCArrX[i];
-            charCurrPosY = (int)gameInfo.monsterCArrY[i];
+            monsterPosX = gameInfo.monsterCArrX[i];
+            monsterPosY = gameInfo.monsterCArrY[i];
             idx = i;
 
             bool bNotInfiniteMove = false;
 
-            for (int j = charCurrPosX; j >= gameInfo.mapLeftIdx; j--)
+            for (int j = monsterPosX; j >= gameInfo.mapLeftIdx; j--)
             {
-                if (CanMonsterCMoveTo(charCurrPosY, j) == false)
+                if (CanMonsterCMoveTo(monsterPosY, j) == false)
                 {
                     nextIdx = j;
                     bNotInfiniteMove = true;
@@ -687,9 +687,9 @@ public partial class StoryModeScene : MonoBehaviour
             }
             if (bNotInfiniteMove == false)
             {
-                for (int j = gameInfo.mapRightIdx; j > charCurrPosX; j--)
+                for (int j = gameInfo.mapRightIdx; j > monsterPosX; j--)
                 {
-                    if (CanMonsterCMoveTo(charCurrPosY, j) == false)
+                    if (CanMonsterCMoveTo(monsterPosY, j) == false)
                     {
                         nextIdx = j;
                         bNotInfiniteMove = true;
@@ -698,16 +698,16 @@ public partial class StoryModeScene : MonoBehaviour
                 }
             }
 
-            if (bNotInfiniteMove && IsStoneOnPosYX(charCurrPosY, nextIdx))
+            if (bNotInfiniteMove && IsStoneOnPosYX(monsterPosY, nextIdx))
                 nextIdx = (nextIdx == gameInfo.mapRightIdx) ? gameInfo.mapLeftIdx : nextIdx + 1;
 
-            while (bNotInfiniteMove && gameInfo.mapInfo[charCurrPosY, nextIdx].Equals("e"))
+            while (bNotInfiniteMove && gameInfo.mapInfo[monsterPosY, nextIdx].Equals("e"))
             {
                 nextIdx = (nextIdx == gameInfo.mapRightIdx) ? gameInfo.mapLeftIdx : nextIdx + 1;
             }
 
             // else : infinite move
-            StartCoroutine(MoveMonsterToNewPosition(idx, charCurrPosX, charCurrPosY, charCurrPosX, charCurrPosY, nextIdx, charCurrPosY, DIRECTION.Left, !bNotInfiniteMove));
+            StartCoroutine(MoveMonsterToNewPosition(idx, monsterPosX, monsterPosY, monsterPosX, monsterPosY, nextIdx, monsterPosY, DIRECTION.Left, !bNotInfiniteMove));
         }
     }
 
@@ -719,24 +719,24 @@ public partial class StoryModeScene : MonoBehaviour
             isMonsterCMoving[i] = false;
         }
 
-        int charCurrPosX = 0;
-        int charCurrPosY = 0;
+        int monsterPosX = 0;
+        int monsterPosY = 0;
         int nextIdx = 0;
         int idx = -1;
 
         for (int i = 0; i < gameInfo.monsterCArrY.Count; i++)
         {
-            if (gameInfo.monsterCStatus[i] != StoryModeGameInfo.MONSTERSTATUS.LIVE) continue;
+            if (gameInfo.monsterCStatus[i] != StoryModeGameInfo.MONSTERSTATUS.Alive) continue;
 
-            charCurrPosX = (int)gameInfo.monsterCArrX[i];
-            charCurrPosY = (int)gameInfo.monsterCArrY[i];
+            monsterPosX = gameInfo.monsterCArrX[i];
+            monsterPosY = gameInfo.monsterCArrY[i];
             idx = i;
 
             bool bNotInfiniteMove = false;
 
-            for (int j = charCurrPosX; j <= gameInfo.mapRightIdx; j++)
+            for (int j = monsterPosX; j <= gameInfo.mapRightIdx; j++)
             {
-                if (CanMonsterCMoveTo(charCurrPosY, j) == false)
+                if (CanMonsterCMoveTo(monsterPosY, j) == false)
                 {
                     nextIdx = j;
                     bNotInfiniteMove = true;
@@ -745,9 +745,9 @@ public partial class StoryModeScene : MonoBehaviour
             }
             if (bNotInfiniteMove == false)
             {
-                for (int j = gameInfo.mapLeftIdx; j < charCurrPosX; j++)
+                for (int j = gameInfo.mapLeftIdx; j < monsterPosX; j++)
                 {
-                    if (CanMonsterCMoveTo(charCurrPosY, j) == false)
+                    if (CanMonsterCMoveTo(monsterPosY, j) == false)
                     {
                         nextIdx = j;
                         bNotInfiniteMove = true;
@@ -756,16 +756,16 @@ public partial class StoryModeScene : MonoBehaviour
                 }
             }
 
-            if (bNotInfiniteMove && IsStoneOnPosYX(charCurrPosY, nextIdx))
+            if (bNotInfiniteMove && IsStoneOnPosYX(monsterPosY, nextIdx))
                 nextIdx = (nextIdx == gameInfo.mapLeftIdx) ? gameInfo.mapRightIdx : nextIdx - 1;
 
-            while (bNotInfiniteMove && gameInfo.mapInfo[charCurrPosY, nextIdx].Equals("e"))
+            while (bNotInfiniteMove && gameInfo.mapInfo[monsterPosY, nextIdx].Equals("e"))
             {
                 nextIdx = (nextIdx == gameInfo.mapLeftIdx) ? gameInfo.mapRightIdx : nextIdx - 1;
             }
 
             // else : infinite move
-            StartCoroutine(MoveMonsterToNewPosition(idx, charCurrPosX, charCurrPosY, charCurrPosX, charCurrPosY, nextIdx, charCurrPosY, DIRECTION.Right, !bNotInfiniteMove));
+            StartCoroutine(MoveMonsterToNewPosition(idx, monsterPosX, monsterPosY, monsterPosX, monsterPosY, nextIdx, monsterPosY, DIRECTION.Right, !bNotInfiniteMove));
         }
     }
     #endregion
@@ -801,7 +801,7 @@ public partial class StoryModeScene : MonoBehaviour
     IEnumerator CallMenuPanel(string defaultPanelName = "SETTINGS")
     {
         GameObject obj;
-        obj = Instantiate(Resources.Load<GameObject>("Prefabs/MenuPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+        obj = Instantiate(Resources.Load<GameObject>("Prefabs/MenuPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity);
 
         yield return new WaitForEndOfFrame();
 

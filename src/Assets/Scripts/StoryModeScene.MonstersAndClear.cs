@@ -15,34 +15,34 @@ public partial class StoryModeScene : MonoBehaviour
     {
         Vector3 currentPosV3 = GetPositionByGameMapIndex(yPos, xPos);
         Vector3 targetPosV3 = GetPositionByGameMapIndex(targetPosY, targetPosX);
-        int charSmoothMovingIdx = 0;
+        int smoothMovingIdx = 0;
 
-        while (charSmoothMovingIdx < smoothnessValue - 1)
+        while (smoothMovingIdx < smoothnessValue - 1)
         {
-            charSmoothMovingIdx++;
+            smoothMovingIdx++;
             switch (monsterDir)
             {
                 case DIRECTION.Up:
-                    targetPosV3.y = currentPosV3.y + 54f / (float)smoothnessValue * charSmoothMovingIdx;
+                    targetPosV3.y = currentPosV3.y + 54f / smoothnessValue * smoothMovingIdx;
                     break;
                 case DIRECTION.Down:
-                    targetPosV3.y = currentPosV3.y - 54f / (float)smoothnessValue * charSmoothMovingIdx;
+                    targetPosV3.y = currentPosV3.y - 54f / smoothnessValue * smoothMovingIdx;
                     break;
                 case DIRECTION.Left:
-                    targetPosV3.x = currentPosV3.x - 54f / (float)smoothnessValue * charSmoothMovingIdx;
+                    targetPosV3.x = currentPosV3.x - 54f / smoothnessValue * smoothMovingIdx;
                     break;
                 case DIRECTION.Right:
-                    targetPosV3.x = currentPosV3.x + 54f / (float)smoothnessValue * charSmoothMovingIdx;
+                    targetPosV3.x = currentPosV3.x + 54f / smoothnessValue * smoothMovingIdx;
                     break;
             }
             monsterBImages[i].transform.localPosition = targetPosV3;
-            yield return new WaitForSeconds(0.1f / (float)smoothnessValue);
+            yield return new WaitForSeconds(0.1f / smoothnessValue);
         }
 
         targetPosV3 = GetPositionByGameMapIndex(targetPosY, targetPosX);
         monsterBImages[i].transform.localPosition = targetPosV3;
 
-        if ((int)gameInfo.monsterBArrY[i] < gameInfo.mapBottomIdx && objImages[(targetPosY) + 1, targetPosX].sprite == sprStone)
+        if (gameInfo.monsterBArrY[i] < gameInfo.mapBottomIdx && objImages[(targetPosY) + 1, targetPosX].sprite == sprStone)
         {
             monsterBLowerMaskImageParent[i].sprite = objSprites.sprWhiteMask;
             monsterBLowerMaskImage[i].sprite = sprStone;
@@ -62,29 +62,29 @@ public partial class StoryModeScene : MonoBehaviour
     #region Detects Whether Monster Can Move Into Position
     bool CanMonsterMoveTo(int y, int x)
     {
-        string room = gameInfo.mapInfo[y, x];
-        if (room.Substring(0, 1).Equals(".")
-            || room.Substring(0, 1).Equals("P")
-            || room.Substring(0, 1).Equals("M"))
+        string cell = gameInfo.mapInfo[y, x];
+        if (cell.Substring(0, 1).Equals(".")
+            || cell.Substring(0, 1).Equals("P")
+            || cell.Substring(0, 1).Equals("M"))
         {
             if (y != gameInfo.startPos.Y || x != gameInfo.startPos.X)
             {
                 for (int i = 0; i < gameInfo.monsterAArrY.Count; i++)
                 {
-                    if (gameInfo.monsterAStatus[i] == StoryModeGameInfo.MONSTERSTATUS.ATerror
-                        && (int)gameInfo.monsterAArrY[i] == y && (int)gameInfo.monsterAArrX[i] == x)
+                    if (gameInfo.monsterAStatus[i] == StoryModeGameInfo.MONSTERSTATUS.Alive
+                        && gameInfo.monsterAArrY[i] == y && gameInfo.monsterAArrX[i] == x)
                         return false;
                 }
                 for (int i = 0; i < gameInfo.monsterBArrY.Count; i++)
                 {
-                    if (gameInfo.monsterBStatus[i] == StoryModeGameInfo.MONSTERSTATUS.ATerror
-                        && (int)gameInfo.monsterBArrY[i] == y && (int)gameInfo.monsterBArrX[i] == x)
+                    if (gameInfo.monsterBStatus[i] == StoryModeGameInfo.MONSTERSTATUS.Alive
+                        && gameInfo.monsterBArrY[i] == y && gameInfo.monsterBArrX[i] == x)
                         return false;
                 }
                 for (int i = 0; i < gameInfo.monsterCArrY.Count; i++)
                 {
-                    if (gameInfo.monsterCStatus[i] == StoryModeGameInfo.MONSTERSTATUS.ATerror
-                        && (int)gameInfo.monsterCArrY[i] == y && (int)gameInfo.monsterCArrX[i] == x)
+                    if (gameInfo.monsterCStatus[i] == StoryModeGameInfo.MONSTERSTATUS.Alive
+                        && gameInfo.monsterCArrY[i] == y && gameInfo.monsterCArrX[i] == x)
                         return false;
                 }
             }
@@ -94,12 +94,12 @@ public partial class StoryModeScene : MonoBehaviour
     }
     bool CanMonsterCMoveTo(int y, int x)
     {
-        string room = gameInfo.mapInfo[y, x];
-        if (room.Substring(0, 1).Equals("B"))
+        string cell = gameInfo.mapInfo[y, x];
+        if (cell.Substring(0, 1).Equals("B"))
         {
-            if (room.Length > 1)
+            if (cell.Length > 1)
             {
-                int floorNumber = int.Parse(room.Substring(1, 1));
+                int floorNumber = int.Parse(cell.Substring(1, 1));
                 if (floorNumber > gameInfo.phase)
                 {
                     return true;
@@ -151,7 +151,7 @@ public partial class StoryModeScene : MonoBehaviour
     {
         isMonsterCMoving[monIdx] = true;
 
-        float delay = smoothnessValue > 1 ? 0.1f / (float) (smoothnessValue - 1) / (float) smoothnessValue : 0.1f / (float) smoothnessValue;
+        float delay = smoothnessValue > 1 ? 0.1f / (smoothnessValue - 1) / smoothnessValue : 0.1f / smoothnessValue;
         yield return new WaitForSeconds(delay);
 
         if (!isInfiniteMove && curPosY == targetPosY && curPosX == targetPosX)
@@ -207,35 +207,35 @@ public partial class StoryModeScene : MonoBehaviour
         }
 
         Vector3 targetPosV3 = GetPositionByGameMapIndex(curPosY, curPosX);
-        int charSmoothMovingIdx = 0;
-        while (charSmoothMovingIdx < smoothnessValue - 1)
+        int smoothMovingIdx = 0;
+        while (smoothMovingIdx < smoothnessValue - 1)
         {
-            charSmoothMovingIdx++;
+            smoothMovingIdx++;
             switch (dir)
             {
                 case DIRECTION.Up:
-                    targetPosV3.y = currentPosV3.y + 54f / (float)smoothnessValue * charSmoothMovingIdx;
+                    targetPosV3.y = currentPosV3.y + 54f / smoothnessValue * smoothMovingIdx;
                     break;
                 case DIRECTION.Down:
-                    targetPosV3.y = currentPosV3.y - 54f / (float)smoothnessValue * charSmoothMovingIdx;
+                    targetPosV3.y = currentPosV3.y - 54f / smoothnessValue * smoothMovingIdx;
                     break;
                 case DIRECTION.Left:
-                    targetPosV3.x = currentPosV3.x - 54f / (float)smoothnessValue * charSmoothMovingIdx;
+                    targetPosV3.x = currentPosV3.x - 54f / smoothnessValue * smoothMovingIdx;
                     break;
                 case DIRECTION.Right:
-                    targetPosV3.x = currentPosV3.x + 54f / (float)smoothnessValue * charSmoothMovingIdx;
+                    targetPosV3.x = currentPosV3.x + 54f / smoothnessValue * smoothMovingIdx;
                     break;
             }
             monsterCImages[monIdx].transform.localPosition = targetPosV3;
             monsterCInfiniteImage[monIdx].transform.localPosition = new Vector3(targetPosV3.x, targetPosV3.y + 45f);
-            yield return new WaitForSeconds(0.1f / (float)smoothnessValue);
+            yield return new WaitForSeconds(0.1f / smoothnessValue);
         }
 
         targetPosV3 = GetPositionByGameMapIndex(curPosY, curPosX);
         monsterCImages[monIdx].transform.localPosition = targetPosV3;
         monsterCInfiniteImage[monIdx].transform.localPosition = new Vector3(targetPosV3.x, targetPosV3.y + 45f);
 
-        if ((int)gameInfo.monsterCArrY[monIdx] < gameInfo.mapBottomIdx && objImages[(curPosY) + 1, curPosX].sprite == sprStone)
+        if (gameInfo.monsterCArrY[monIdx] < gameInfo.mapBottomIdx && objImages[(curPosY) + 1, curPosX].sprite == sprStone)
         {
             monsterCLowerMaskImageParent[monIdx].sprite = objSprites.sprWhiteMask;
             monsterCLowerMaskImage[monIdx].sprite = sprStone;
@@ -297,23 +297,23 @@ public partial class StoryModeScene : MonoBehaviour
         {
             for (int monArrIdx = 0; monArrIdx < gameInfo.monsterCArrY.Count; monArrIdx++)
             {
-                if (gameInfo.monsterCStatus[monArrIdx] == StoryModeGameInfo.MONSTERSTATUS.ATerror)
+                if (gameInfo.monsterCStatus[monArrIdx] == StoryModeGameInfo.MONSTERSTATUS.Alive)
                 {
                     if (!isMonsterCMoving[monArrIdx])
                     {
-                        int yPos = (int)gameInfo.monsterCArrY[monArrIdx];
-                        int xPos = (int)gameInfo.monsterCArrX[monArrIdx];
-                        string tmp = yPos.ToString("D2") + xPos.ToString("D2");
+                        int yPos = gameInfo.monsterCArrY[monArrIdx];
+                        int xPos = gameInfo.monsterCArrX[monArrIdx];
+                        string posYX = yPos.ToString("D2") + xPos.ToString("D2");
 
-                        if (monsterYX.Contains(tmp))
+                        if (monsterYX.Contains(posYX))
                         {
-                            int tmpIdx = monsterYX.IndexOf(tmp);
+                            int sameCellIdx = monsterYX.IndexOf(posYX);
                             gameInfo.monsterCStatus[monArrIdx] = StoryModeGameInfo.MONSTERSTATUS.Dead;
                             monsterCImages[monArrIdx].sprite = objSprites.sprAlpha;
 
                             efManager.PlayEffect(EF.Effect.MonsterCUnited);
-                            float scaleValue = monsterCImages[monArrIdx].transform.localScale.x > monsterCImages[(int)monsterYXIdx[tmpIdx]].transform.localScale.x ?
-                                monsterCImages[monArrIdx].transform.localScale.x : monsterCImages[(int)monsterYXIdx[tmpIdx]].transform.localScale.x;
+                            float scaleValue = monsterCImages[monArrIdx].transform.localScale.x > monsterCImages[(int)monsterYXIdx[sameCellIdx]].transform.localScale.x ?
+                                monsterCImages[monArrIdx].transform.localScale.x : monsterCImages[(int)monsterYXIdx[sameCellIdx]].transform.localScale.x;
 
                             scaleValue *= 1.2f;
                             if (scaleValue > 1.7f)
@@ -321,11 +321,11 @@ public partial class StoryModeScene : MonoBehaviour
                                 scaleValue = 1.7f;
                             }
 
-                            monsterCImages[(int)monsterYXIdx[tmpIdx]].transform.localScale = new Vector3(scaleValue, scaleValue, scaleValue);
+                            monsterCImages[(int)monsterYXIdx[sameCellIdx]].transform.localScale = new Vector3(scaleValue, scaleValue, scaleValue);
                         }
                         else
                         {
-                            monsterYX.Add(tmp);
+                            monsterYX.Add(posYX);
                             monsterYXIdx.Add(monArrIdx);
                         }
                     }
@@ -334,7 +334,7 @@ public partial class StoryModeScene : MonoBehaviour
 
             isMonsterCMoving[monIdx] = false;
 
-            if (gameInfo.monsterCStatus[monIdx] == StoryModeGameInfo.MONSTERSTATUS.ATerror && gameInfo.charPos.Y == (int)gameInfo.monsterCArrY[monIdx] && gameInfo.charPos.X == (int)gameInfo.monsterCArrX[monIdx])
+            if (gameInfo.monsterCStatus[monIdx] == StoryModeGameInfo.MONSTERSTATUS.Alive && gameInfo.charPos.Y == gameInfo.monsterCArrY[monIdx] && gameInfo.charPos.X == gameInfo.monsterCArrX[monIdx])
             {
                 ProcessMonsterHitsHero(dir, GameOverScript.CAUSEOFDEATH.MonsterC);
             }
@@ -438,23 +438,23 @@ public partial class StoryModeScene : MonoBehaviour
                 /* Change Language */
                 if (langCode == 2)
                 {
-                    ((Text)questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>()).fontSize = 30;
-                    ((Text)questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>()).text = GetStageMoves().ToString() + " " + localString.GetLocalizedStringInStoryMode("STORY_CURRENT_MOVES_FOR_STAR_PANEL");
+                    questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().fontSize = 30;
+                    questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().text = GetStageMoves().ToString() + " " + localString.GetLocalizedStringInStoryMode("STORY_CURRENT_MOVES_FOR_STAR_PANEL");
                 }
                 else if (langCode == 1)
                 {
-                    ((Text)questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>()).fontSize = 30;
-                    ((Text)questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>()).text = localString.GetLocalizedStringInStoryMode("STORY_CURRENT_MOVES_FOR_STAR_PANEL") + " " + GetStageMoves().ToString();
+                    questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().fontSize = 30;
+                    questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().text = localString.GetLocalizedStringInStoryMode("STORY_CURRENT_MOVES_FOR_STAR_PANEL") + " " + GetStageMoves().ToString();
                 }
                 else if (langCode == 3)
                 {
-                    ((Text)questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>()).fontSize = 24;
-                    ((Text)questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>()).text = localString.GetLocalizedStringInStoryMode("STORY_CURRENT_MOVES_FOR_STAR_PANEL") + " " + GetStageMoves().ToString();
+                    questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().fontSize = 24;
+                    questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().text = localString.GetLocalizedStringInStoryMode("STORY_CURRENT_MOVES_FOR_STAR_PANEL") + " " + GetStageMoves().ToString();
                 }
             }
             else
             {
-                ((Text)questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>()).text = string.Empty;
+                questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().text = string.Empty;
             }
 
             questCompleteStarBGImagePanel.transform.FindChild("StarImage1").gameObject.SetActive(false);
@@ -540,28 +540,27 @@ public partial class StoryModeScene : MonoBehaviour
                 }
             }
 
-            int i;
-            int tmpAchievementCnt = 0;
+            int threeStarStageCount = 0;
 
-            for (i = 0; i < 3 * 3 * 3; i++)
+            for (int i = 0; i < 3 * 3 * 3; i++)
             {
                 int stageClearStarNum = SecuredPlayerPrefs.GetInt("Stage" + (i + 1).ToString() + "BonusGot"
                     + (isDifficultyEasy == true ? "Easy" : string.Empty), 0);
                 if (stageClearStarNum == 3)
                 {
-                    tmpAchievementCnt++;
+                    threeStarStageCount++;
                 }
             }
 
-            if (tmpAchievementCnt >= 27)
+            if (threeStarStageCount >= 27)
             {
                 GameServiceClass.Instance.UnlockAchievement(isDifficultyEasy == true ? "ACHIEVEMENT_ID_PLACEHOLDER_2" : "ACHIEVEMENT_ID_PLACEHOLDER_3", false);
             }
-            if (tmpAchievementCnt >= 18)
+            if (threeStarStageCount >= 18)
             {
                 GameServiceClass.Instance.UnlockAchievement(isDifficultyEasy == true ? "ACHIEVEMENT_ID_PLACEHOLDER_4" : "ACHIEVEMENT_ID_PLACEHOLDER_5", false);
             }
-            if (tmpAchievementCnt >= 9)
+            if (threeStarStageCount >= 9)
             {
                 GameServiceClass.Instance.UnlockAchievement(isDifficultyEasy == true ? "ACHIEVEMENT_ID_PLACEHOLDER_6" : "ACHIEVEMENT_ID_PLACEHOLDER_7", false);
             }
@@ -582,7 +581,7 @@ public partial class StoryModeScene : MonoBehaviour
                 questCompleteBGPanel.transform.FindChild("StageClearStarPanel").FindChild("ButtonsPanel").FindChild("StageClearGoMainButton").localPosition = new Vector3(-100, 0);
                 questCompleteBGPanel.transform.FindChild("StageClearStarPanel").FindChild("ButtonsPanel").FindChild("StageClearRetryButton").localPosition = new Vector3(100f, 0f);
             }
-            questCompleteBGPanel.transform.FindChild("StageClearStarPanel").FindChild("ButtonsPanel").FindChild("StageClearGoNextStageButton").gameObject.SetActive(gameInfo.chapter > 0 ? true : false);
+            questCompleteBGPanel.transform.FindChild("StageClearStarPanel").FindChild("ButtonsPanel").FindChild("StageClearGoNextStageButton").gameObject.SetActive(gameInfo.chapter > 0);
 
             if (gameInfo.chapter == 1)
             {

@@ -42,25 +42,25 @@ public partial class StoryModeScene : MonoBehaviour
 		Undefined
 	}
 
-	private void SetStageMoves(int sm)
+	private void SetStageMoves(int moves)
 	{
-		stageMoves = (sm + 5252).ToString() + ".4asdf712rg";
+		stageMoves = (moves + 5252).ToString() + ".4asdf712rg";
 	}
 	private int GetStageMoves()
 	{
 		return int.Parse(stageMoves.Substring(0, stageMoves.IndexOf("."))) - 5252;
 	}
-	private void SetCurrentQuestMoves(int cqm)
+	private void SetCurrentQuestMoves(int moves)
 	{
-		currentQuestMoves = (cqm + 9878).ToString() + ".98s7df98y2";
+		currentQuestMoves = (moves + 9878).ToString() + ".98s7df98y2";
 	}
 	private int GetCurrentQuestMoves()
 	{
 		return int.Parse(currentQuestMoves.Substring(0, currentQuestMoves.IndexOf("."))) - 9878;
 	}
-	private void SetStageBestMoves(int sbm)
+	private void SetStageBestMoves(int moves)
 	{
-		stageBestMoves = (sbm + 3945).ToString() + ".av98a0er7g";
+		stageBestMoves = (moves + 3945).ToString() + ".av98a0er7g";
 	}
 	private int GetStageBestMoves()
 	{
@@ -142,7 +142,7 @@ public partial class StoryModeScene : MonoBehaviour
 			}
 			else
 			{
-				StartCoroutine(CallRevivalPopUp(gameInfo.chapter == 1 && gameInfo.level < 6 ? true : false, true));
+				StartCoroutine(CallRevivalPopUp(gameInfo.chapter == 1 && gameInfo.level < 6, true));
 			}
 		}
 		else if(actionAfterInterstitial == ActionAfterShowingInterstitial.StageClearGoToMain)
@@ -171,7 +171,7 @@ public partial class StoryModeScene : MonoBehaviour
 			}
 			else
 			{
-				StartCoroutine(CallRevivalPopUp(gameInfo.chapter == 1 && gameInfo.level < 6 ? true : false, false));
+				StartCoroutine(CallRevivalPopUp(gameInfo.chapter == 1 && gameInfo.level < 6, false));
 			}
 		}
 	}

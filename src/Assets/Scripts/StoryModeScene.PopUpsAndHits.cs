@@ -95,7 +95,7 @@ public partial class StoryModeScene : MonoBehaviour {
 	IEnumerator CallDialog(int ch, int lv) {
 
 		// Instantiating PopUp Panel
-		GameObject obj = Instantiate( Resources.Load<GameObject>("Prefabs/DialogPanel").gameObject, new Vector3(0,0,0), Quaternion.identity) as GameObject;
+		GameObject obj = Instantiate( Resources.Load<GameObject>("Prefabs/DialogPanel").gameObject, new Vector3(0,0,0), Quaternion.identity);
 		yield return new WaitForEndOfFrame();
 		obj.transform.SetParent (GameObject.Find("Canvas").transform, false);
 		obj.name = "DialogPanel";
@@ -133,7 +133,7 @@ public partial class StoryModeScene : MonoBehaviour {
 	IEnumerator CallReviewPopUpCR(float waitTime = 0) {
 
 		// Instantiating PopUp Panel
-		GameObject obj = Instantiate( Resources.Load<GameObject>("Prefabs/ReviewPopUpPanel").gameObject, new Vector3(0,0,0), Quaternion.identity) as GameObject;
+		GameObject obj = Instantiate( Resources.Load<GameObject>("Prefabs/ReviewPopUpPanel").gameObject, new Vector3(0,0,0), Quaternion.identity);
 		yield return new WaitForEndOfFrame();
 		if (waitTime > 0) {
 			yield return new WaitForSeconds (waitTime);
@@ -472,7 +472,7 @@ public partial class StoryModeScene : MonoBehaviour {
 		}
 		else {
 			// Instantiating PopUp Panel
-			GameObject obj = Instantiate (Resources.Load<GameObject> ("Prefabs/CommonPopUpPanel").gameObject, new Vector3 (0, 0, 0), Quaternion.identity) as GameObject;
+			GameObject obj = Instantiate (Resources.Load<GameObject> ("Prefabs/CommonPopUpPanel").gameObject, new Vector3 (0, 0, 0), Quaternion.identity);
 			yield return new WaitForEndOfFrame ();
 			obj.transform.SetParent (GameObject.Find ("Canvas").transform, false);
 			obj.name = "CommonPopUpPanel";
@@ -565,7 +565,7 @@ public partial class StoryModeScene : MonoBehaviour {
 
 			for (int i = 0; i < gameInfo.monsterAArrY.Count; i++) {
 
-				if ((int)gameInfo.monsterAArrY [i] == gameInfo.charPos.Y && (int)gameInfo.monsterAArrX [i] == gameInfo.charPos.X) {
+				if (gameInfo.monsterAArrY [i] == gameInfo.charPos.Y && gameInfo.monsterAArrX [i] == gameInfo.charPos.X) {
 					gameInfo.monsterAStatus[i] = StoryModeGameInfo.MONSTERSTATUS.Dead;
 					monsterAImages [i].sprite = objSprites.sprAlpha;
 				}
@@ -575,7 +575,7 @@ public partial class StoryModeScene : MonoBehaviour {
 
 			for (int i = 0; i < gameInfo.monsterBArrY.Count; i++) {
 
-				if ((int)gameInfo.monsterBArrY [i] == gameInfo.charPos.Y && (int)gameInfo.monsterBArrX [i] == gameInfo.charPos.X) {
+				if (gameInfo.monsterBArrY [i] == gameInfo.charPos.Y && gameInfo.monsterBArrX [i] == gameInfo.charPos.X) {
 					gameInfo.monsterBStatus[i] = StoryModeGameInfo.MONSTERSTATUS.Dead;
 					monsterBImages [i].sprite = objSprites.sprAlpha;
 				}
@@ -585,7 +585,7 @@ public partial class StoryModeScene : MonoBehaviour {
 
 			for (int i = 0; i < gameInfo.monsterCArrY.Count; i++) {
 
-				if ((int)gameInfo.monsterCArrY [i] == gameInfo.charPos.Y && (int)gameInfo.monsterCArrX [i] == gameInfo.charPos.X) {
+				if (gameInfo.monsterCArrY [i] == gameInfo.charPos.Y && gameInfo.monsterCArrX [i] == gameInfo.charPos.X) {
 					gameInfo.monsterCStatus[i] = StoryModeGameInfo.MONSTERSTATUS.Dead;
 					monsterCImages [i].sprite = objSprites.sprAlpha;
 				}
@@ -720,7 +720,7 @@ public partial class StoryModeScene : MonoBehaviour {
 		
 		
 		// Instantiating PopUp Panel
-		GameObject obj = Instantiate( Resources.Load<GameObject>("Prefabs/RevivalPopUpPanel").gameObject, new Vector3(0,0,0), Quaternion.identity) as GameObject;
+		GameObject obj = Instantiate( Resources.Load<GameObject>("Prefabs/RevivalPopUpPanel").gameObject, new Vector3(0,0,0), Quaternion.identity);
 		yield return new WaitForEndOfFrame();
 		obj.transform.SetParent (GameObject.Find("Canvas").transform, false);
 		obj.name = "RevivalPopUpPanel";
@@ -804,7 +804,7 @@ public partial class StoryModeScene : MonoBehaviour {
 	IEnumerator CallShopPopUp(){
 
 		// Instantiating PopUp Panel
-		GameObject obj = Instantiate( Resources.Load<GameObject>("Prefabs/ShopPopUpPanel").gameObject, new Vector3(0,0,0), Quaternion.identity) as GameObject;
+		GameObject obj = Instantiate( Resources.Load<GameObject>("Prefabs/ShopPopUpPanel").gameObject, new Vector3(0,0,0), Quaternion.identity);
 		yield return new WaitForEndOfFrame();
 		obj.transform.SetParent (GameObject.Find("Canvas").transform, false);
 		obj.name = "ShopPopUpPanel";
@@ -1000,7 +1000,7 @@ public partial class StoryModeScene : MonoBehaviour {
 
 					} else if (MonsterCStopAnimationStep [monIdx] == 3) {
 
-						monsterCImages [monIdx].transform.localPosition = GetPositionByGameMapIndex ((int)gameInfo.monsterCArrY [monIdx], (int)gameInfo.monsterCArrX [monIdx]);
+						monsterCImages [monIdx].transform.localPosition = GetPositionByGameMapIndex (gameInfo.monsterCArrY [monIdx], gameInfo.monsterCArrX [monIdx]);
 
 						bDoMonsterCStopAnimation [monIdx] = false;
 					}

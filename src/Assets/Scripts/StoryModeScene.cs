@@ -434,28 +434,28 @@ public partial class StoryModeScene : MonoBehaviour {
 		Transform objsPanelTransform = GameObject.Find ("Objs").transform;
 		for (int y = 0; y < StoryModeScene.MAX_Y; y++) {
 			for (int x = 0; x < StoryModeScene.MAX_X; x++) {
-				mapTileImages [y, x] = ((GameObject)Instantiate (imageTemplate.gameObject, new Vector3 (-405.0f + 54.0f * x - 0.5f, 308.0f - 54.0f * y - 0.5f, 0.0f), Quaternion.identity)).GetComponent<Image> ();
+				mapTileImages [y, x] = Instantiate (imageTemplate.gameObject, new Vector3 (-405.0f + 54.0f * x - 0.5f, 308.0f - 54.0f * y - 0.5f, 0.0f), Quaternion.identity).GetComponent<Image> ();
 				mapTileImages [y, x].name = "Map" + y.ToString ("D2") + x.ToString ("D2");
 				mapTileImages [y, x].transform.SetParent (mapTilesPanelTransform, false);
 
-				objImages [y, x] = ((GameObject)Instantiate (imageTemplate.gameObject, new Vector3 (-405.0f + 54.0f * x - 0.5f, 308.0f - 54.0f * y - 0.5f, 0.0f), Quaternion.identity)).GetComponent<Image> ();
+				objImages [y, x] = Instantiate (imageTemplate.gameObject, new Vector3 (-405.0f + 54.0f * x - 0.5f, 308.0f - 54.0f * y - 0.5f, 0.0f), Quaternion.identity).GetComponent<Image> ();
 				objImages [y, x].name = "Obj" + y.ToString ("D2") + x.ToString ("D2");
 				objImages [y, x].transform.SetParent (objsPanelTransform, false);
 			}
 		}
 
-		savePointImage = ((GameObject)Instantiate (imageTemplate.gameObject, new Vector3 (-732.5f, 307.5f, 0.0f), Quaternion.identity)).GetComponent<Image> ();
+		savePointImage = Instantiate (imageTemplate.gameObject, new Vector3 (-732.5f, 307.5f, 0.0f), Quaternion.identity).GetComponent<Image> ();
 		savePointImage.name = "SavePointImage";
 		savePointImage.transform.SetParent (GameObject.Find ("GameSprites").transform.FindChild ("SavePoint").transform, false);
 
-		characterImage = ((GameObject)Instantiate (imageTemplate.gameObject, new Vector3 (-732.5f, 307.5f, 0.0f), Quaternion.identity)).GetComponent<Image> ();
+		characterImage = Instantiate (imageTemplate.gameObject, new Vector3 (-732.5f, 307.5f, 0.0f), Quaternion.identity).GetComponent<Image> ();
 		characterImage.name = "CharacterImage";
 		characterImage.transform.SetParent (GameObject.Find ("Character").transform, false);
 
 		maskImageTemplate = GameObject.Find ("MaskImageTemplate").gameObject;
 		maskImageTemplate.SetActive (true);
 
-		characterLowerMaskImageParent = ((GameObject)Instantiate (maskImageTemplate, new Vector3 (-732.5f, 307.5f, 0.0f), Quaternion.identity)).GetComponent<Image> ();
+		characterLowerMaskImageParent = Instantiate (maskImageTemplate, new Vector3 (-732.5f, 307.5f, 0.0f), Quaternion.identity).GetComponent<Image> ();
 		characterLowerMaskImageParent.name = "CharacterLowerMaskImage";
 		characterLowerMaskImageParent.transform.SetParent (GameObject.Find ("Character").transform, false);
 		characterLowerMaskImage = characterLowerMaskImageParent.transform.FindChild ("MaskImage").GetComponent<Image> ();
@@ -463,7 +463,7 @@ public partial class StoryModeScene : MonoBehaviour {
 
 		maskImageTemplate.SetActive (false);
 
-		characterInfiniteImage = ((GameObject)Instantiate (imageTemplate.gameObject, new Vector3 (-732.5f, 352.5f, 0.0f), Quaternion.identity)).GetComponent<Image> ();
+		characterInfiniteImage = Instantiate (imageTemplate.gameObject, new Vector3 (-732.5f, 352.5f, 0.0f), Quaternion.identity).GetComponent<Image> ();
 		characterInfiniteImage.name = "CharacterInfiniteImage";
 		characterInfiniteImage.transform.SetParent (GameObject.Find ("CharacterInfinite").transform, false);
 		characterInfiniteImage.sprite = objSprites.sprAlpha;
@@ -476,7 +476,7 @@ public partial class StoryModeScene : MonoBehaviour {
 		questListPanel [0] = questListParent.FindChild ("Q1Panel").GetComponent<CanvasGroup> ();
 		for (int i = 1; i < 6; i++) {
 			int idxForPosition = (i + 2) % 3;
-			questListPanel [i] = ((GameObject)Instantiate (questListPanel [0].gameObject, new Vector3 (0.0f + 186.0f * (idxForPosition == 0 ? 0.0f : idxForPosition == 2 ? -1.0f : 1.0f), i < 3 ? 26.0f : -43.0f, 0.0f), Quaternion.identity)).GetComponent<CanvasGroup> ();
+			questListPanel [i] = Instantiate (questListPanel [0].gameObject, new Vector3 (0.0f + 186.0f * (idxForPosition == 0 ? 0.0f : idxForPosition == 2 ? -1.0f : 1.0f), i < 3 ? 26.0f : -43.0f, 0.0f), Quaternion.identity).GetComponent<CanvasGroup> ();
 			questListPanel [i].name = "Q" + (i + 1) + "Panel";
 			questListPanel [i].transform.SetParent (questListParent, false);
 			questListPanel [i].alpha = 0.0f;
@@ -509,7 +509,7 @@ public partial class StoryModeScene : MonoBehaviour {
 
 		langCode = (SecuredPlayerPrefs.GetString ("Language", "EN").Equals ("KO")) ? 1 : ((SecuredPlayerPrefs.GetString ("Language", "EN").Equals ("JP")) ? 3 : 2);
 		UpdateLocalizedString ();
-		isDifficultyEasy = (SecuredPlayerPrefs.GetInt ("StoryDifficultyEasy", 0) == 1) ? true : false;
+		isDifficultyEasy = (SecuredPlayerPrefs.GetInt ("StoryDifficultyEasy", 0) == 1);
 
 		bInitialized = true;
 
