@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 public class InfiniteModeGameInfo : MonoBehaviour
 {
-	public enum MONSTERSTATUS { Alive = 0, Moving = 0, Dead = 1, WillBeDead = 2 }
+	public enum MONSTERSTATUS { Alive = 0, Dead = 1, WillBeDead = 2 }
 	public enum GOBLINSHOPITEM { MapPiece = 0, Life, Sword, Scroll, Portal }
 	public enum LEVELCOMPLETE { TrophyEnding = 0, NonTrophyEnding = 1 }
 

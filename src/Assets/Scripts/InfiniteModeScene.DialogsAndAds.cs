@@ -23,7 +23,7 @@ public partial class InfiniteModeScene : MonoBehaviour
     IEnumerator CallDialog()
     {
         GameObject dialogPanel;
-        dialogPanel = Instantiate(Resources.Load<GameObject>("Prefabs/DialogPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+        dialogPanel = Instantiate(Resources.Load<GameObject>("Prefabs/DialogPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity);
         yield return new WaitForEndOfFrame();
         dialogPanel.transform.SetParent(GameObject.Find("Canvas").transform, false);
         dialogPanel.name = "DialogPanel";

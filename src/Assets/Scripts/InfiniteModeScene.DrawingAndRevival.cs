@@ -207,8 +207,8 @@ public partial class InfiniteModeScene : MonoBehaviour {
 
   private void DrawMonsters(string checkPos, int i, int j, bool bDoFadeInAnimation = true) {
     for (int idx = 0; idx < gameInfo.monsterACount; idx++) {
-      int monsterY = (int)gameInfo.monsterAArrY[idx];
-      int monsterX = (int)gameInfo.monsterAArrX[idx];
+      int monsterY = gameInfo.monsterAArrY[idx];
+      int monsterX = gameInfo.monsterAArrX[idx];
       if (i != monsterY || j != monsterX) {
         continue;
       }
@@ -234,8 +234,8 @@ public partial class InfiniteModeScene : MonoBehaviour {
       }
     }
     for (int idx = 0; idx < gameInfo.monsterBCount; idx++) {
-      int monsterY = (int)gameInfo.monsterBArrY[idx];
-      int monsterX = (int)gameInfo.monsterBArrX[idx];
+      int monsterY = gameInfo.monsterBArrY[idx];
+      int monsterX = gameInfo.monsterBArrX[idx];
       if (i != monsterY || j != monsterX) {
         continue;
       }
@@ -261,8 +261,8 @@ public partial class InfiniteModeScene : MonoBehaviour {
       }
     }
     for (int idx = 0; idx < gameInfo.monsterCCount; idx++) {
-      int monsterY = (int)gameInfo.monsterCArrY[idx];
-      int monsterX = (int)gameInfo.monsterCArrX[idx];
+      int monsterY = gameInfo.monsterCArrY[idx];
+      int monsterX = gameInfo.monsterCArrX[idx];
       if (i != monsterY || j != monsterX) {
         continue;
       }
@@ -337,7 +337,7 @@ public partial class InfiniteModeScene : MonoBehaviour {
   }
 
   private IEnumerator CallRevivalPopUp() {
-    GameObject popUp = Instantiate(Resources.Load<GameObject>("Prefabs/RevivalPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
+    GameObject popUp = Instantiate(Resources.Load<GameObject>("Prefabs/RevivalPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity);
     yield return new WaitForEndOfFrame();
     popUp.transform.SetParent(GameObject.Find("Canvas").transform, false);
     popUp.name = "RevivalPopUpPanel";
@@ -385,7 +385,7 @@ public partial class InfiniteModeScene : MonoBehaviour {
   }
 
   private IEnumerator CallShopPopUp(int itemno) {
-    GameObject popUp = Instantiate(Resources.Load<GameObject>("Prefabs/ShopPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
+    GameObject popUp = Instantiate(Resources.Load<GameObject>("Prefabs/ShopPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity);
     yield return new WaitForEndOfFrame();
     popUp.transform.SetParent(GameObject.Find("Canvas").transform, false);
     popUp.name = "ShopPopUpPanel";
@@ -468,21 +468,21 @@ public partial class InfiniteModeScene : MonoBehaviour {
   private void RemoveMonster(GameOverScript.CAUSEOFDEATH cod) {
     if (cod == GameOverScript.CAUSEOFDEATH.MonsterA) {
       for (int idx = 0; idx < gameInfo.monsterAArrY.Count; idx++) {
-        if ((int)gameInfo.monsterAArrY[idx] == gameInfo.charPos.Y && (int)gameInfo.monsterAArrX[idx] == gameInfo.charPos.X) {
+        if (gameInfo.monsterAArrY[idx] == gameInfo.charPos.Y && gameInfo.monsterAArrX[idx] == gameInfo.charPos.X) {
           gameInfo.monsterAStatus[idx] = InfiniteModeGameInfo.MONSTERSTATUS.Dead;
           monsterAImages[idx].sprite = objSprites.sprAlpha;
         }
       }
     } else if (cod == GameOverScript.CAUSEOFDEATH.MonsterB) {
       for (int idx = 0; idx < gameInfo.monsterBArrY.Count; idx++) {
-        if ((int)gameInfo.monsterBArrY[idx] == gameInfo.charPos.Y && (int)gameInfo.monsterBArrX[idx] == gameInfo.charPos.X) {
+        if (gameInfo.monsterBArrY[idx] == gameInfo.charPos.Y && gameInfo.monsterBArrX[idx] == gameInfo.charPos.X) {
           gameInfo.monsterBStatus[idx] = InfiniteModeGameInfo.MONSTERSTATUS.Dead;
           monsterBImages[idx].sprite = objSprites.sprAlpha;
         }
       }
     } else if (cod == GameOverScript.CAUSEOFDEATH.MonsterC) {
       for (int idx = 0; idx < gameInfo.monsterCArrY.Count; idx++) {
-        if ((int)gameInfo.monsterCArrY[idx] == gameInfo.charPos.Y && (int)gameInfo.monsterCArrX[idx] == gameInfo.charPos.X) {
+        if (gameInfo.monsterCArrY[idx] == gameInfo.charPos.Y && gameInfo.monsterCArrX[idx] == gameInfo.charPos.X) {
           gameInfo.monsterCStatus[idx] = InfiniteModeGameInfo.MONSTERSTATUS.Dead;
           monsterCImages[idx].sprite = objSprites.sprAlpha;
         }

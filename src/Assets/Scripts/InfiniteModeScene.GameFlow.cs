@@ -148,12 +148,12 @@ public partial class InfiniteModeScene : MonoBehaviour
         maskImageTemplate.SetActive(true);
         for (int i = 0; i < gameInfo.monsterACount; i++)
         {
-            monsterAImages[i] = ((GameObject) Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity)).GetComponent<Image>();
+            monsterAImages[i] = Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity).GetComponent<Image>();
             monsterAImages[i].name = "MonsterAImage" + i.ToString("D2");
             monsterAImages[i].transform.SetParent(GameObject.Find("MonsterAs").transform, false);
             monsterAImages[i].sprite = objSprites.sprAlpha;
 
-            monsterALowerMaskImageParent[i] = ((GameObject) Instantiate(maskImageTemplate, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity)).GetComponent<Image>();
+            monsterALowerMaskImageParent[i] = Instantiate(maskImageTemplate, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity).GetComponent<Image>();
             monsterALowerMaskImageParent[i].name = "MonsterALowerMaskImage" + i.ToString("D2");
             monsterALowerMaskImageParent[i].transform.SetParent(GameObject.Find("MonsterAs").transform, false);
 			monsterALowerMaskImage[i] = monsterALowerMaskImageParent[i].transform.FindChild("MaskImage").GetComponent<Image>();
@@ -161,13 +161,13 @@ public partial class InfiniteModeScene : MonoBehaviour
         }
         for (int i = 0; i < gameInfo.monsterBCount; i++)
         {
-            monsterBImages[i] = ((GameObject) Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity)).GetComponent<Image>();
+            monsterBImages[i] = Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity).GetComponent<Image>();
             monsterBImages[i].name = "MonsterBImage" + i.ToString("D2");
             monsterBImages[i].transform.SetParent(GameObject.Find("MonsterBs").transform, false);
             monsterBImages[i].sprite = objSprites.sprAlpha;
             isMonsterBMoving[i] = false;
 
-            monsterBLowerMaskImageParent[i] = ((GameObject) Instantiate(maskImageTemplate, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity)).GetComponent<Image>();
+            monsterBLowerMaskImageParent[i] = Instantiate(maskImageTemplate, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity).GetComponent<Image>();
             monsterBLowerMaskImageParent[i].name = "MonsterBLowerMaskImage" + i.ToString("D2");
             monsterBLowerMaskImageParent[i].transform.SetParent(GameObject.Find("MonsterBs").transform, false);
 			monsterBLowerMaskImage[i] = monsterBLowerMaskImageParent[i].transform.FindChild("MaskImage").GetComponent<Image>();
@@ -176,7 +176,7 @@ public partial class InfiniteModeScene : MonoBehaviour
         }
         for (int i = 0; i < gameInfo.monsterCCount; i++)
         {
-            monsterCInfiniteImage[i] = ((GameObject) Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity)).GetComponent<Image>();
+            monsterCInfiniteImage[i] = Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity).GetComponent<Image>();
             monsterCInfiniteImage[i].name = "MonsterCInfiniteImage" + i.ToString();
             monsterCInfiniteImage[i].transform.SetParent(GameObject.Find("CharacterInfinite").transform, false);
             monsterCInfiniteImage[i].sprite = objSprites.sprAlpha;
@@ -184,12 +184,12 @@ public partial class InfiniteModeScene : MonoBehaviour
             isMonsterCMoving[i] = false;
             isMonsterCMovingOnEmpty[i] = false;
             
-            monsterCImages[i] = ((GameObject) Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity)).GetComponent<Image>();
+            monsterCImages[i] = Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity).GetComponent<Image>();
             monsterCImages[i].name = "MonsterCImage" + i.ToString("D2");
             monsterCImages[i].transform.SetParent(GameObject.Find("MonsterCs").transform, false);
             monsterCImages[i].sprite = objSprites.sprAlpha;
             
-            monsterCLowerMaskImageParent[i] = ((GameObject) Instantiate(maskImageTemplate, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity)).GetComponent<Image>();
+            monsterCLowerMaskImageParent[i] = Instantiate(maskImageTemplate, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity).GetComponent<Image>();
             monsterCLowerMaskImageParent[i].name = "MonsterCLowerMaskImage" + i.ToString("D2");
 			monsterCLowerMaskImageParent[i].transform.SetParent(GameObject.Find("MonsterCs").transform, false);
 			monsterCLowerMaskImage[i] = monsterCLowerMaskImageParent[i].transform.FindChild("MaskImage").GetComponent<Image>();

@@ -76,7 +76,7 @@ public partial class InfiniteModeScene : MonoBehaviour {
         // 이동중 표시
         isMoving = true;
 
-        float delay = (smoothnessValue > 1) ? (0.1f / (float)(smoothnessValue-1) / (float)smoothnessValue) : (0.1f / (float)smoothnessValue);
+        float delay = (smoothnessValue > 1) ? (0.1f / (smoothnessValue-1) / smoothnessValue) : (0.1f / smoothnessValue);
         yield return new WaitForSeconds(delay);
 
         // 길을 막고 있는 곳 좌표 도착시 스탑 애니메이션 후 새로운 좌표로 이동
@@ -131,17 +131,17 @@ public partial class InfiniteModeScene : MonoBehaviour {
             charSmoothMovingIdx++;
 
             switch(dir) {
-                case DIRECTION.Up: targetPosV3.y = currentPosV3.y + (54.0f / (float)smoothnessValue * charSmoothMovingIdx); break;
-                case DIRECTION.Down: targetPosV3.y = currentPosV3.y - (54.0f / (float)smoothnessValue * charSmoothMovingIdx); break;
-                case DIRECTION.Left: targetPosV3.x = currentPosV3.x - (54.0f / (float)smoothnessValue * charSmoothMovingIdx); break;
-                case DIRECTION.Right: targetPosV3.x = currentPosV3.x + (54.0f / (float)smoothnessValue * charSmoothMovingIdx); break;
+                case DIRECTION.Up: targetPosV3.y = currentPosV3.y + (54.0f / smoothnessValue * charSmoothMovingIdx); break;
+                case DIRECTION.Down: targetPosV3.y = currentPosV3.y - (54.0f / smoothnessValue * charSmoothMovingIdx); break;
+                case DIRECTION.Left: targetPosV3.x = currentPosV3.x - (54.0f / smoothnessValue * charSmoothMovingIdx); break;
+                case DIRECTION.Right: targetPosV3.x = currentPosV3.x + (54.0f / smoothnessValue * charSmoothMovingIdx); break;
             }
 
             characterImage.transform.localPosition = targetPosV3;
             characterInfiniteImage.transform.localPosition = new Vector3(targetPosV3.x, targetPosV3.y + 45.0f);
 
             // delay
-            yield return new WaitForSeconds(0.1f / (float)smoothnessValue);
+            yield return new WaitForSeconds(0.1f / smoothnessValue);
         }
         characterImage.transform.localPosition = GetPositionByGameMapIndex(gameInfo.charPos.Y, gameInfo.charPos.X);
 
@@ -182,9 +182,9 @@ public partial class InfiniteModeScene : MonoBehaviour {
 
         // 괴수A
         for(int i = 0; i < gameInfo.monsterAArrY.Count; i++) {
-            if((InfiniteModeGameInfo.MONSTERSTATUS)gameInfo.monsterAStatus[i] == InfiniteModeGameInfo.MONSTERSTATUS.Moving
-            && (int)gameInfo.monsterAArrY[i] == gameInfo.charPos.Y
-            && (int)gameInfo.monsterAArrX[i] == gameInfo.charPos.X
+            if((InfiniteModeGameInfo.MONSTERSTATUS)gameInfo.monsterAStatus[i] == InfiniteModeGameInfo.MONSTERSTATUS.Alive
+            && gameInfo.monsterAArrY[i] == gameInfo.charPos.Y
+            && gameInfo.monsterAArrX[i] == gameInfo.charPos.X
         ) {
                 bMonsterHitsHero = true;
                 ProcessMonsterHitsHero(dir, GameOverScript.CAUSEOFDEATH.MonsterA);
@@ -193,9 +193,9 @@ public partial class InfiniteModeScene : MonoBehaviour {
 
         // 괴수B
         for(int i = 0; i < gameInfo.monsterBArrY.Count; i++) {
-            if((InfiniteModeGameInfo.MONSTERSTATUS)gameInfo.monsterBStatus[i] == InfiniteModeGameInfo.MONSTERSTATUS.Moving
-            && (int)gameInfo.monsterBArrY[i] == gameInfo.charPos.Y
-            && (int)gameInfo.monsterBArrX[i] == gameInfo.charPos.X
+            if((InfiniteModeGameInfo.MONSTERSTATUS)gameInfo.monsterBStatus[i] == InfiniteModeGameInfo.MONSTERSTATUS.Alive
+            && gameInfo.monsterBArrY[i] == gameInfo.charPos.Y
+            && gameInfo.monsterBArrX[i] == gameInfo.charPos.X
             && isMonsterBMoving[i] == false
             ) {
                 bMonsterHitsHero = true;
@@ -494,46 +494,46 @@ public partial class InfiniteModeScene : MonoBehaviour {
     private void ShowGoblinShopPanel() {
         SetStopDetectGesture(true);
 
-        ((CanvasGroup)goblinShopPanel).gameObject.SetActive(true);
-        ((CanvasGroup)goblinShopPanel).transform.localPosition = Vector3.zero;
+        goblinShopPanel.gameObject.SetActive(true);
+        goblinShopPanel.transform.localPosition = Vector3.zero;
         // panel
-        ((CanvasGroup)goblinShopPanel).GetComponent<CanvasFadeIn>().RunCanvasFadeInScript(1.5f);
+        goblinShopPanel.GetComponent<CanvasFadeIn>().RunCanvasFadeInScript(1.5f);
 
         // left
-        ((CanvasGroup)goblinShopPanel).transform.FindChild("LeftButton").GetComponent<CanvasGroup>().alpha = 1.0f;
-        ((CanvasGroup)goblinShopPanel).transform.FindChild("LeftButton").GetComponent<CanvasGroup>().blocksRaycasts = true;
+        goblinShopPanel.transform.FindChild("LeftButton").GetComponent<CanvasGroup>().alpha = 1.0f;
+        goblinShopPanel.transform.FindChild("LeftButton").GetComponent<CanvasGroup>().blocksRaycasts = true;
 
         // right
-        ((CanvasGroup)goblinShopPanel).transform.FindChild("RightButton").GetComponent<CanvasGroup>().alpha = 1.0f;
-        ((CanvasGroup)goblinShopPanel).transform.FindChild("RightButton").GetComponent<CanvasGroup>().blocksRaycasts = true;
+        goblinShopPanel.transform.FindChild("RightButton").GetComponent<CanvasGroup>().alpha = 1.0f;
+        goblinShopPanel.transform.FindChild("RightButton").GetComponent<CanvasGroup>().blocksRaycasts = true;
 
         // nope
-        ((CanvasGroup)goblinShopPanel).transform.FindChild("NopeButton").GetComponent<CanvasGroup>().alpha = 1.0f;
-        ((CanvasGroup)goblinShopPanel).transform.FindChild("NopeButton").GetComponent<CanvasGroup>().blocksRaycasts = true;
+        goblinShopPanel.transform.FindChild("NopeButton").GetComponent<CanvasGroup>().alpha = 1.0f;
+        goblinShopPanel.transform.FindChild("NopeButton").GetComponent<CanvasGroup>().blocksRaycasts = true;
 
-        ((CanvasGroup)goblinShopPanel).transform.FindChild("LeftButton").FindChild("ArrowImage").GetComponent<Flicker>().RunFlickerScript();
-        ((CanvasGroup)goblinShopPanel).transform.FindChild("RightButton").FindChild("ArrowImage").GetComponent<Flicker>().RunFlickerScript();
-        ((CanvasGroup)goblinShopPanel).transform.FindChild("NopeButton").FindChild("ArrowImage").GetComponent<Flicker>().RunFlickerScript();
+        goblinShopPanel.transform.FindChild("LeftButton").FindChild("ArrowImage").GetComponent<Flicker>().RunFlickerScript();
+        goblinShopPanel.transform.FindChild("RightButton").FindChild("ArrowImage").GetComponent<Flicker>().RunFlickerScript();
+        goblinShopPanel.transform.FindChild("NopeButton").FindChild("ArrowImage").GetComponent<Flicker>().RunFlickerScript();
     }
 
     private void HideGoblinShopPanel() {
-        ((CanvasGroup)goblinShopPanel).transform.localPosition = new Vector3(0.0f, 1280.0f);
+        goblinShopPanel.transform.localPosition = new Vector3(0.0f, 1280.0f);
         afterChooseButtonCG.alpha = 0.0f;
         afterChooseButtonCG.blocksRaycasts = false;
         afterChooseButtonMapPieceCG.alpha = 0.0f;
         afterChooseButtonMapPieceCG.blocksRaycasts = false;
 
-        ((CanvasGroup)goblinShopPanel).transform.FindChild("LeftButton").FindChild("ArrowImage").GetComponent<Flicker>().StopFlickerScript();
-        ((CanvasGroup)goblinShopPanel).transform.FindChild("RightButton").FindChild("ArrowImage").GetComponent<Flicker>().StopFlickerScript();
-        ((CanvasGroup)goblinShopPanel).transform.FindChild("NopeButton").FindChild("ArrowImage").GetComponent<Flicker>().StopFlickerScript();
+        goblinShopPanel.transform.FindChild("LeftButton").FindChild("ArrowImage").GetComponent<Flicker>().StopFlickerScript();
+        goblinShopPanel.transform.FindChild("RightButton").FindChild("ArrowImage").GetComponent<Flicker>().StopFlickerScript();
+        goblinShopPanel.transform.FindChild("NopeButton").FindChild("ArrowImage").GetComponent<Flicker>().StopFlickerScript();
 
-        ((CanvasGroup)goblinShopPanel).gameObject.SetActive(false);
+        goblinShopPanel.gameObject.SetActive(false);
 
         SetStopDetectGesture(false);
     }
 
     private void ShowTreasureAnimationPanel(bool bSuccess = false, string closeButtonText = "") {
-        ((CanvasGroup)treasureAnimationPanel).gameObject.SetActive(true);
+        treasureAnimationPanel.gameObject.SetActive(true);
 
         treasureBoxImage.sprite = dungeonSprites.sprTreasureBoxAnimation1;
         treasureEffectImage1.GetComponent<CanvasGroup>().alpha = 0.0f;
@@ -636,9 +636,9 @@ public partial class InfiniteModeScene : MonoBehaviour {
     }
 
     private void HideTreasureAnimationPanel() {
-        ((CanvasGroup)treasureAnimationPanel).transform.localPosition = new Vector3(1280.0f, 1280.0f);
+        treasureAnimationPanel.transform.localPosition = new Vector3(1280.0f, 1280.0f);
         treasurePanelCloseButton.transform.FindChild("ArrowImage").GetComponent<Flicker>().StopFlickerScript();
-        ((CanvasGroup)treasureAnimationPanel).gameObject.SetActive(false);
+        treasureAnimationPanel.gameObject.SetActive(false);
     }
 
     public void OnTreasurePanelCloseButtonClicked() {

@@ -87,7 +87,7 @@ public partial class InfiniteModeScene : MonoBehaviour {
             yield return new WaitForSeconds(0f);
         }
 
-        GameObject goMenuPanel = Instantiate(Resources.Load<GameObject>("Prefabs/MenuPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+        GameObject goMenuPanel = Instantiate(Resources.Load<GameObject>("Prefabs/MenuPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity);
         yield return new WaitForEndOfFrame();
         goMenuPanel.transform.SetParent(GameObject.Find("Canvas").transform, false);
         goMenuPanel.name = "MenuPanel";
@@ -127,52 +127,52 @@ public partial class InfiniteModeScene : MonoBehaviour {
         Transform objsParent = GameObject.Find("Objs").transform;
         for (int y = 0; y < MAX_Y; y++) {
             for (int x = 0; x < MAX_X; x++) {
-                mapTileImages[y, x] = (Instantiate(imageTemplate.gameObject, new Vector3(-405 + (54 * x) - 0.5f, 308 - (54 * y) - 0.5f, 0), Quaternion.identity) as GameObject).GetComponent<Image>();
+                mapTileImages[y, x] = (Instantiate(imageTemplate.gameObject, new Vector3(-405 + (54 * x) - 0.5f, 308 - (54 * y) - 0.5f, 0), Quaternion.identity)).GetComponent<Image>();
                 mapTileImages[y, x].name = "Map" + y.ToString("D2") + x.ToString("D2");
                 mapTileImages[y, x].transform.SetParent(mapTilesParent, false);
-                objImages[y, x] = (Instantiate(imageTemplate.gameObject, new Vector3(-405 + (54 * x) - 0.5f, 308 - (54 * y) - 0.5f, 0), Quaternion.identity) as GameObject).GetComponent<Image>();
+                objImages[y, x] = (Instantiate(imageTemplate.gameObject, new Vector3(-405 + (54 * x) - 0.5f, 308 - (54 * y) - 0.5f, 0), Quaternion.identity)).GetComponent<Image>();
                 objImages[y, x].name = "Obj" + y.ToString("D2") + x.ToString("D2");
                 objImages[y, x].transform.SetParent(objsParent, false);
             }
         }
 
-        savePointImage = (Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity) as GameObject).GetComponent<Image>();
+        savePointImage = (Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity)).GetComponent<Image>();
         savePointImage.name = "SavePointImage";
         savePointImage.transform.SetParent(GameObject.Find("GameSprites").transform.FindChild("SavePoint").transform, false);
 
-        characterImage = (Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity) as GameObject).GetComponent<Image>();
+        characterImage = (Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity)).GetComponent<Image>();
         characterImage.name = "CharacterImage";
         characterImage.transform.SetParent(GameObject.Find("Character").transform, false);
 
         maskImageTemplate = GameObject.Find("MaskImageTemplate").gameObject;
         maskImageTemplate.SetActive(true);
-        characterLowerMaskImageParent = (Instantiate(maskImageTemplate, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity) as GameObject).GetComponent<Image>();
+        characterLowerMaskImageParent = (Instantiate(maskImageTemplate, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity)).GetComponent<Image>();
         characterLowerMaskImageParent.name = "CharacterLowerMaskImage";
         characterLowerMaskImageParent.transform.SetParent(GameObject.Find("Character").transform, false);
         characterLowerMaskImage = characterLowerMaskImageParent.transform.FindChild("MaskImage").GetComponent<Image>();
         characterLowerMaskBGImage = characterLowerMaskImageParent.transform.FindChild("MaskBGImage").GetComponent<Image>();
         maskImageTemplate.SetActive(false);
 
-        characterInfiniteImage = (Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity) as GameObject).GetComponent<Image>();
+        characterInfiniteImage = (Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity)).GetComponent<Image>();
         characterInfiniteImage.name = "CharacterInfiniteImage";
         characterInfiniteImage.transform.SetParent(GameObject.Find("CharacterInfinite").transform, false);
         characterInfiniteImage.sprite = objSprites.sprAlpha;
 
         questClearImage = GameObject.Find("GameSprites").transform.FindChild("PhaseClearEffect").GetComponent<Image>();
-        roomMarkABGImage = (Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity) as GameObject).GetComponent<Image>();
+        roomMarkABGImage = (Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity)).GetComponent<Image>();
         roomMarkABGImage.name = "RoomMarkABG";
         roomMarkABGImage.transform.SetParent(GameObject.Find("ExitRoomMark").transform, false);
-        roomMarkAImage = (Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 351.5f, 0), Quaternion.identity) as GameObject).GetComponent<Image>();
+        roomMarkAImage = (Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 351.5f, 0), Quaternion.identity)).GetComponent<Image>();
         roomMarkAImage.name = "RoomMarkA";
         roomMarkAImage.transform.SetParent(GameObject.Find("ExitRoomMark").transform, false);
-        roomMarkBBGImage = (Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity) as GameObject).GetComponent<Image>();
+        roomMarkBBGImage = (Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity)).GetComponent<Image>();
         roomMarkBBGImage.name = "RoomMarkBBG";
         roomMarkBBGImage.transform.SetParent(GameObject.Find("ExitRoomMark").transform, false);
-        roomMarkBImage = (Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 351.5f, 0), Quaternion.identity) as GameObject).GetComponent<Image>();
+        roomMarkBImage = (Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 351.5f, 0), Quaternion.identity)).GetComponent<Image>();
         roomMarkBImage.name = "RoomMarkB";
         roomMarkBImage.transform.SetParent(GameObject.Find("ExitRoomMark").transform, false);
 
-        goblinMarkBGImage = (Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity) as GameObject).GetComponent<Image>();
+        goblinMarkBGImage = (Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity)).GetComponent<Image>();
         goblinMarkBGImage.name = "GoblinMarkBG";
         goblinMarkBGImage.transform.SetParent(GameObject.Find("GoblinMark").transform, false);
         goblinMarkBGImage.sprite = dungeonSprites.sprGoblerPopUp;
@@ -288,9 +288,9 @@ public partial class InfiniteModeScene : MonoBehaviour {
         GameObject.Find("UpperMenuPanel").transform.localPosition = new Vector3(0, 0, 0);
 
         float scale = GameObject.Find("GameSprites").transform.localScale.x;
-        bool bIsKnockedPositiveY = (Mathf.Round(255f + 110f * (scale - 1f)) == Mathf.Round(GameObject.Find("GameSprites").transform.localPosition.y)) ? true : false;
-        bool bIsPositiveY = (Mathf.Round(255f + 110f * (scale - 1f)) > Mathf.Round(GameObject.Find("GameSprites").transform.localPosition.y)) ? true : false;
-        GameObject.Find("GameSprites").transform.localPosition = new Vector3(GameObject.Find("GameSprites").transform.localPosition.x, ((bHairBandPurchased) ? 200 : 255f) + 110f * (scale - 1f) + 27f * scale * ((bIsKnockedPositiveY) ? 0 : 1) * ((bIsPositiveY) ? -1f : 1f));
+        bool bSameYPosition = (Mathf.Round(255f + 110f * (scale - 1f)) == Mathf.Round(GameObject.Find("GameSprites").transform.localPosition.y));
+        bool bYLargerThanPosition = (Mathf.Round(255f + 110f * (scale - 1f)) > Mathf.Round(GameObject.Find("GameSprites").transform.localPosition.y));
+        GameObject.Find("GameSprites").transform.localPosition = new Vector3(GameObject.Find("GameSprites").transform.localPosition.x, ((bHairBandPurchased) ? 200 : 255f) + 110f * (scale - 1f) + 27f * scale * ((bSameYPosition) ? 0 : 1) * ((bYLargerThanPosition) ? -1f : 1f));
 
         GameObject.Find("LowerInfoPanel").transform.localPosition = new Vector3(0, -485, 0);
         GameObject.Find("LowerInfoPanel").transform.FindChild("HelpPanel").localPosition = new Vector3(0, 485, 0);
@@ -338,19 +338,19 @@ public partial class InfiniteModeScene : MonoBehaviour {
             monsterCLowerMaskImage[i].sprite = objSprites.sprAlpha;
         }
 
-        float XScale = 1f;
-        float YScale = 1f;
+        float widthScale = 1f;
+        float heightScale = 1f;
 
-        bool bIsSidePositive = (gameInfo.mapLeftIdx == (gameInfo.MAX_X - 1) - gameInfo.mapRightIdx) ? true : false;
-        bool bIsVerticalPositive = (gameInfo.mapTopIdx == (gameInfo.MAX_Y - 1) - gameInfo.mapBottomIdx) ? true : false;
-        bool bIsValidHorizontal = (gameInfo.mapLeftIdx < (gameInfo.MAX_X - 1) - gameInfo.mapRightIdx) ? true : false;
-        bool bIsValidVertical = (gameInfo.mapTopIdx < (gameInfo.MAX_Y - 1) - gameInfo.mapBottomIdx) ? true : false;
+        bool isBlankWidthSame = (gameInfo.mapLeftIdx == (gameInfo.MAX_X - 1) - gameInfo.mapRightIdx);
+        bool isBlankHeightSame = (gameInfo.mapTopIdx == (gameInfo.MAX_Y - 1) - gameInfo.mapBottomIdx);
+        bool isXSmallToNormalSide = (gameInfo.mapLeftIdx < (gameInfo.MAX_X - 1) - gameInfo.mapRightIdx);
+        bool isYSmallToNormalSide = (gameInfo.mapTopIdx < (gameInfo.MAX_Y - 1) - gameInfo.mapBottomIdx);
 
-        XScale = (float)gameInfo.MAX_X / ((float)gameInfo.MAX_X - (float)((bIsValidHorizontal) ? gameInfo.mapLeftIdx : (gameInfo.MAX_X - 1) - gameInfo.mapRightIdx) * 2f);
-        YScale = (float)gameInfo.MAX_Y / ((float)gameInfo.MAX_Y - (float)((bIsValidVertical) ? gameInfo.mapTopIdx : (gameInfo.MAX_Y - 1) - gameInfo.mapBottomIdx) * 2f);
+        widthScale = gameInfo.MAX_X / (gameInfo.MAX_X - ((isXSmallToNormalSide) ? gameInfo.mapLeftIdx : (gameInfo.MAX_X - 1) - gameInfo.mapRightIdx) * 2f);
+        heightScale = gameInfo.MAX_Y / (gameInfo.MAX_Y - ((isYSmallToNormalSide) ? gameInfo.mapTopIdx : (gameInfo.MAX_Y - 1) - gameInfo.mapBottomIdx) * 2f);
 
-        bool bIsBigXScale = (XScale < YScale) ? true : false;
-        float scaleToApply = (bIsBigXScale) ? XScale : YScale;
+        bool xIsBigger = (widthScale < heightScale);
+        float scaleToApply = (xIsBigger) ? widthScale : heightScale;
 
         if (scaleToApply > 1.8f) {
             scaleToApply = 1.8f;
@@ -358,6 +358,6 @@ public partial class InfiniteModeScene : MonoBehaviour {
 
         GameObject.Find("GameSprites").transform.localScale = new Vector3(scaleToApply, scaleToApply, 1f);
 
-        GameObject.Find("GameSprites").transform.localPosition = new Vector3(108f + 110f * (scaleToApply - 1f) + 27f * scaleToApply * ((bIsSidePositive) ? 0 : 1) * ((bIsValidHorizontal) ? 1f : -1f), ((bHairBandPurchased) ? 200f : 255f) + 110f * (scaleToApply - 1f) + 27f * scaleToApply * ((bIsVerticalPositive) ? 0 : 1) * ((bIsValidVertical) ? -1f : 1f));
+        GameObject.Find("GameSprites").transform.localPosition = new Vector3(108f + 110f * (scaleToApply - 1f) + 27f * scaleToApply * ((isBlankWidthSame) ? 0 : 1) * ((isXSmallToNormalSide) ? 1f : -1f), ((bHairBandPurchased) ? 200f : 255f) + 110f * (scaleToApply - 1f) + 27f * scaleToApply * ((isBlankHeightSame) ? 0 : 1) * ((isYSmallToNormalSide) ? -1f : 1f));
     }
 }

@@ -154,7 +154,7 @@ public partial class InfiniteModeScene : MonoBehaviour
 		if (GameObject.Find("CommonPopUpPanel") != null)
 			yield break;
 
-		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/CommonPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
+		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/CommonPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity);
 		yield return new WaitForEndOfFrame();
 
 		go.transform.SetParent(GameObject.Find("Canvas").transform, false);

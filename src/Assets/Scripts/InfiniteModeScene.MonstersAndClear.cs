@@ -67,23 +67,23 @@ public partial class InfiniteModeScene : MonoBehaviour
 		}
 
 		Vector3	targetPosV3 = GetPositionByGameMapIndex(curPosY, curPosX);
-		int	charSmoothMovingIdx = 0;
-		while (charSmoothMovingIdx < (smoothnessValue - 1))
+		int	smoothMovingIdx = 0;
+		while (smoothMovingIdx < (smoothnessValue - 1))
 		{
-			++charSmoothMovingIdx;
+			++smoothMovingIdx;
 			switch (dir)
 			{
 			case DIRECTION.Up:
-				targetPosV3.y = currentPosV3.y + (54f / smoothnessValue) * charSmoothMovingIdx;
+				targetPosV3.y = currentPosV3.y + (54f / smoothnessValue) * smoothMovingIdx;
 				break;
 			case DIRECTION.Down:
-				targetPosV3.y = currentPosV3.y - (54f / smoothnessValue) * charSmoothMovingIdx;
+				targetPosV3.y = currentPosV3.y - (54f / smoothnessValue) * smoothMovingIdx;
 				break;
 			case DIRECTION.Left:
-				targetPosV3.x = currentPosV3.x - (54f / smoothnessValue) * charSmoothMovingIdx;
+				targetPosV3.x = currentPosV3.x - (54f / smoothnessValue) * smoothMovingIdx;
 				break;
 			case DIRECTION.Right:
-				targetPosV3.x = currentPosV3.x + (54f / smoothnessValue) * charSmoothMovingIdx;
+				targetPosV3.x = currentPosV3.x + (54f / smoothnessValue) * smoothMovingIdx;
 				break;
 			}
 			monsterCImages[monIdx].transform.localPosition = targetPosV3;
@@ -93,7 +93,7 @@ public partial class InfiniteModeScene : MonoBehaviour
 		targetPosV3 = GetPositionByGameMapIndex(curPosY, curPosX);
 		monsterCImages[monIdx].transform.localPosition = targetPosV3;
 		monsterCInfiniteImage[monIdx].transform.localPosition = new Vector3(targetPosV3.x, targetPosV3.y + 45f);
-		if ((int)gameInfo.monsterCArrY[monIdx] < gameInfo.mapBottomIdx && gameInfo.mapInfo[(int)gameInfo.monsterCArrY[monIdx] + 1, (int)gameInfo.monsterCArrX[monIdx]].Equals("B"))
+		if (gameInfo.monsterCArrY[monIdx] < gameInfo.mapBottomIdx && gameInfo.mapInfo[gameInfo.monsterCArrY[monIdx] + 1, gameInfo.monsterCArrX[monIdx]].Equals("B"))
 		{
 			monsterCLowerMaskImageParent[monIdx].sprite = objSprites.sprWhiteMask;
 			monsterCLowerMaskImage[monIdx].sprite = sprStone;
@@ -167,27 +167,27 @@ public partial class InfiniteModeScene : MonoBehaviour
 				{
 					continue;
 				}
-				int	yPos = (int)gameInfo.monsterCArrY[monArrIdx];
-				int	xPos = (int)gameInfo.monsterCArrX[monArrIdx];
+				int	yPos = gameInfo.monsterCArrY[monArrIdx];
+				int	xPos = gameInfo.monsterCArrX[monArrIdx];
 
-				string	tmp = yPos.ToString("D2") + xPos.ToString("D2");
-				if (monsterYX.Contains(tmp))
+				string	posYX = yPos.ToString("D2") + xPos.ToString("D2");
+				if (monsterYX.Contains(posYX))
 				{
-					int tmpIdx = monsterYX.IndexOf(tmp);
+					int sameCellIdx = monsterYX.IndexOf(posYX);
 					gameInfo.monsterCStatus[monArrIdx] = InfiniteModeGameInfo.MONSTERSTATUS.Dead;
 					monsterCImages[monArrIdx].sprite = objSprites.sprAlpha;
 					efManager.PlayEffect(EF.Effect.MonsterCUnited);
-					float scaleValue = monsterCImages[monArrIdx].transform.localScale.x > monsterCImages[(int)monsterYXIdx[tmpIdx]].transform.localScale.x ? monsterCImages[monArrIdx].transform.localScale.x : monsterCImages[(int)monsterYXIdx[tmpIdx]].transform.localScale.x;
+					float scaleValue = monsterCImages[monArrIdx].transform.localScale.x > monsterCImages[(int)monsterYXIdx[sameCellIdx]].transform.localScale.x ? monsterCImages[monArrIdx].transform.localScale.x : monsterCImages[(int)monsterYXIdx[sameCellIdx]].transform.localScale.x;
 					scaleValue *= 1.2f;
 					if (scaleValue > 1.7f)
 					{
 						scaleValue = 1.7f;
 					}
-					monsterCImages[(int)monsterYXIdx[tmpIdx]].transform.localScale = new Vector3(scaleValue, scaleValue, scaleValue);
+					monsterCImages[(int)monsterYXIdx[sameCellIdx]].transform.localScale = new Vector3(scaleValue, scaleValue, scaleValue);
 				}
 				else
 				{
-					monsterYX.Add(tmp);
+					monsterYX.Add(posYX);
 					monsterYXIdx.Add(monArrIdx);
 				}
 			}
@@ -217,8 +217,8 @@ public partial class InfiniteModeScene : MonoBehaviour
 			{
 				continue;
 			}
-			curPosY = (int)gameInfo.monsterCArrY[idx];
-			curPosX = (int)gameInfo.monsterCArrX[idx];
+			curPosY = gameInfo.monsterCArrY[idx];
+			curPosX = gameInfo.monsterCArrX[idx];
 			monsterIdx = idx;
 
 			bool	stoppedInThisMap = false;
@@ -278,8 +278,8 @@ public partial class InfiniteModeScene : MonoBehaviour
 			{
 				continue;
 			}
-			curPosY = (int)gameInfo.monsterCArrY[idx];
-			curPosX = (int)gameInfo.monsterCArrX[idx];
+			curPosY = gameInfo.monsterCArrY[idx];
+			curPosX = gameInfo.monsterCArrX[idx];
 			monsterIdx = idx;
 
 			bool	stoppedInThisMap = false;
@@ -339,8 +339,8 @@ public partial class InfiniteModeScene : MonoBehaviour
 			{
 				continue;
 			}
-			curPosY = (int)gameInfo.monsterCArrY[idx];
-			curPosX = (int)gameInfo.monsterCArrX[idx];
+			curPosY = gameInfo.monsterCArrY[idx];
+			curPosX = gameInfo.monsterCArrX[idx];
 			monsterIdx = idx;
 
 			bool	stoppedInThisMap = false;
@@ -400,8 +400,8 @@ public partial class InfiniteModeScene : MonoBehaviour
 			{
 				continue;
 			}
-			curPosY = (int)gameInfo.monsterCArrY[idx];
-			curPosX = (int)gameInfo.monsterCArrX[idx];
+			curPosY = gameInfo.monsterCArrY[idx];
+			curPosX = gameInfo.monsterCArrX[idx];
 			monsterIdx = idx;
 
 			bool	stoppedInThisMap = false;
@@ -901,7 +901,7 @@ public partial class InfiniteModeScene : MonoBehaviour
 					}
 					else if (MonsterCStopAnimationStep[monIdx] == 3)
 					{
-						monsterCImages[monIdx].transform.localPosition = GetPositionByGameMapIndex((int)gameInfo.monsterCArrY[monIdx], (int)gameInfo.monsterCArrX[monIdx]);
+						monsterCImages[monIdx].transform.localPosition = GetPositionByGameMapIndex(gameInfo.monsterCArrY[monIdx], gameInfo.monsterCArrX[monIdx]);
 
 						bDoMonsterCStopAnimation[monIdx] = false;
 					}
