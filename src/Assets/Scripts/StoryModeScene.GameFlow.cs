@@ -10,23 +10,23 @@ public partial class StoryModeScene : MonoBehaviour
 {
     private void UpdateLocalizedString()
     {
-        Font font = (localString.GetLangCode() == 3) ?
+        Font font = (localString.GetLangCode() == LocalizedString.LANG.JP) ?
                          Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
 
         //Stage
         currentStageMovesValue.font = font;
-        currentStageMovesValue.fontSize = (localString.GetLangCode() == 3) ? 27 : 30;
+        currentStageMovesValue.fontSize = (localString.GetLangCode() == LocalizedString.LANG.JP) ? 27 : 30;
 
         //Stage Complete
         questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().font = font;
-        questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().fontSize = (localString.GetLangCode() == 3) ? 24 : 30;
+        questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().fontSize = (localString.GetLangCode() == LocalizedString.LANG.JP) ? 24 : 30;
         questCompleteBGPanel.transform.FindChild("StageClearStarPanel").FindChild("ButtonsPanel").FindChild("StageClearGoMainButton")
-           .FindChild("MessageText").GetComponent<Text>().resizeTextMaxSize = (localString.GetLangCode() == 3) ? 26 : 36;
+           .FindChild("MessageText").GetComponent<Text>().resizeTextMaxSize = (localString.GetLangCode() == LocalizedString.LANG.JP) ? 26 : 36;
 
         questCompleteBGPanel.transform.FindChild("StageClearStarPanel").FindChild("ButtonsPanel").FindChild("StageClearRetryButton")
-            .FindChild("MessageText").GetComponent<Text>().resizeTextMaxSize = (localString.GetLangCode() == 3) ? 26 : 36;
+            .FindChild("MessageText").GetComponent<Text>().resizeTextMaxSize = (localString.GetLangCode() == LocalizedString.LANG.JP) ? 26 : 36;
         questCompleteBGPanel.transform.FindChild("StageClearStarPanel").FindChild("ButtonsPanel").FindChild("StageClearGoNextStageButton")
-            .FindChild("MessageText").GetComponent<Text>().resizeTextMaxSize = (localString.GetLangCode() == 3) ? 26 : 36;
+            .FindChild("MessageText").GetComponent<Text>().resizeTextMaxSize = (localString.GetLangCode() == LocalizedString.LANG.JP) ? 26 : 36;
 
         questCompleteBGPanel.transform.FindChild("StageClearStarPanel").FindChild("ButtonsPanel").FindChild("StageClearGoMainButton")
             .FindChild("MessageText").GetComponent<Text>().font = font;
@@ -60,7 +60,7 @@ public partial class StoryModeScene : MonoBehaviour
             .FindChild("MessageText").GetComponent<Text>().text = localString.GetLocalizedStringInStoryMode("STORY_STAGECLEAR_NEXT");
 
         //Quest List
-        questListPanel[0].transform.parent.FindChild("ModeText").GetComponent<Text>().fontSize = (localString.GetLangCode() == 3) ? 24 : 30;
+        questListPanel[0].transform.parent.FindChild("ModeText").GetComponent<Text>().fontSize = (localString.GetLangCode() == LocalizedString.LANG.JP) ? 24 : 30;
         questListPanel[0].transform.parent.FindChild("ModeText").GetComponent<Text>().text = localString.GetLocalizedStringInStoryMode("STORY_TITLE");
         for (int i = 0; i < questListPanel.Length; i++)
         {
@@ -69,7 +69,7 @@ public partial class StoryModeScene : MonoBehaviour
 
         //Bonus Stage
         goHairBandPRPanel.transform.FindChild("PRButton").FindChild("PRText").GetComponent<Text>().text = localString.GetLocalizedStringInStoryMode("STORY_HAIRBAND_PR");
-        goHairBandPRPanel.transform.FindChild("PRButton").FindChild("PRText").GetComponent<Text>().fontSize = (localString.GetLangCode() == 3) ? 24 : 30;
+        goHairBandPRPanel.transform.FindChild("PRButton").FindChild("PRText").GetComponent<Text>().fontSize = (localString.GetLangCode() == LocalizedString.LANG.JP) ? 24 : 30;
         goBonusStageRewardPopUpPanel.transform.FindChild("OKButton").FindChild("Text").GetComponent<Text>().text = localString.GetLocalizedStringInCommon("COMMON_OK");
 
         //Tutorial
@@ -96,13 +96,13 @@ public partial class StoryModeScene : MonoBehaviour
 
     private IEnumerator UpdateQuestInfoPanelCR()
     {
-        questListPanel[0].transform.parent.FindChild("ModeText").GetComponent<Text>().fontSize = (localString.GetLangCode() == 3) ? 23 : 29;
-        currentStageMovesValue.fontSize = (localString.GetLangCode() == 3) ? 26 : 29;
+        questListPanel[0].transform.parent.FindChild("ModeText").GetComponent<Text>().fontSize = (localString.GetLangCode() == LocalizedString.LANG.JP) ? 23 : 29;
+        currentStageMovesValue.fontSize = (localString.GetLangCode() == LocalizedString.LANG.JP) ? 26 : 29;
 
         yield return new WaitForFixedUpdate();
 
-        questListPanel[0].transform.parent.FindChild("ModeText").GetComponent<Text>().fontSize = (localString.GetLangCode() == 3) ? 24 : 30;
-        currentStageMovesValue.fontSize = (localString.GetLangCode() == 3) ? 27 : 30;
+        questListPanel[0].transform.parent.FindChild("ModeText").GetComponent<Text>().fontSize = (localString.GetLangCode() == LocalizedString.LANG.JP) ? 24 : 30;
+        currentStageMovesValue.fontSize = (localString.GetLangCode() == LocalizedString.LANG.JP) ? 27 : 30;
     }
 
     private void ReArrangeForHairBandUser()
@@ -202,9 +202,9 @@ public partial class StoryModeScene : MonoBehaviour
         {
             if (gameInfo.chapter > 0)
             {
-                if (langCode == 2)
+                if (langCode == LocalizedString.LANG.EN)
                     currentStageMovesValue.text = (GetStageMoves() + GetCurrentQuestMoves()).ToString() + " " + localString.GetLocalizedStringInStoryMode("STORY_CURRENT_MOVES");
-                else if (langCode == 1 || langCode == 3)
+                else if (langCode == LocalizedString.LANG.KO || langCode == LocalizedString.LANG.JP)
                     currentStageMovesValue.text = localString.GetLocalizedStringInStoryMode("STORY_CURRENT_MOVES") + " " + (GetStageMoves() + GetCurrentQuestMoves()).ToString();
             }
             else

@@ -436,17 +436,17 @@ public partial class StoryModeScene : MonoBehaviour
             if (gameInfo.chapter > 0)
             {
                 /* Change Language */
-                if (langCode == 2)
+                if (langCode == LocalizedString.LANG.EN)
                 {
                     questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().fontSize = 30;
                     questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().text = GetStageMoves().ToString() + " " + localString.GetLocalizedStringInStoryMode("STORY_CURRENT_MOVES_FOR_STAR_PANEL");
                 }
-                else if (langCode == 1)
+                else if (langCode == LocalizedString.LANG.KO)
                 {
                     questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().fontSize = 30;
                     questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().text = localString.GetLocalizedStringInStoryMode("STORY_CURRENT_MOVES_FOR_STAR_PANEL") + " " + GetStageMoves().ToString();
                 }
-                else if (langCode == 3)
+                else if (langCode == LocalizedString.LANG.JP)
                 {
                     questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().fontSize = 24;
                     questCompleteStarBGImagePanel.transform.FindChild("StageTotalMovesValue").GetComponent<Text>().text = localString.GetLocalizedStringInStoryMode("STORY_CURRENT_MOVES_FOR_STAR_PANEL") + " " + GetStageMoves().ToString();

@@ -507,7 +507,7 @@ public partial class StoryModeScene : MonoBehaviour {
 			ReArrangeForHairBandUser ();
 		}
 
-		langCode = (SecuredPlayerPrefs.GetString ("Language", "EN").Equals ("KO")) ? 1 : ((SecuredPlayerPrefs.GetString ("Language", "EN").Equals ("JP")) ? 3 : 2);
+		langCode = (SecuredPlayerPrefs.GetString ("Language", "EN").Equals ("KO")) ? LocalizedString.LANG.KO : ((SecuredPlayerPrefs.GetString ("Language", "EN").Equals ("JP")) ? LocalizedString.LANG.JP : LocalizedString.LANG.EN);
 		UpdateLocalizedString ();
 		isDifficultyEasy = (SecuredPlayerPrefs.GetInt ("StoryDifficultyEasy", 0) == 1);
 
@@ -520,7 +520,7 @@ public partial class StoryModeScene : MonoBehaviour {
 	}
 
 	public void OnLanguageSettingChanged() {
-		langCode = (SecuredPlayerPrefs.GetString ("Language", "EN").Equals ("KO")) ? 1 : ((SecuredPlayerPrefs.GetString ("Language", "EN").Equals ("JP")) ? 3 : 2);
+		langCode = (SecuredPlayerPrefs.GetString ("Language", "EN").Equals ("KO")) ? LocalizedString.LANG.KO : ((SecuredPlayerPrefs.GetString ("Language", "EN").Equals ("JP")) ? LocalizedString.LANG.JP : LocalizedString.LANG.EN);
 		UpdateLocalizedString ();
 		UpdateQuestInfoPanel ();
 	}
