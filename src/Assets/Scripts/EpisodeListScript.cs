@@ -83,7 +83,7 @@ public class EpisodeListScript : MonoBehaviour
 
 	private IEnumerator CallEpisodeDialog(int param1, int param2, bool bShowStoryMode)
 	{
-		GameObject newGameObject = Instantiate(Resources.Load<GameObject>("Prefabs/EpisodeDialogPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+		GameObject newGameObject = Instantiate(Resources.Load<GameObject>("Prefabs/EpisodeDialogPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity);
         
 		yield return new WaitForEndOfFrame();
 

@@ -236,10 +236,10 @@ public class Main : MonoBehaviour {
     private void UpdateStageModePanel() {
 
         storyModePanel.transform.FindChild("StoryModeSelectPanel").FindChild("DifficultyText").GetComponent<Text>().text =
-            "<size=" + ((int)(localString.GetLangCode() == 3 ? 24 : 30)).ToString() + ">" +
-            (localString.GetLangCode() == 3 ? "（" : "- ") +
+            "<size=" + (localString.GetLangCode() == LocalizedString.LANG.JP ? 24 : 30).ToString() + ">" +
+            (localString.GetLangCode() == LocalizedString.LANG.JP ? "（" : "- ") +
             localString.GetLocalizedStringInMainScene(isDifficultyEasy ? "MAIN_DIFFICULTY_EASY" : "MAIN_DIFFICULTY_HARD") +
-            (localString.GetLangCode() == 3 ? "）" : string.Empty) +
+            (localString.GetLangCode() == LocalizedString.LANG.JP ? "）" : string.Empty) +
             "</size>";
 
         GameObject clearedButtonTemplate = storyModeSelectPanel.transform.FindChild("ClearedLevelButtonTemplate").gameObject;
@@ -654,7 +654,7 @@ public class Main : MonoBehaviour {
     }
 
 	private IEnumerator CallReviewPopUpCR(float waitTime = 0f) {
-		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/ReviewPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
+		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/ReviewPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity);
 		yield return new WaitForEndOfFrame();
 
 		if(waitTime > 0f) {
@@ -708,14 +708,14 @@ public class Main : MonoBehaviour {
 	#endregion
 
 
-	#region GitHub issue #98
+	#region Common pop-up and beta feedback
 	private IEnumerator CallUndefinedCommonPopUp(string msg) {
 		if(GameObject.Find("CommonPopUpPanel") != null) {
 			yield return null;
 			yield break;
 		}
 
-		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/CommonPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
+		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/CommonPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity);
 		yield return new WaitForEndOfFrame();
 
 		go.transform.SetParent(GameObject.Find("Canvas").transform, false);
@@ -736,13 +736,13 @@ public class Main : MonoBehaviour {
 	}
 	#endregion
 
-	#region GitHub Issue #71 (i18n)
+	#region Localized texts (i18n)
 	public void OnLanguageSettingChanged() {
 		UpdateLocalizedString();
 	}
 
 	private void UpdateLocalizedString() {
-		Font ft = localString.GetLangCode() == 3 ? Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
+		Font ft = localString.GetLangCode() == LocalizedString.LANG.JP ? Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
 
 		txtStoryModeButton.font = ft;
 		txtDungeonModeButton.font = ft;
@@ -760,11 +760,11 @@ public class Main : MonoBehaviour {
 		timeAttackModePanel.transform.FindChild("RecentScoreBG").FindChild("Text").GetComponent<Text>().font = ft;
 		timeAttackModePanel.transform.FindChild("BestScoreBG").FindChild("Text").GetComponent<Text>().font = ft;
 		goGoblerRewardAvailablePopUp.transform.FindChild("PopUpMessage").GetComponent<Text>().font = ft;
-		goGoblerRewardAvailablePopUp.transform.FindChild("PopUpMessage").GetComponent<Text>().lineSpacing = localString.GetLangCode() == 3 ? 1.3f : 1.1f;
+		goGoblerRewardAvailablePopUp.transform.FindChild("PopUpMessage").GetComponent<Text>().lineSpacing = localString.GetLangCode() == LocalizedString.LANG.JP ? 1.3f : 1.1f;
 		goGoblerRewardAvailablePopUp.transform.FindChild("NoButton").FindChild("Text").GetComponent<Text>().font = ft;
 		goGoblerRewardAvailablePopUp.transform.FindChild("YesButton").FindChild("Text").GetComponent<Text>().font = ft;
 		goGoblerRewardUnavailablePopUp.transform.FindChild("PopUpMessage").GetComponent<Text>().font = ft;
-		goGoblerRewardUnavailablePopUp.transform.FindChild("PopUpMessage").GetComponent<Text>().lineSpacing = localString.GetLangCode() == 3 ? 1.3f : 1.1f;
+		goGoblerRewardUnavailablePopUp.transform.FindChild("PopUpMessage").GetComponent<Text>().lineSpacing = localString.GetLangCode() == LocalizedString.LANG.JP ? 1.3f : 1.1f;
 		goGoblerRewardUnavailablePopUp.transform.FindChild("NoButton").FindChild("Text").GetComponent<Text>().font = ft;
 		goGoblerRewardUnavailablePanel.transform.FindChild("RemainSecondsValue").GetComponent<Text>().font = ft;
 		goExitPopUpPanel.transform.FindChild("PopUpMessage").GetComponent<Text>().font = ft;
@@ -781,17 +781,17 @@ public class Main : MonoBehaviour {
 		txtTimeAttackModeButton.text = localString.GetLocalizedStringInMainScene("MAIN_TIMEATTACK_BUTTON");
 		storyModePanel.transform.FindChild("StoryModeSelectPanel").FindChild("SelectTitleText").GetComponent<Text>().text = localString.GetLocalizedStringInMainScene("MAIN_STORY_TITLE");
 		storyModePanel.transform.FindChild("StoryModeSelectPanel").FindChild("DifficultyText").GetComponent<Text>().text =
-		    "<size=" + ((int)(localString.GetLangCode() == 3 ? 24 : 30)).ToString() + ">" +
-		        (localString.GetLangCode() == 3 ? "（" : "- ") +
+		    "<size=" + (localString.GetLangCode() == LocalizedString.LANG.JP ? 24 : 30).ToString() + ">" +
+		        (localString.GetLangCode() == LocalizedString.LANG.JP ? "（" : "- ") +
 			    localString.GetLocalizedStringInMainScene(isDifficultyEasy ? "MAIN_DIFFICULTY_EASY" : "MAIN_DIFFICULTY_HARD") +
-		        (localString.GetLangCode() == 3 ? "）" : string.Empty) +
+		        (localString.GetLangCode() == LocalizedString.LANG.JP ? "）" : string.Empty) +
 		    "</size>";
 		infiniteModePanel.transform.FindChild("ContinueButton").FindChild("Text").GetComponent<Text>().text = localString.GetLocalizedStringInMainScene("MAIN_DUNGEON_CONTINUE");
 		infiniteModePanel.transform.FindChild("StartNewButton").FindChild("Text").GetComponent<Text>().text = localString.GetLocalizedStringInMainScene("MAIN_DUNGEON_RESTART");
 		infiniteModePanel.transform.FindChild("TrophyMenuButton").FindChild("Text").GetComponent<Text>().text = localString.GetLocalizedStringInMainScene("MAIN_DUNGEON_GEMS");
 		timeAttackModePanel.transform.FindChild("StartNewButton").FindChild("Text").GetComponent<Text>().text = localString.GetLocalizedStringInMainScene("MAIN_TIMEATTACK_TRY");
 
-		goTitleImage.GetComponent<Image>().sprite = localString.GetLangCode() == 1 ? sprMainTitleKO : (localString.GetLangCode() == 2 ? sprMainTitleEN : sprMainTitleJP);
+		goTitleImage.GetComponent<Image>().sprite = localString.GetLangCode() == LocalizedString.LANG.KO ? sprMainTitleKO : (localString.GetLangCode() == LocalizedString.LANG.EN ? sprMainTitleEN : sprMainTitleJP);
 		goTitleImage.GetComponent<Image>().SetNativeSize();
 		infiniteModePanel.transform.FindChild("DungeonGateTitle").GetComponent<Text>().text = localString.GetLocalizedStringInMainScene("MAIN_DUNGEON_BUTTON");
 		timeAttackModePanel.transform.FindChild("TimeAttackTitleBG").FindChild("Text1").GetComponent<Text>().text = localString.GetLocalizedStringInMainScene("MAIN_TIMEATTACK_BUTTON") + " !";
@@ -810,8 +810,8 @@ public class Main : MonoBehaviour {
 		goLateRewardPopUpPanel.transform.FindChild("PopUpMessage").GetComponent<Text>().text = localString.GetLocalizedStringInMainScene("MAIN_VIDEO_ADS_LATE_REWARD");
 
 		goLateRewardPopUpPanel.transform.FindChild("OKButton").FindChild("Text").GetComponent<Text>().text = localString.GetLocalizedStringInCommon("COMMON_OK");
-		goEasyButton.transform.FindChild("Label").GetComponent<Text>().text = "<size=" + ((int)(localString.GetLangCode() == 3 ? 30 : (localString.GetLangCode() == 1 ? 36 : 28))).ToString() + ">" + localString.GetLocalizedStringInMainScene("MAIN_DIFFICULTY_EASY") + "</size>";
-		goHardButton.transform.FindChild("Label").GetComponent<Text>().text = "<size=" + ((int)(localString.GetLangCode() == 3 ? 30 : (localString.GetLangCode() == 1 ? 36 : 28))).ToString() + ">" + localString.GetLocalizedStringInMainScene("MAIN_DIFFICULTY_HARD") + "</size>";
+		goEasyButton.transform.FindChild("Label").GetComponent<Text>().text = "<size=" + (localString.GetLangCode() == LocalizedString.LANG.JP ? 30 : (localString.GetLangCode() == LocalizedString.LANG.KO ? 36 : 28)).ToString() + ">" + localString.GetLocalizedStringInMainScene("MAIN_DIFFICULTY_EASY") + "</size>";
+		goHardButton.transform.FindChild("Label").GetComponent<Text>().text = "<size=" + (localString.GetLangCode() == LocalizedString.LANG.JP ? 30 : (localString.GetLangCode() == LocalizedString.LANG.KO ? 36 : 28)).ToString() + ">" + localString.GetLocalizedStringInMainScene("MAIN_DIFFICULTY_HARD") + "</size>";
 		txtStageSelect.font = ft;
 		txtStageSelect.text = localString.GetLocalizedStringInMainScene("MAIN_SELECT_STAGE");
 
@@ -1031,7 +1031,7 @@ public class Main : MonoBehaviour {
 			yield break;
 		}
 
-		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/CommonPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
+		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/CommonPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity);
 		yield return new WaitForEndOfFrame();
 
 		go.transform.SetParent(GameObject.Find("Canvas").transform, false);
@@ -1123,8 +1123,8 @@ public class Main : MonoBehaviour {
 
 		SetStopDetectGesture(true);
 		efManager.PlayEffect(EF.Effect.Select);
-		SecuredPlayerPrefs.SetInt("Chapter", (int)((buttonNum - 1) / 10) + 1);
-		SecuredPlayerPrefs.SetInt("Level", buttonNum - ((int)((buttonNum - 1) / 10) * 10));
+		SecuredPlayerPrefs.SetInt("Chapter", ((buttonNum - 1) / 10) + 1);
+		SecuredPlayerPrefs.SetInt("Level", buttonNum - (((buttonNum - 1) / 10) * 10));
 		SecuredPlayerPrefs.Save();
 		LoadStoryMode();
 	}
@@ -1137,7 +1137,7 @@ public class Main : MonoBehaviour {
 		SetStopDetectGesture(true);
 		efManager.PlayEffect(EF.Effect.Select);
 		SecuredPlayerPrefs.SetInt("Chapter", 0);
-		SecuredPlayerPrefs.SetInt("Level", buttonNum - ((int)((buttonNum - 1) / 10) * 10));
+		SecuredPlayerPrefs.SetInt("Level", buttonNum - (((buttonNum - 1) / 10) * 10));
 		SecuredPlayerPrefs.Save();
 		LoadStoryMode();
 	}
@@ -1219,7 +1219,7 @@ public class Main : MonoBehaviour {
     }
 
     private IEnumerator CallShopPopUp() {
-        GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/ShopPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
+        GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/ShopPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity);
         yield return new WaitForEndOfFrame();
 
         go.transform.SetParent(GameObject.Find("Canvas").transform, false);
@@ -1270,7 +1270,7 @@ public class Main : MonoBehaviour {
 	}
 
 	private IEnumerator CallMenuPanel(string defaultPanelName = "SETTINGS") {
-		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/MenuPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
+		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/MenuPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity);
 		yield return new WaitForEndOfFrame();
 
 		go.transform.SetParent(GameObject.Find("Canvas").transform, false);
@@ -1343,7 +1343,7 @@ public class Main : MonoBehaviour {
 			yield break;
 		}
 
-		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/CommonPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
+		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/CommonPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity);
 		yield return new WaitForEndOfFrame();
 
 		go.transform.SetParent(GameObject.Find("Canvas").transform, false);
@@ -1777,8 +1777,8 @@ public class Main : MonoBehaviour {
 	}
 
 	private void CheckValidGestureAndMove() {
-		float yGes = startPos.y * 720f / Screen.height;
-		if(yGes < 60f || yGes > 660f ) {
+		float topAreaYPos = startPos.y * 720f / Screen.height;
+		if(topAreaYPos < 60f || topAreaYPos > 660f ) {
 			return;
 		}
 

@@ -25,7 +25,7 @@ public class MenuScript : MonoBehaviour
     private CURRENT_MODE curMode = MenuScript.CURRENT_MODE.Undefined;
     private CURRENT_PANEL curPanel = MenuScript.CURRENT_PANEL.Undefined;
 
-    private Vector3 yPos15 = new Vector3 (0f, -15f, 0f);
+    private Vector3 selectedTabTextPos = new Vector3 (0f, -15f, 0f);
     private int creditClickCount;
 
     private bool isEpisodeDialogShowing = false;
@@ -185,7 +185,7 @@ public class MenuScript : MonoBehaviour
         settingsMusicButton = settingsPanel.transform.FindChild("MusicOnOffButton").GetComponent<Button>();
         smoothnessSlider = settingsPanel.transform.FindChild("SmoothnessSlider").GetComponent<Slider>();
         tglRewardGobbler = settingsPanel.transform.FindChild("RewardGobblerToggle").GetComponent<Toggle>();
-        tglRewardGobbler.isOn = (SecuredPlayerPrefs.GetInt("ShowRewardGobbler", 1) == 1 ? true : false);
+        tglRewardGobbler.isOn = (SecuredPlayerPrefs.GetInt("ShowRewardGobbler", 1) == 1);
 
         if(curMode == MenuScript.CURRENT_MODE.TimeAttackMode)
         {
@@ -212,14 +212,14 @@ public class MenuScript : MonoBehaviour
             smoothnessSlider.enabled = true;
         }
 
-        bool isEffectOn = (SecuredPlayerPrefs.GetInt("EffectOn", 1) == 1 ? true : false);
+        bool isEffectOn = (SecuredPlayerPrefs.GetInt("EffectOn", 1) == 1);
         if (isEffectOn) {
             settingsEffectButton.GetComponent<Image>().sprite = sprEffectOn;
         } else {
             settingsEffectButton.GetComponent<Image>().sprite = sprEffectOff;
         }
 
-        bool isMusicOn = (SecuredPlayerPrefs.GetInt("MusicOn", 1) == 1 ? true : false);
+        bool isMusicOn = (SecuredPlayerPrefs.GetInt("MusicOn", 1) == 1);
         if (isMusicOn) {
             settingsMusicButton.GetComponent<Image>().sprite = sprMusicOn;
         } else {
@@ -280,7 +280,7 @@ public class MenuScript : MonoBehaviour
     }
 
     IEnumerator LoadMiniMapPanelCR() {
-        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/MiniMapPanel").gameObject, new Vector3(0,0,0), Quaternion.identity) as GameObject;
+        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/MiniMapPanel").gameObject, new Vector3(0,0,0), Quaternion.identity);
         yield return new WaitForEndOfFrame();
         obj.transform.SetParent(GameObject.Find("MenuPanel").transform, false);
         obj.name = "MiniMapPanel";
@@ -302,7 +302,7 @@ public class MenuScript : MonoBehaviour
     }
 
     IEnumerator LoadTrophyListPanelCR()  {
-        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/TrophyListPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/TrophyListPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity);
         yield return new WaitForEndOfFrame();
         obj.transform.SetParent(GameObject.Find("MenuPanel").transform, false);
         obj.name = "TrophyListPanel";
@@ -324,21 +324,21 @@ public class MenuScript : MonoBehaviour
 
             if (gotTrophy == 0) // 획득하지 못한 트로피이면 비어 있는걸 보여줌
             {
-                trophyImage[i] = ((GameObject)Instantiate(trophyImageTemplate,
-                    new Vector3(posx, posy), Quaternion.identity)).GetComponent<Image>();
+                trophyImage[i] = Instantiate(trophyImageTemplate,
+                    new Vector3(posx, posy), Quaternion.identity).GetComponent<Image>();
                 trophyImage[i].sprite = sprTrophy[0];
             }
             else if (gotTrophy == 1)    // 획득한 트로피이면 획득된 것을 보여줌
             {
                 gotTrophyCount++;
-                trophyImage[i] = ((GameObject)Instantiate(trophyImageTemplate,
-                    new Vector3(posx, posy), Quaternion.identity)).GetComponent<Image>();
+                trophyImage[i] = Instantiate(trophyImageTemplate,
+                    new Vector3(posx, posy), Quaternion.identity).GetComponent<Image>();
                 trophyImage[i].sprite = sprTrophy[i + 1];
             }
             else    // 획득한 보물 상자 이면, 보물 상자의 위치에 표시
             {
-                trophyImage[i] = ((GameObject)Instantiate(trophyMapImageTemplate,
-                    new Vector3(posx, posy), Quaternion.identity)).GetComponent<Image>();
+                trophyImage[i] = Instantiate(trophyMapImageTemplate,
+                    new Vector3(posx, posy), Quaternion.identity).GetComponent<Image>();
                 trophyImage[i].sprite = sprTrophy[32];
 
                 string mapARoomName = string.Empty;
@@ -363,7 +363,7 @@ public class MenuScript : MonoBehaviour
     }
 
     IEnumerator LoadEpisodeListPanelCR() {
-        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/EpisodeListPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/EpisodeListPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity);
         yield return new WaitForEndOfFrame();
         obj.transform.SetParent(GameObject.Find("MenuPanel").transform, false);
         obj.name = "EpisodeListPanel";
@@ -417,7 +417,7 @@ public class MenuScript : MonoBehaviour
         {
             for (int j = 1; j <= 7; j++)
             {
-                bool bEpisodeOpened = (episodeCurrent < unlockedEpisodeCount ? true : false);
+                bool bEpisodeOpened = (episodeCurrent < unlockedEpisodeCount);
                 episodeCurrent++;
                 if (!bEpisodeOpened)
                 {
@@ -600,8 +600,8 @@ public class MenuScript : MonoBehaviour
                     trophyMapImageTemplate.gameObject.SetActive(true);
                     float posx = -240 + (160 * (i % 4));
                     float posy = 333 - (105 * (i / 4));
-                    trophyImage[i] = ((GameObject)Instantiate(trophyMapImageTemplate,
-                        new Vector3(posx, posy), Quaternion.identity)).GetComponent<Image>();
+                    trophyImage[i] = Instantiate(trophyMapImageTemplate,
+                        new Vector3(posx, posy), Quaternion.identity).GetComponent<Image>();
                     trophyImage[i].sprite = sprTrophy[32];
                     trophyMapImageTemplate.gameObject.SetActive(false);
                     trophyImage[i].name = "TrophyImage" + (i + 1).ToString("D2");
@@ -661,7 +661,7 @@ public class MenuScript : MonoBehaviour
         int episodeCurrent = 0;
         for (int i = 0; i < 3; i++) {
             for (int j = 1; j <= 7; j++) {
-                bool bEpisodeOpened = (episodeCurrent < unlockedEpisodeCount ? true : false);
+                bool bEpisodeOpened = (episodeCurrent < unlockedEpisodeCount);
                 episodeCurrent++;
                 if (!bEpisodeOpened) {
                     episodeListPanel.transform.FindChild("DungeonModeLine" + (i + 1).ToString()).FindChild("Button" + j.ToString("D2")).
@@ -820,7 +820,7 @@ public class MenuScript : MonoBehaviour
 
     IEnumerator CallEpisodeDialog(int param1, int param2, bool bShowStoryMode)
     {
-        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/EpisodeDialogPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/EpisodeDialogPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity);
         yield return new WaitForEndOfFrame();
         obj.transform.SetParent(GameObject.Find("Canvas").transform, false);
         obj.name = "EpisodeDialogPanel";
@@ -881,7 +881,7 @@ public class MenuScript : MonoBehaviour
     }
 
     public void OnEffectOnOffButtonClicked () {
-        bool isEffectOn = (SecuredPlayerPrefs.GetInt("EffectOn", 1) == 1 ? true : false);
+        bool isEffectOn = (SecuredPlayerPrefs.GetInt("EffectOn", 1) == 1);
         isEffectOn = !isEffectOn;
         if (isEffectOn) {
             settingsEffectButton.GetComponent<Image>().sprite = sprEffectOn;
@@ -895,7 +895,7 @@ public class MenuScript : MonoBehaviour
 	}
 
     public void OnMusicOnOffButtonClicked() {
-        bool isMusicOn = (SecuredPlayerPrefs.GetInt("MusicOn", 1) == 1 ? true : false);
+        bool isMusicOn = (SecuredPlayerPrefs.GetInt("MusicOn", 1) == 1);
         isMusicOn = !isMusicOn;
         SecuredPlayerPrefs.SetInt("MusicOn", (isMusicOn ? 1 : 0));
         SecuredPlayerPrefs.Save();
@@ -933,7 +933,7 @@ public class MenuScript : MonoBehaviour
     }
 
     IEnumerator CallReviewPopUpCR() {
-        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/ReviewPopUpPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/ReviewPopUpPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity);
         yield return new WaitForEndOfFrame();
         obj.transform.SetParent(GameObject.Find("Canvas").transform, false);
         obj.name = "ReviewPopUpPanel";
@@ -1166,8 +1166,8 @@ public class MenuScript : MonoBehaviour
 
     public void OnResetPopUpYesButtonClicked()
     {
-        bool isEffectOn = (SecuredPlayerPrefs.GetInt("EffectOn", 1) == 1 ? true : false);
-        bool isMusicOn = (SecuredPlayerPrefs.GetInt("MusicOn", 1) == 1 ? true : false);
+        bool isEffectOn = (SecuredPlayerPrefs.GetInt("EffectOn", 1) == 1);
+        bool isMusicOn = (SecuredPlayerPrefs.GetInt("MusicOn", 1) == 1);
         string lang = SecuredPlayerPrefs.GetString("Language", "EN");
         bool bBetaHairbandPurchased = (SecuredPlayerPrefs.GetInt("BetaHairBandPurchased", 0) == 1 ? true : false);
 
@@ -1227,7 +1227,7 @@ public class MenuScript : MonoBehaviour
         if (GameObject.Find("CommonPopUpPanel") != null) {
             yield return null;
         } else {
-            GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/CommonPopUpPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+            GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/CommonPopUpPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity);
             yield return new WaitForEndOfFrame();
             obj.transform.SetParent(GameObject.Find("Canvas").transform, false);
             obj.name = "CommonPopUpPanel";
@@ -1242,7 +1242,7 @@ public class MenuScript : MonoBehaviour
     }
 
     IEnumerator CallPortalPopUp(string clickedRoomName) {
-        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/PortalPopUpPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/PortalPopUpPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity);
         yield return new WaitForEndOfFrame();
         obj.transform.SetParent(GameObject.Find("Canvas").transform, false);
         obj.name = "PortalPopUpPanel";
@@ -1259,7 +1259,7 @@ public class MenuScript : MonoBehaviour
     }
 
     IEnumerator CallShopPopUp() {
-        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/ShopPopUpPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+        GameObject obj = Instantiate(Resources.Load<GameObject>("Prefabs/ShopPopUpPanel").gameObject, new Vector3(0, 0, 0), Quaternion.identity);
         yield return new WaitForEndOfFrame();
         obj.transform.SetParent(GameObject.Find("Canvas").transform, false);
         obj.name = "ShopPopUpPanel";
@@ -1295,7 +1295,7 @@ public class MenuScript : MonoBehaviour
         }
     }
 
-    private void DiableAllArrowImages()
+    private void DisableAllArrowImages()
     {
         settingsButton.transform.FindChild("Text").localPosition = Vector3.zero;
         miniMapButton.transform.FindChild("Text").localPosition = Vector3.zero;
@@ -1324,7 +1324,7 @@ public class MenuScript : MonoBehaviour
         menuPanel.transform.FindChild("BGPanel").localPosition = (bBetaHairbandPurchased ? new Vector3(0f, 60f, 0f) : new Vector3(0f, 10f, 0f));
         menuPanel.GetComponent<CanvasFadeIn>().RunCanvasFadeInScript(0.2f);
 
-        DiableAllArrowImages();
+        DisableAllArrowImages();
         HideCurrentPanel();
 
         if (panelName.Length > 0) {
@@ -1358,8 +1358,8 @@ public class MenuScript : MonoBehaviour
         settingsPanel.alpha = 1;
         settingsPanel.blocksRaycasts = true;
 
-        DiableAllArrowImages();
-        settingsButton.transform.FindChild("Text").localPosition = yPos15;
+        DisableAllArrowImages();
+        settingsButton.transform.FindChild("Text").localPosition = selectedTabTextPos;
         settingsButton.transform.FindChild("ArrowImage").gameObject.SetActive(true);
 
         if (curMode == MenuScript.CURRENT_MODE.TimeAttackMode)
@@ -1368,7 +1368,7 @@ public class MenuScript : MonoBehaviour
         }
         else
         {
-            smoothnessSlider.value = (float)SecuredPlayerPrefs.GetInt("SmoothnessValue", 3);
+            smoothnessSlider.value = SecuredPlayerPrefs.GetInt("SmoothnessValue", 3);
         }
     }
 
@@ -1386,8 +1386,8 @@ public class MenuScript : MonoBehaviour
         miniMapPanel.alpha = 1;
         miniMapPanel.blocksRaycasts = true;
 
-        DiableAllArrowImages();
-        miniMapButton.transform.FindChild("Text").localPosition = yPos15;
+        DisableAllArrowImages();
+        miniMapButton.transform.FindChild("Text").localPosition = selectedTabTextPos;
         miniMapButton.transform.FindChild("ArrowImage").gameObject.SetActive(true);
 
         string curRoomName = string.Empty;
@@ -1427,8 +1427,8 @@ public class MenuScript : MonoBehaviour
         trophyListPanel.alpha = 1;
         trophyListPanel.blocksRaycasts = true;
 
-        DiableAllArrowImages();
-        treasureButton.transform.FindChild("Text").localPosition = yPos15;
+        DisableAllArrowImages();
+        treasureButton.transform.FindChild("Text").localPosition = selectedTabTextPos;
         treasureButton.transform.FindChild("ArrowImage").gameObject.SetActive(true);
     }
 
@@ -1446,8 +1446,8 @@ public class MenuScript : MonoBehaviour
         episodeListPanel.alpha = 1;
         episodeListPanel.blocksRaycasts = true;
 
-        DiableAllArrowImages();
-        episodeButton.transform.FindChild("Text").localPosition = yPos15;
+        DisableAllArrowImages();
+        episodeButton.transform.FindChild("Text").localPosition = selectedTabTextPos;
         episodeButton.transform.FindChild("ArrowImage").gameObject.SetActive(true);
     }
 

@@ -92,7 +92,7 @@ public class PortalPopUpScript : MonoBehaviour {
 
     void UpdateLocalizedString()
     {
-        Font fontInUse = (localString.GetLangCode() == 3) ? Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
+        Font fontInUse = (localString.GetLangCode() == LocalizedString.LANG.JP) ? Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
 
         txtPopUpMessage.font = fontInUse;
         txtNoButton.font = fontInUse;

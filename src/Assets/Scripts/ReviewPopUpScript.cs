@@ -114,7 +114,7 @@ public class ReviewPopUpScript : MonoBehaviour {
 
     void UpdateLocalizedString()
     {
-        Font fontInUse = (localString.GetLangCode() == 3) ? Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
+        Font fontInUse = (localString.GetLangCode() == LocalizedString.LANG.JP) ? Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
 
         txtPopUpTitle.font = fontInUse;
         txtPopUpMessage.font = fontInUse;
@@ -124,9 +124,9 @@ public class ReviewPopUpScript : MonoBehaviour {
 
         txtPopUpTitle.text = localString.GetLocalizedStringInReviewPopUp("REVIEW_TITLE");
         txtPopUpMessage.text = localString.GetLocalizedStringInReviewPopUp("REVIEW_MSG");
-        txtPopUpMessage.lineSpacing = (localString.GetLangCode() == 3) ? 1.1f : 1.1f;
+        txtPopUpMessage.lineSpacing = (localString.GetLangCode() == LocalizedString.LANG.JP) ? 1.1f : 1.1f;
         txtNoButton.text = localString.GetLocalizedStringInReviewPopUp("REVIEW_NO");
-        txtNoButton.lineSpacing = (localString.GetLangCode() == 3) ? 1.3f : 1f;
+        txtNoButton.lineSpacing = (localString.GetLangCode() == LocalizedString.LANG.JP) ? 1.3f : 1f;
         txtLaterButton.text = localString.GetLocalizedStringInReviewPopUp("REVIEW_LATER");
         txtYesButton.text = localString.GetLocalizedStringInReviewPopUp("REVIEW_CONFIRM");
     }

@@ -146,7 +146,7 @@ public class TimeAttackModeScene : MonoBehaviour
 
 	IEnumerator CallMenuPanel(string defaultPanelName)
 	{
-		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/MenuPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
+		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/MenuPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity);
 		yield return new WaitForEndOfFrame();
 
 		go.transform.SetParent(GameObject.Find("Canvas").transform, false);
@@ -230,7 +230,7 @@ public class TimeAttackModeScene : MonoBehaviour
 	public void OnLanguageSettingChanged()
 	{
 		Text modeText = GameObject.Find("ModeText").GetComponent<Text>();
-		modeText.font = (localString.GetLangCode() == 3) ? Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
+		modeText.font = (localString.GetLangCode() == LocalizedString.LANG.JP) ? Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
 		modeText.text = localString.GetLocalizedStringInMainScene("MAIN_TIMEATTACK_BUTTON");
 	}
 	#endregion
