@@ -367,7 +367,7 @@ public partial class InfiniteModeScene : MonoBehaviour {
   }
 
   private void OnRevivalShowRewardVideoFinished() {
-    SecuredPlayerPrefs.SetInt("ShowAdsStatus", 0);
+    SecuredPlayerPrefs.SetInt("ShowAdsStatus", (int)ZENRATIAUnityAdsScript.VIDEOADS_CALLSTATUS.Undefined);
     SecuredPlayerPrefs.Save();
     dict.Clear();
     dict["resurrected_by"] = "video_ads";

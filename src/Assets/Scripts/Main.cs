@@ -627,17 +627,17 @@ public class Main : MonoBehaviour {
 	}
 
 	private IEnumerator CheckShowAdsStatusAndGiveRewardCR() {
-		if(SecuredPlayerPrefs.GetInt("ShowAdsStatus", 0) != 0 && SecuredPlayerPrefs.GetInt("ShowAdsReward", 0) > 0) {
+		if(SecuredPlayerPrefs.GetInt("ShowAdsStatus", 0) != (int)ZENRATIAUnityAdsScript.VIDEOADS_CALLSTATUS.Undefined && SecuredPlayerPrefs.GetInt("ShowAdsReward", 0) > 0) {
 			SetStopDetectGesture(true);
 
-            if (SecuredPlayerPrefs.GetInt("ShowAdsStatus", 0) == 4) {
+            if (SecuredPlayerPrefs.GetInt("ShowAdsStatus", 0) == (int)ZENRATIAUnityAdsScript.VIDEOADS_CALLSTATUS.TIMEATTACK_DOUBLE_GOLD) {
                 goLateRewardPopUpPanel.transform.FindChild("RewardGoldValue").GetComponent<Text>().text = (SecuredPlayerPrefs.GetInt("ShowAdsReward", 0) * 2).ToString();
             } else {
                 goLateRewardPopUpPanel.transform.FindChild("RewardGoldValue").GetComponent<Text>().text = (SecuredPlayerPrefs.GetInt("ShowAdsReward", 0)).ToString();
             }
 			goLateRewardPopUpPanel.SetActive(true);
-			util.SetGold(util.GetGold() + SecuredPlayerPrefs.GetInt("ShowAdsReward", 0) * (SecuredPlayerPrefs.GetInt("ShowAdsStatus", 0) == 4 ? 2 : 1));
-			SecuredPlayerPrefs.SetInt("ShowAdsStatus", 0);
+			util.SetGold(util.GetGold() + SecuredPlayerPrefs.GetInt("ShowAdsReward", 0) * (SecuredPlayerPrefs.GetInt("ShowAdsStatus", 0) == (int)ZENRATIAUnityAdsScript.VIDEOADS_CALLSTATUS.TIMEATTACK_DOUBLE_GOLD ? 2 : 1));
+			SecuredPlayerPrefs.SetInt("ShowAdsStatus", (int)ZENRATIAUnityAdsScript.VIDEOADS_CALLSTATUS.Undefined);
 			SecuredPlayerPrefs.SetInt("ShowAdsReward", 0);
 			SecuredPlayerPrefs.Save();
         
@@ -1009,7 +1009,7 @@ public class Main : MonoBehaviour {
 
     public void OnMainGoldShowRewardVideoFinished() {
         util.SetGold(util.GetGold() + 200);
-        SecuredPlayerPrefs.SetInt("ShowAdsStatus", 0);
+        SecuredPlayerPrefs.SetInt("ShowAdsStatus", (int)ZENRATIAUnityAdsScript.VIDEOADS_CALLSTATUS.Undefined);
         SecuredPlayerPrefs.SetInt("ShowAdsReward", 0);
         SecuredPlayerPrefs.Save();
 

@@ -773,7 +773,7 @@ public partial class StoryModeScene : MonoBehaviour {
 
 	void OnRevivalShowRewardVideoFinished () {
 		//Reset Ads Status
-		SecuredPlayerPrefs.SetInt ("ShowAdsStatus", 0);
+		SecuredPlayerPrefs.SetInt ("ShowAdsStatus", (int)ZENRATIAUnityAdsScript.VIDEOADS_CALLSTATUS.Undefined);
 		SecuredPlayerPrefs.Save ();
 
 		dict.Clear ();
