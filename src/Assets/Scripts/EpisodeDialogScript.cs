@@ -129,10 +129,10 @@ public class EpisodeDialogScript : MonoBehaviour
 
     void UpdateLocalizedString()
     {
-        Font fontInUse = (localString.GetLangCode() == 3) ? Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
+        Font fontInUse = (localString.GetLangCode() == LocalizedString.LANG.JP) ? Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
         dpNameText.font = fontInUse;
         dpDialogText.font = fontInUse;
-        dpDialogText.lineSpacing = (localString.GetLangCode() == 3) ? 1.2f : 1.05f;
+        dpDialogText.lineSpacing = (localString.GetLangCode() == LocalizedString.LANG.JP) ? 1.2f : 1.05f;
         txtNextDialogPopUpMsg.font = fontInUse;
         txtCloseButton.font = fontInUse;
         txtContinueButton.font = fontInUse;
@@ -244,7 +244,7 @@ public class EpisodeDialogScript : MonoBehaviour
             }
 
             bool bMapComplete = (SecuredPlayerPrefs.GetInt("BestMovesC" + nextCh.ToString("D2") + "L" + nextLv.ToString("D2"), -1) == -1
-                && SecuredPlayerPrefs.GetInt("BestMovesC" + nextCh.ToString("D2") + "L" + nextLv.ToString("D2") + "Easy", -1) == -1) ? true : false;
+                && SecuredPlayerPrefs.GetInt("BestMovesC" + nextCh.ToString("D2") + "L" + nextLv.ToString("D2") + "Easy", -1) == -1);
 
             if (bMapComplete)
             {

@@ -104,7 +104,7 @@ public class RevivalPopUpScript : MonoBehaviour {
 		yield return null;
 	}
 	private void UpdateLocalizedString () {
-		Font fFont = (localString.GetLangCode() == 3) ? Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
+		Font fFont = (localString.GetLangCode() == LocalizedString.LANG.JP) ? Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
 		cgRevivalPopUp.transform.FindChild("UseScrollButton").FindChild("FreeButtonText").GetComponent<Text>().font = fFont;
 		txtPopUpMessage.font = fFont;
 		txtAppleMessage.font = fFont;
@@ -269,7 +269,7 @@ public class RevivalPopUpScript : MonoBehaviour {
 	}
 	
 	IEnumerator CallShopPopUp() {
-		GameObject shopPopUp = Instantiate (Resources.Load<GameObject>("Prefabs/ShopPopUpPanel").gameObject, new Vector3 (0, 0, 0), Quaternion.identity) as GameObject;
+		GameObject shopPopUp = Instantiate (Resources.Load<GameObject>("Prefabs/ShopPopUpPanel").gameObject, new Vector3 (0, 0, 0), Quaternion.identity);
 		yield return new WaitForEndOfFrame ();
 		shopPopUp.transform.SetParent(GameObject.Find("Canvas").transform, false);
 		shopPopUp.name = "ShopPopUpPanel";

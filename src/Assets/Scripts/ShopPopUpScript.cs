@@ -64,7 +64,7 @@ public class ShopPopUpScript : MonoBehaviour
 
 	void UpdateShopTexts()
 	{
-		Font ft = localString.GetLangCode() == 3 ? Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
+		Font ft = localString.GetLangCode() == LocalizedString.LANG.JP ? Resources.Load<Font>("Fonts/J") : Resources.Load<Font>("Fonts/KE");
 		shopPanel.FindChild("TitleText").GetComponent<Text>().font = ft;
 		shopPanel.FindChild("TitleText").GetComponent<Text>().text = localString.GetLocalizedStringInShopPopUp("SHOP_TITLE");
 		shopPanel.FindChild("GoldText").GetComponent<Text>().text = util.GetGold().ToString();
@@ -153,7 +153,7 @@ public class ShopPopUpScript : MonoBehaviour
 		if (GameObject.Find("CommonPopUpPanel") != null)
 			yield break;
 
-		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/CommonPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
+		GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/CommonPopUpPanel").gameObject, new Vector3(0f, 0f, 0f), Quaternion.identity);
 		yield return new WaitForEndOfFrame();
 
 		go.transform.SetParent(GameObject.Find("Canvas").transform, false);
