@@ -127,52 +127,52 @@ public partial class InfiniteModeScene : MonoBehaviour {
         Transform objsParent = GameObject.Find("Objs").transform;
         for (int y = 0; y < MAX_Y; y++) {
             for (int x = 0; x < MAX_X; x++) {
-                mapTileImages[y, x] = (Instantiate(imageTemplate.gameObject, new Vector3(-405 + (54 * x) - 0.5f, 308 - (54 * y) - 0.5f, 0), Quaternion.identity)).GetComponent<Image>();
+                mapTileImages[y, x] = Instantiate(imageTemplate.gameObject, new Vector3(-405 + (54 * x) - 0.5f, 308 - (54 * y) - 0.5f, 0), Quaternion.identity).GetComponent<Image>();
                 mapTileImages[y, x].name = "Map" + y.ToString("D2") + x.ToString("D2");
                 mapTileImages[y, x].transform.SetParent(mapTilesParent, false);
-                objImages[y, x] = (Instantiate(imageTemplate.gameObject, new Vector3(-405 + (54 * x) - 0.5f, 308 - (54 * y) - 0.5f, 0), Quaternion.identity)).GetComponent<Image>();
+                objImages[y, x] = Instantiate(imageTemplate.gameObject, new Vector3(-405 + (54 * x) - 0.5f, 308 - (54 * y) - 0.5f, 0), Quaternion.identity).GetComponent<Image>();
                 objImages[y, x].name = "Obj" + y.ToString("D2") + x.ToString("D2");
                 objImages[y, x].transform.SetParent(objsParent, false);
             }
         }
 
-        savePointImage = (Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity)).GetComponent<Image>();
+        savePointImage = Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity).GetComponent<Image>();
         savePointImage.name = "SavePointImage";
         savePointImage.transform.SetParent(GameObject.Find("GameSprites").transform.FindChild("SavePoint").transform, false);
 
-        characterImage = (Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity)).GetComponent<Image>();
+        characterImage = Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity).GetComponent<Image>();
         characterImage.name = "CharacterImage";
         characterImage.transform.SetParent(GameObject.Find("Character").transform, false);
 
         maskImageTemplate = GameObject.Find("MaskImageTemplate").gameObject;
         maskImageTemplate.SetActive(true);
-        characterLowerMaskImageParent = (Instantiate(maskImageTemplate, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity)).GetComponent<Image>();
+        characterLowerMaskImageParent = Instantiate(maskImageTemplate, new Vector3(-732.5f, 307.5f, 0), Quaternion.identity).GetComponent<Image>();
         characterLowerMaskImageParent.name = "CharacterLowerMaskImage";
         characterLowerMaskImageParent.transform.SetParent(GameObject.Find("Character").transform, false);
         characterLowerMaskImage = characterLowerMaskImageParent.transform.FindChild("MaskImage").GetComponent<Image>();
         characterLowerMaskBGImage = characterLowerMaskImageParent.transform.FindChild("MaskBGImage").GetComponent<Image>();
         maskImageTemplate.SetActive(false);
 
-        characterInfiniteImage = (Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity)).GetComponent<Image>();
+        characterInfiniteImage = Instantiate(imageTemplate.gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity).GetComponent<Image>();
         characterInfiniteImage.name = "CharacterInfiniteImage";
         characterInfiniteImage.transform.SetParent(GameObject.Find("CharacterInfinite").transform, false);
         characterInfiniteImage.sprite = objSprites.sprAlpha;
 
         questClearImage = GameObject.Find("GameSprites").transform.FindChild("PhaseClearEffect").GetComponent<Image>();
-        roomMarkABGImage = (Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity)).GetComponent<Image>();
+        roomMarkABGImage = Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity).GetComponent<Image>();
         roomMarkABGImage.name = "RoomMarkABG";
         roomMarkABGImage.transform.SetParent(GameObject.Find("ExitRoomMark").transform, false);
-        roomMarkAImage = (Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 351.5f, 0), Quaternion.identity)).GetComponent<Image>();
+        roomMarkAImage = Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 351.5f, 0), Quaternion.identity).GetComponent<Image>();
         roomMarkAImage.name = "RoomMarkA";
         roomMarkAImage.transform.SetParent(GameObject.Find("ExitRoomMark").transform, false);
-        roomMarkBBGImage = (Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity)).GetComponent<Image>();
+        roomMarkBBGImage = Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity).GetComponent<Image>();
         roomMarkBBGImage.name = "RoomMarkBBG";
         roomMarkBBGImage.transform.SetParent(GameObject.Find("ExitRoomMark").transform, false);
-        roomMarkBImage = (Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 351.5f, 0), Quaternion.identity)).GetComponent<Image>();
+        roomMarkBImage = Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 351.5f, 0), Quaternion.identity).GetComponent<Image>();
         roomMarkBImage.name = "RoomMarkB";
         roomMarkBImage.transform.SetParent(GameObject.Find("ExitRoomMark").transform, false);
 
-        goblinMarkBGImage = (Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity)).GetComponent<Image>();
+        goblinMarkBGImage = Instantiate(GameObject.Find("RoomMarkBG").gameObject, new Vector3(-732.5f, 352.5f, 0), Quaternion.identity).GetComponent<Image>();
         goblinMarkBGImage.name = "GoblinMarkBG";
         goblinMarkBGImage.transform.SetParent(GameObject.Find("GoblinMark").transform, false);
         goblinMarkBGImage.sprite = dungeonSprites.sprGoblerPopUp;
